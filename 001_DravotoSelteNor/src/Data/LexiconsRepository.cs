@@ -1,0 +1,202 @@
+using Dravoto.Models.VocabularyModels;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Dravoto.SelteNor.Data
+{
+    /// <summary>
+    /// Static facade over App.Database for lexicons and their subject books, categories, subjects,
+    /// details, tag sets and tags.
+    /// </summary>
+    public class LexiconsRepository
+    {
+        public static LexiconsRepository Instance { get; private set; }
+
+        static LexiconsRepository()
+        {
+            Instance = new LexiconsRepository();
+        }
+        private LexiconsRepository() { }
+
+        #region Local Database methods
+
+        public static Lexicon Get(int id)
+        {
+            var task = App.Database.GetAsync<Lexicon>(id);
+            task.Wait();
+            return task.Result;
+        }
+
+        /// <summary>
+        /// Saves parents before children, because each child needs its parent's Id, which is
+        /// assigned when the parent is saved. Exceptions are swallowed.
+        /// </summary>
+        public static async Task SaveAsync(Lexicon lexicon, bool cascade = false)
+        {
+            try
+            {
+                await App.Database.SaveAsync(lexicon);
+                if (cascade)
+                {
+                    // Save subject book
+                    if (lexicon.SubjectBook != null)
+                    {
+                        var subjectBook = lexicon.SubjectBook;
+                        await App.Database.SaveAsync(subjectBook);
+                        foreach(var cat in subjectBook.Categories)
+                        {
+                            cat.SubjectBookId = subjectBook.Id;
+                            await App.Database.SaveAsync(cat);
+
+                            foreach (var subject in cat.Subjects)
+                            {
+                                subject.CategoryId = cat.Id;
+                                await App.Database.SaveAsync(subject);
+
+                                foreach (var detail in subject.Details)
+                                {
+                                    detail.SubjectId = subject.Id;
+                                    await App.Database.SaveAsync(detail);
+                                }
+                            }
+                        }
+                        // The lexicon is saved again because SubjectBookId is only known once the
+                        // subject book has been saved.
+                        lexicon.SubjectBookId = subjectBook.Id;
+                        await App.Database.SaveAsync(lexicon);
+                    }
+
+                    foreach (var tag_set in lexicon.TagSets)
+                    {
+                        tag_set.LexiconId = lexicon.Id;
+                        await App.Database.SaveAsync(tag_set);
+
+                        foreach (var tag in tag_set.Tags)
+                        {
+                            tag.TagSetId = tag_set.Id;
+                            await App.Database.SaveAsync(tag);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                var message = ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// Blocking counterpart of SaveAsync that follows the same order and also swallows errors.
+        /// </summary>
+        public static void Save(Lexicon lexicon, bool cascade = false)
+        {
+            try
+            {
+                App.Database.SaveAsync(lexicon).Wait();
+                if (cascade)
+                {
+                    // Save subject book
+                    if (lexicon.SubjectBook != null)
+                    {
+                        var subjectBook = lexicon.SubjectBook;
+                        App.Database.SaveAsync(subjectBook).Wait();
+                        foreach (var cat in subjectBook.Categories)
+                        {
+                            cat.SubjectBookId = subjectBook.Id;
+                            App.Database.SaveAsync(cat).Wait();
+
+                            foreach (var subject in cat.Subjects)
+                            {
+                                subject.CategoryId = cat.Id;
+                                App.Database.SaveAsync(subject).Wait();
+
+                                foreach (var detail in subject.Details)
+                                {
+                                    detail.SubjectId = subject.Id;
+                                    App.Database.SaveAsync(detail).Wait();
+                                }
+                            }
+                        }
+                        lexicon.SubjectBookId = subjectBook.Id;
+                        App.Database.SaveAsync(lexicon).Wait();
+                    }
+
+                    foreach (var tag_set in lexicon.TagSets)
+                    {
+                        tag_set.LexiconId = lexicon.Id;
+                        App.Database.SaveAsync(tag_set).Wait();
+
+                        foreach (var tag in tag_set.Tags)
+                        {
+                            tag.TagSetId = tag_set.Id;
+                            App.Database.SaveAsync(tag).Wait();
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                var message = ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// Reads whole vocabulary tables in parallel and builds the tree in memory; the cost grows
+        /// with table size, not with the lexicon's size.
+        /// </summary>
+        public static Lexicon EagerLoad(int id)
+        {
+            Lexicon lexicon = null;
+
+            // Subject Book data fetch
+                var task1 = App.Database.GetAsync<Lexicon>(id);
+                var task2 = App.Database.GetListAsync<SubjectBook>();
+                var task3 = App.Database.GetListAsync<Category>();
+                var task4 = App.Database.GetListAsync<Subject>();
+                var task5 = App.Database.GetListAsync<Detail>();
+                var task6 = App.Database.GetListAsync<TagSet>();
+                var task7 = App.Database.GetListAsync<Tag>();
+                Task.WaitAll(task1, task2, task3, task4, task5, task6, task7);
+
+            // Create hierarchy
+                lexicon = task1.Result;
+                // A null or 0 SubjectBookId means there is no subject book, so only tag sets are
+                // attached.
+                if (lexicon.SubjectBookId.HasValue && lexicon.SubjectBookId.Value != 0)
+                {
+                    lexicon.AddChild(task2.Result.Where(e => e.Id == lexicon.SubjectBookId).FirstOrDefault());
+
+                    // This assumes AddChild set SubjectBook; if no matching book is found, this
+                    // line fails.
+                    lexicon.SubjectBook.AddChildren(
+                        task3.Result.Where(e => e.SubjectBookId == lexicon.SubjectBookId)
+                    );
+                    foreach (var cat in lexicon.SubjectBook.Categories)
+                    {
+                        cat.AddChildren(
+                            task4.Result.Where(e => e.CategoryId == cat.Id)
+                        );
+                        foreach (var sub in cat.Subjects)
+                        {
+                            sub.AddChildren(
+                                task5.Result.Where(e => e.SubjectId == sub.Id)
+                            );
+                        }
+                    }
+                }
+                var tempList = task6.Result.Where(e => e.LexiconId == lexicon.Id).ToList();
+                lexicon.AddChildren(tempList);
+                foreach(var ts in lexicon.TagSets)
+                {
+                    ts.AddChildren(
+                        task7.Result.Where(e => e.TagSetId == ts.Id)
+                    );
+                }
+
+            return lexicon;
+        }
+
+        #endregion
+    }
+}

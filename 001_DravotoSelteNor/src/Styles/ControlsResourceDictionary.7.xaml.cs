@@ -1,0 +1,12 @@
+using System.Dynamic;
+using Telerik.XamarinForms.Primitives;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Dravoto.SelteNor.Styles
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class ControlsResourceDictionary : ResourceDictionary
+	{
+	}
+}
