@@ -19,6 +19,8 @@ namespace Dravoto.Models.JobModels
         Accepted = 5,
         Rejected = 6,
 
-        Closed = 7
+        Closed = 7,
+
+        Exported = 8
     }
 }

@@ -57,9 +57,12 @@ namespace Dravoto.Models.Lib
     {
         Undefined = 0,
         ImageCapture = 1,
+        Image = ImageCapture,
         NoCapture = 2,
+        ExceptionCapture = NoCapture,
         DataCapture = 3,
         UserUpload = 4,
-        AmendCapture = 5
+        AmendCapture = 5,
+        NoteAdded = 6
     }
 }

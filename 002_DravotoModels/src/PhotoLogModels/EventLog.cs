@@ -6,7 +6,6 @@ using Dravoto.Models.Lib;
 using Dravoto.Models.Lib.Extensions;
 using Dravoto.Models.JobModels;
 using Dravoto.Models.VocabularyModels;
-using Dravoto.Models.VocabularyModels.Extensions;
 
 
 namespace Dravoto.Models.PhotoLogModels

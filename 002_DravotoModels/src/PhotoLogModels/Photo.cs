@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
 using System.Runtime.Serialization;
 using SQLite;
@@ -10,14 +9,13 @@ using Dravoto.Models.Lib;
 using Dravoto.Models.Lib.Extensions;
 using Dravoto.Models.JobModels;
 using Dravoto.Models.VocabularyModels;
-using Dravoto.Models.VocabularyModels.Extensions;
 
 
 namespace Dravoto.Models.PhotoLogModels
 {
   [Table("Photo")]
   [DataContract(IsReference = false)]
-  public partial class Photo : INamedEntity
+  public partial class Photo : INamedEntity, IParentEntity, IChildEntity
   {
     public Photo()
     {
@@ -468,6 +466,26 @@ namespace Dravoto.Models.PhotoLogModels
       {
         this.AddChild(item);
       }
+    }
+
+    public void RemoveChild(IEntity child)
+    {
+      throw new NotSupportedException();
+    }
+
+    public void RemoveChildren(ICollection<IEntity> children)
+    {
+      throw new NotSupportedException();
+    }
+
+    public void AddTo(IParentEntity parent)
+    {
+      throw new NotSupportedException();
+    }
+
+    public void RemoveFrom(IParentEntity parent)
+    {
+      throw new NotSupportedException();
     }
 
     #region General Methods

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Collections.Generic;
 using Dravoto.Models.JobModels;
 using Dravoto.Models.Lib.Extensions;

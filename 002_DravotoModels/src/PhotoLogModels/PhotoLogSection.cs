@@ -756,6 +756,26 @@ namespace Dravoto.Models.PhotoLogModels
                 AddChild(child);
             }
         }
+
+        public void RemoveChild(IEntity child)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void RemoveChildren(ICollection<IEntity> children)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void AddTo(IParentEntity parent)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void RemoveFrom(IParentEntity parent)
+        {
+            throw new NotSupportedException();
+        }
         #endregion
     }
 }

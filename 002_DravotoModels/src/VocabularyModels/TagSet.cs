@@ -1,6 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
-using System.ComponentModel.DataAnnotations;
 using SQLite;
 
 using Dravoto.Models.Lib;
@@ -11,7 +12,7 @@ namespace Dravoto.Models.VocabularyModels
 {
     [Table("TagSet")]
     [DataContract(IsReference = false)]
-    public partial class TagSet : INamedEntity
+    public partial class TagSet : INamedEntity, IParentEntity, IChildEntity
     {
         public TagSet()
         {
@@ -62,7 +63,39 @@ namespace Dravoto.Models.VocabularyModels
             set { this.Lexicon = value as Lexicon; LexiconId = this.Lexicon.Id; }
         }
 
+        public void AddTo(IParentEntity parent)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void RemoveFrom(IParentEntity parent)
+        {
+            throw new NotSupportedException();
+        }
+
         /* Interface IParentEntity */
+        public IEntity GetChild(int i = 0)
+        {
+            IEntity item = null;
+            if (Tags.Count > i)
+            {
+                item = Tags.ElementAt(i);
+            }
+
+            return item;
+        }
+
+        public IList<IEntity> Children
+        {
+            get
+            {
+                var children = new List<IEntity>();
+
+                children.AddRange(this.Tags);
+                return children;
+            }
+        }
+
         public void AddChild(IEntity child)
         {
             // Only Tag children are collected; any IChildEntity still gets this set as its parent,
@@ -78,6 +111,16 @@ namespace Dravoto.Models.VocabularyModels
             {
                 this.AddChild(item);
             }
+        }
+
+        public void RemoveChild(IEntity child)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void RemoveChildren(ICollection<IEntity> children)
+        {
+            throw new NotSupportedException();
         }
     }
 }

@@ -4,8 +4,9 @@ using System.IO;
 using System.Runtime.Serialization.Json;
 using System.Xml;
 using System.Xml.Serialization;
+using Newtonsoft.Json;
 
-namespace Dravoto.SelteNor.Lib.Extensions
+namespace Dravoto.Models.Lib
 {
     public static class SerializeHelper
     {
@@ -14,14 +15,13 @@ namespace Dravoto.SelteNor.Lib.Extensions
         /// </summary>
         /// <param name="obj">The object.</param>
         /// <param name="filePath">The file path.</param>
-        public static void WriteToXmlFile(this object obj, string filePath)
+        public static void WriteToXmlFile<T>(this T obj, string filePath)
         {
             // Any failure is only logged, so the caller cannot tell that the file was not written.
             try
             {
                 XmlSerializer x = new XmlSerializer(obj.GetType());
-                FileHelper fileHelper = new FileHelper();
-                using (Stream stream = fileHelper.GetWriteStream(filePath, "", ""))
+                using (Stream stream = File.Create(filePath))
                 {
                     TextWriter writer = new StreamWriter(stream);
                     x.Serialize(writer, obj);
@@ -53,8 +53,7 @@ namespace Dravoto.SelteNor.Lib.Extensions
             object result = null;
             {
                 XmlSerializer xs = new XmlSerializer(objectType);
-                FileHelper fileHelper = new FileHelper();
-                using (Stream stream = fileHelper.GetReadStream(filePath, "", ""))
+                using (Stream stream = File.OpenRead(filePath))
                 {
                     result = xs.Deserialize(stream);
                 }
@@ -83,6 +82,14 @@ namespace Dravoto.SelteNor.Lib.Extensions
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// Creates an object from a Json string, as the web service returns it.
+        /// </summary>
+        public static T JsonDeserialize<T>(string json)
+        {
+            return JsonConvert.DeserializeObject<T>(json);
         }
 
         /// <summary>
