@@ -24,6 +24,7 @@ using Dravoto.SelteNor.ViewModels;
 using Dravoto.SelteNor.ViewModels.PhotoLogViewModels;
 using Dravoto.SelteNor.Resources; // Namespace for AppResources localization class
 using Dravoto.SelteNor.Pages;
+using Dravoto.SelteNor.Models;
 
 
 namespace Dravoto.SelteNor
@@ -641,7 +642,7 @@ namespace Dravoto.SelteNor
                     // set above.
                     SelectedPhotoCode = ViewPhotoLog.AllPhotos[0]?.Code;
 
-                    PhotoLogDashboardViewModel.Instance.CreateAllSectionControls(ViewPhotoLog);
+                    PhotoLogDashboardViewModel.Instance.CreateAllSectionControls(ViewPhotoLog, null);
                     PhotoLogDashboardViewModel.Instance.InvalidateJob();
                     JobInfoViewModel.Instance.InvalidateJob();
                     JobDetailsViewModel.Instance.InvalidateJob();

@@ -8,12 +8,9 @@ using Android.Provider;
 using Android.Runtime;
 using Android.Content.PM;
 using Android.Widget;
-using Android.Graphics.Drawables;
 using Xamarin.Forms;
 using Android.Support.V4.Content;
 using Dravoto.SelteNor;
-using Telerik.XamarinForms.UIThemeControl;
-using Dravoto.SelteNor.Backend.Lib;
 using Dravoto.SelteNor.Droid;
 using Dravoto.Models.Lib;
 

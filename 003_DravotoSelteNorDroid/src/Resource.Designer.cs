@@ -7,6 +7,8 @@ namespace Dravoto.SelteNor.Droid {
         
         public partial class Styleable {
             
+            public static int[] ActionBar, ActionBarLayout, ActionMenuItemView, ActionMenuView, ActionMode, ActivityChooserView, AlertDialog, AnimatedStateListDrawableCompat, AnimatedStateListDrawableItem, AnimatedStateListDrawableTransition, AppBarLayout, AppBarLayoutStates, AppBarLayout_Layout, AppCompatImageView, AppCompatSeekBar, AppCompatTextHelper, AppCompatTextView, AppCompatTheme, BottomAppBar, BottomNavigationView, BottomSheetBehavior_Layout, ButtonBarLayout, CardView, Chip, ChipGroup, CollapsingToolbarLayout, CollapsingToolbarLayout_Layout, ColorStateListItem, CompoundButton, CoordinatorLayout, CoordinatorLayout_Layout, DesignTheme, DrawerArrowToggle, FloatingActionButton, FloatingActionButton_Behavior_Layout, FlowLayout, FontFamily, FontFamilyFont, ForegroundLinearLayout, GradientColor, GradientColorItem, ItemsViewRendererTheme, LinearLayoutCompat, LinearLayoutCompat_Layout, ListPopupWindow, LoadingImageView, MapAttrs, MaterialButton, MaterialCardView, MaterialComponentsTheme, MenuGroup, MenuItem, MenuView, NavigationView, PointerLayout, PopupWindow, PopupWindowBackgroundState, RadScrollView, RadScrollViewTheme, RecycleListView, RecyclerView, ScrimInsetsFrameLayout, ScrollingViewBehavior_Layout, ScrollViewRendererTheme, SearchView, SignInButton, Snackbar, SnackbarLayout, Spinner, StateListDrawable, StateListDrawableItem, SwitchCompat, TabItem, TabLayout, TextAppearance, TextInputLayout, ThemeEnforcement, Toolbar, View, ViewBackgroundHelper, ViewStubCompat;
+            
             static Styleable() {
                 ActionBar = new int[]{2130903090, 2130903091, 2130903092, 2130903197, 2130903198, 2130903199, 2130903200, 2130903201, 2130903202, 2130903216, 2130903221, 2130903222, 2130903233, 2130903277, 2130903282, 2130903287, 2130903288, 2130903290, 2130903302, 2130903312, 2130903352, 2130903370, 2130903390, 2130903394, 2130903395, 2130903445, 2130903448, 2130903517, 2130903527};
                 ActionBarLayout = new int[]{16842931};
@@ -93,6 +95,21 @@ namespace Dravoto.SelteNor.Droid {
             }
             
             private Styleable() {
+            }
+        }
+        
+        public partial class Layout {
+            // aapt resource value: 0x7f0c0000
+            public const int Tabbar = 2131492864;
+            
+            // aapt resource value: 0x7f0c0001
+            public const int Toolbar = 2131492865;
+            
+            static Layout() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Layout() {
             }
         }
         

@@ -1,6 +1,3 @@
-using Dravoto.Cyvatec.BL.Models;
-using Dravoto.Cyvatec.BL.Servicies;
-using Dravoto.Cyvatec.DAL;
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;

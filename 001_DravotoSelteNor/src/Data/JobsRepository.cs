@@ -124,8 +124,8 @@ namespace Dravoto.SelteNor.Data
             var task = App.Database.GetAsync<Job>(id);
 
             var folders = App.Database.GetListAsync<JobFolder>();
-            var logs = App.Database.GetListAsync<Models.PhotoLogModels.PhotoLog>();
-            var lexicons = App.Database.GetListAsync<Models.VocabularyModels.Lexicon>();
+            var logs = App.Database.GetListAsync<Dravoto.Models.PhotoLogModels.PhotoLog>();
+            var lexicons = App.Database.GetListAsync<Dravoto.Models.VocabularyModels.Lexicon>();
             var projects = App.Database.GetListAsync<Project>();
             var sites = App.Database.GetListAsync<Site>();
             var addresses = App.Database.GetListAsync<Address>();

@@ -4,6 +4,7 @@ using System.Xml.Serialization;
 using Dravoto.Models.PhotoLogModels;
 using Dravoto.SelteNor.Pages.PageSettings;
 using Dravoto.SelteNor.Lib.Extensions;
+using Dravoto.Models.Lib;
 
 namespace Dravoto.SelteNor.Lib
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Globalization;
 
 using Xamarin.Forms;
@@ -27,7 +28,7 @@ namespace Dravoto.SelteNor.Lib
         {
             // Returned as is when the value is not a bool or the parameter names no known icon
             // set.
-            ImageSource     img = ImageSource.FromResource(ResourceIds.BlankIcon, null);
+            ImageSource     img = ImageSource.FromResource(ResourceIds.BlankIcon, (Assembly)null);
 
             string      param = "";
 
@@ -43,14 +44,14 @@ namespace Dravoto.SelteNor.Lib
                 // True shows the capture-browsing icon and false the photo-browsing icon.
                 if (param == "IsBrowsingCaptures")
                 {
-                    img = ImageSource.FromResource(b ? ResourceIds.BrowseCaptureModeIconId : ResourceIds.BrowsePhotoModeIconId, null);
+                    img = ImageSource.FromResource(b ? ResourceIds.BrowseCaptureModeIconId : ResourceIds.BrowsePhotoModeIconId, (Assembly)null);
                 }
 
                 if (param == "SectionTile.IsExpanded")
                 {
                     // An expanded section shows the collapse icon, so the icon names the action a
                     // tap would take.
-                    img = ImageSource.FromResource(b ? ResourceIds.SectionCollapseIconId : ResourceIds.SectionExpandIconId, null);
+                    img = ImageSource.FromResource(b ? ResourceIds.SectionCollapseIconId : ResourceIds.SectionExpandIconId, (Assembly)null);
                 }
             }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Globalization;
 
@@ -32,7 +33,7 @@ namespace Dravoto.SelteNor.Lib
 
         public object   Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            ImageSource img = ImageSource.FromResource(BlankIconId, null);
+            ImageSource img = ImageSource.FromResource(BlankIconId, (Assembly)null);
 
             string param = "";
 

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -33,7 +34,7 @@ namespace Dravoto.SelteNor.Lib
 
         public object   Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            ImageSource     img = ImageSource.FromResource(BlankIconId, null);
+            ImageSource     img = ImageSource.FromResource(BlankIconId, (Assembly)null);
             string          param = "";
 
             if (parameter != null)
@@ -117,12 +118,12 @@ namespace Dravoto.SelteNor.Lib
                             {
                                 // Series photos get their own camera tile so they can be told
                                 // apart from single photos.
-                                img = ImageSource.FromResource(dbPhoto.IsSeries ? CameraSeriesTileId : CameraNormalTileId, null);
+                                img = ImageSource.FromResource(dbPhoto.IsSeries ? CameraSeriesTileId : CameraNormalTileId, (Assembly)null);
                             }
                         }
                         else
                         {
-                            img = ImageSource.FromResource(dbPhoto.IsSeries ? CameraSeriesTileId : CameraNormalTileId, null);
+                            img = ImageSource.FromResource(dbPhoto.IsSeries ? CameraSeriesTileId : CameraNormalTileId, (Assembly)null);
                         }
                     }
                     else if (param == "CaptureTile")
@@ -135,7 +136,7 @@ namespace Dravoto.SelteNor.Lib
                         }
                         else
                         {
-                            img = ImageSource.FromResource(CameraNormalTileId, null);
+                            img = ImageSource.FromResource(CameraNormalTileId, (Assembly)null);
                         }
                     }
                 }

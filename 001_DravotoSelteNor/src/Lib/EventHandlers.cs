@@ -1,4 +1,5 @@
 using Dravoto.Models.PhotoLogModels;
+using Dravoto.SelteNor.Models;
 
 using Xamarin.Essentials;
 

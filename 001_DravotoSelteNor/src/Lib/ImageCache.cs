@@ -14,6 +14,8 @@ namespace Dravoto.SelteNor.Lib
     {
         public enum Resolution { Tile, LoRes }
 
+        public enum Priority { Normal, High }
+
         /// <summary>
         /// Tiles and low-resolution copies are kept in separate folders under Photos/Cache.
         /// </summary>
@@ -104,6 +106,14 @@ namespace Dravoto.SelteNor.Lib
             {
                 await DownloadAsync(new Uri(remotePath), localPath);
             }
+        }
+
+        /// <summary>
+        /// Fetches a copy that is not cached yet; the download starts at once, whatever the priority.
+        /// </summary>
+        public static Task RequestImageAsync(string filename, Resolution res, Priority priority)
+        {
+            return PrefetchAsync(filename, res);
         }
 
         public async static Task<ImageSource> FetchAsync(string filename, Resolution res)

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Globalization;
 using Xamarin.Forms;
 
@@ -38,7 +39,7 @@ namespace Dravoto.SelteNor.Lib
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-			object retVal = ImageSource.FromResource(ResourceId.BlankIcon, null);
+			object retVal = ImageSource.FromResource(ResourceId.BlankIcon, (Assembly)null);
 
             string realizedPosition = "";
             if (parameter != null) 
@@ -58,23 +59,23 @@ namespace Dravoto.SelteNor.Lib
                     {
                         if (curValue.HasFlag(PhotoStatus.IsApproved))
                         {
-                            retVal = ImageSource.FromResource(ResourceId.AcceptIcon, null);
+                            retVal = ImageSource.FromResource(ResourceId.AcceptIcon, (Assembly)null);
                         }
                         else
                         {
-                            retVal = ImageSource.FromResource(ResourceId.NewIcon, null);
+                            retVal = ImageSource.FromResource(ResourceId.NewIcon, (Assembly)null);
                         }
                     }
                     else
                     {
-                        retVal = ImageSource.FromResource(ResourceId.WaitingIcon, null);
+                        retVal = ImageSource.FromResource(ResourceId.WaitingIcon, (Assembly)null);
                         if (curValue.HasFlag(PhotoStatus.IsFlagged))
                         {
-                            retVal = ImageSource.FromResource(ResourceId.YellowFlagIcon, null);
+                            retVal = ImageSource.FromResource(ResourceId.YellowFlagIcon, (Assembly)null);
                         }
                         else if (curValue.HasFlag(PhotoStatus.IsRejected))
                         {
-                            retVal = ImageSource.FromResource(ResourceId.RejectIcon, null);
+                            retVal = ImageSource.FromResource(ResourceId.RejectIcon, (Assembly)null);
                         }
                         else if (curValue.HasFlag(PhotoStatus.IsSeries))
                         {
@@ -82,24 +83,24 @@ namespace Dravoto.SelteNor.Lib
                             // error-locked.
                             if (curValue.HasFlag(PhotoStatus.IsPriority) && !curValue.HasFlag(PhotoStatus.IsErrorLocked))
                             {
-                                retVal = ImageSource.FromResource(ResourceId.PriorityIcon, null);
+                                retVal = ImageSource.FromResource(ResourceId.PriorityIcon, (Assembly)null);
                             }
                             else
                             {
-                                retVal = ImageSource.FromResource(ResourceId.IsSeriesIcon, null);
+                                retVal = ImageSource.FromResource(ResourceId.IsSeriesIcon, (Assembly)null);
                             }
                         }
                         else if (curValue.HasFlag(PhotoStatus.IsPriority))
                         {
-                            retVal = ImageSource.FromResource(ResourceId.PriorityIcon, null);
+                            retVal = ImageSource.FromResource(ResourceId.PriorityIcon, (Assembly)null);
                         }
                         else if (curValue.HasFlag(PhotoStatus.HasBarcode))
                         {
-                            retVal = ImageSource.FromResource(ResourceId.HasBarcodeIcon, null);
+                            retVal = ImageSource.FromResource(ResourceId.HasBarcodeIcon, (Assembly)null);
                         }
                         else if (curValue.HasFlag(PhotoStatus.IsErrorLocked))
                         {
-                            retVal = ImageSource.FromResource(ResourceId.HasSubitems, null);
+                            retVal = ImageSource.FromResource(ResourceId.HasSubitems, (Assembly)null);
                         }
                     }
                 }
@@ -107,11 +108,11 @@ namespace Dravoto.SelteNor.Lib
                 {
                     if (curValue.HasFlag(PhotoStatus.Selected))
                     {
-                        retVal = ImageSource.FromResource(ResourceId.CameraInverseTile, null);
+                        retVal = ImageSource.FromResource(ResourceId.CameraInverseTile, (Assembly)null);
                     }
                     else
                     {
-                        retVal = ImageSource.FromResource(ResourceId.CameraNormalTile, null);
+                        retVal = ImageSource.FromResource(ResourceId.CameraNormalTile, (Assembly)null);
                     }
                 }
 			}
@@ -120,7 +121,7 @@ namespace Dravoto.SelteNor.Lib
 				// Only Info gets an icon; every other item status stays blank.
 				if ((ItemStatus)value == ItemStatus.Info)
 				{
-					retVal = ImageSource.FromResource(ResourceId.NewIcon, null);
+					retVal = ImageSource.FromResource(ResourceId.NewIcon, (Assembly)null);
 				}
 			}
 			else if (value is PhotoCaptureStatus)
@@ -128,19 +129,19 @@ namespace Dravoto.SelteNor.Lib
 				switch ((PhotoCaptureStatus)value)
 				{
 					case PhotoCaptureStatus.Approved:
-	                    retVal = ImageSource.FromResource(ResourceId.AcceptIcon, null);
+	                    retVal = ImageSource.FromResource(ResourceId.AcceptIcon, (Assembly)null);
 						break;
 
 					case PhotoCaptureStatus.Flagged:
-						retVal = ImageSource.FromResource(ResourceId.YellowFlagIcon, null);
+						retVal = ImageSource.FromResource(ResourceId.YellowFlagIcon, (Assembly)null);
 						break;
 
 					case PhotoCaptureStatus.Rejected:
-						retVal = ImageSource.FromResource(ResourceId.RejectIcon, null);
+						retVal = ImageSource.FromResource(ResourceId.RejectIcon, (Assembly)null);
 						break;
 
 					default:
-						retVal = ImageSource.FromResource(ResourceId.NewIcon, null);
+						retVal = ImageSource.FromResource(ResourceId.NewIcon, (Assembly)null);
 						break;
 				}
 			}
@@ -149,26 +150,26 @@ namespace Dravoto.SelteNor.Lib
 				switch ((CaptureFilter)value)
 				{
 					case ViewModels.PhotoLogViewModels.CaptureFilter.Approved:
-	                    retVal = ImageSource.FromResource(ResourceId.AcceptIcon, null);
+	                    retVal = ImageSource.FromResource(ResourceId.AcceptIcon, (Assembly)null);
 						break;
 
 					case ViewModels.PhotoLogViewModels.CaptureFilter.Flagged:
-						retVal = ImageSource.FromResource(ResourceId.YellowFlagIcon, null);
+						retVal = ImageSource.FromResource(ResourceId.YellowFlagIcon, (Assembly)null);
 						break;
 
 					case ViewModels.PhotoLogViewModels.CaptureFilter.Rejected:
-						retVal = ImageSource.FromResource(ResourceId.RejectIcon, null);
+						retVal = ImageSource.FromResource(ResourceId.RejectIcon, (Assembly)null);
 						break;
 
 					case ViewModels.PhotoLogViewModels.CaptureFilter.New:
-	                    retVal = ImageSource.FromResource(ResourceId.NewIcon, null);
+	                    retVal = ImageSource.FromResource(ResourceId.NewIcon, (Assembly)null);
 						break;
 
 					// The New-and-Approved combination is listed explicitly, so it goes to blank
 					// together with the default case.
 					case ViewModels.PhotoLogViewModels.CaptureFilter.New | ViewModels.PhotoLogViewModels.CaptureFilter.Approved:
 					default:
-						retVal = ImageSource.FromResource(ResourceId.BlankIcon, null);
+						retVal = ImageSource.FromResource(ResourceId.BlankIcon, (Assembly)null);
 						break;
 				}
 			}

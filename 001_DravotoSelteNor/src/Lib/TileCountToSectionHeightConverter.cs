@@ -1,4 +1,5 @@
 using Dravoto.SelteNor.Pages;
+using PageSettings = Dravoto.SelteNor.Pages.PageSettings;
 using Dravoto.SelteNor.ViewModels.PhotoLogViewModels;
 using System;
 using System.Collections.Generic;

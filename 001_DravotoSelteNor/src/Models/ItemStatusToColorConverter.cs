@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Text;
 using Xamarin.Forms;
+using Dravoto.SelteNor.Lib;
 
 namespace Dravoto.SelteNor.Models
 {

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Net.Http;
 
 using Xamarin.Forms;
+using Dravoto.SelteNor.Lib;
 
 namespace Dravoto.SelteNor.Models
 {

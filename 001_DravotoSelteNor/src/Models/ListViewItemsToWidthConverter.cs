@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Net.Http;
 using Xamarin.Forms;
+using Dravoto.SelteNor.Lib;
 
 namespace Dravoto.SelteNor.Models
 {

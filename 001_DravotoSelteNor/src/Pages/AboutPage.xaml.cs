@@ -1,5 +1,6 @@
 using Dravoto.SelteNor.Pages;
 using Dravoto.SelteNor.ViewModels;
+using Dravoto.SelteNor.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -45,7 +46,7 @@ namespace Dravoto.SelteNor.Pages
             // caller.
             Device.BeginInvokeOnMainThread(async () =>
             {
-                var answer = await DisplayAlert(Resources.AppResources.ResetDialogTitle, Resources.AppResources.ResetDialogMessage, Resources.AppResources.YesText, Resources.AppResources.CancelText);
+                var answer = await DisplayAlert(AppResources.ResetDialogTitle, AppResources.ResetDialogMessage, AppResources.YesText, AppResources.CancelText);
                 if (answer)
                 {
                     // The data is cleared and saved before closing. Closing with PopModalAsync
@@ -60,7 +61,7 @@ namespace Dravoto.SelteNor.Pages
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                var answer = await DisplayAlert("Dump Database", "Do you want to dump the database?", Resources.AppResources.YesText, Resources.AppResources.CancelText);
+                var answer = await DisplayAlert("Dump Database", "Do you want to dump the database?", AppResources.YesText, AppResources.CancelText);
                 if (answer)
                 {
                     App.DumpDatabase();

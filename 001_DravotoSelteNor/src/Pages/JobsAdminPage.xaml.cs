@@ -14,12 +14,19 @@ using Xamarin.Forms.Xaml;
 using PhotoLogModels = Dravoto.Models.PhotoLogModels;
 using MagicGradients;
 using System.Linq;
+using Dravoto.Models.JobModels;
 
 namespace Dravoto.SelteNor.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JobsAdminPage : ContentPage
     {
+        #region Local Fields
+
+        Task _tskSyncTasks;
+
+        #endregion
+
         public JobsAdminViewModel ViewModel
         {
             get
@@ -182,12 +189,16 @@ namespace Dravoto.SelteNor.Pages
         private void DoSubmit()
         {
             // This runs on a pool thread. The UI work in the download path is marshalled back
-            // through BeginInvokeOnMainThread. Submit only acts in download mode.
+            // through BeginInvokeOnMainThread. Submit downloads or creates by the mode.
             Task.Run(async () =>
             {
                 if (ViewModel.IsDownloading)
                 {
                     await SubmitDownloadPhotoLogAsync();
+                }
+                else if (ViewModel.IsCreating)
+                {
+                    await SubmitCreatePhotoLogAsync();
                 }
 
             });
@@ -212,9 +223,9 @@ namespace Dravoto.SelteNor.Pages
                 Device.BeginInvokeOnMainThread(() =>
                 {
 
-                    App.Job = job;
                     // switch context to selected job.
-                    App.JobDashboardViewModel.Bind(job);
+                    PhotoLogDashboard.ResetPage();
+                    App.LoadJob(job.Id);
 
                     // Go to Job detail page
                     Shell.Current.GoToAsync("//job/dashboard");
@@ -327,7 +338,7 @@ namespace Dravoto.SelteNor.Pages
                 // Exported and cancelled jobs are hidden, and the newest Id comes first. When the
                 // table is empty the list is only cleared and no "no jobs" row appears. That row
                 // appears only when every stored job is filtered out.
-                var items = new List<JobModels.Job>(jobs.Where(e => e.JobStatus != JobModels.JobStatus.Exported && e.JobStatus != JobModels.JobStatus.Cancelled).OrderByDescending(e => e.Id));
+                var items = new List<JobModels.Job>(jobs.Where(e => e.JobStatus != JobModels.JobStatus.Exported && e.JobStatus != JobModels.JobStatus.Canceled).OrderByDescending(e => e.Id));
 
                 if (items == null || items.Count == 0)
                 {
@@ -705,5 +716,40 @@ namespace Dravoto.SelteNor.Pages
                 await ImageCache.PrefetchAsync(fileName, res);
             });
         }
+
+        #region Event Handling
+
+        private async void ViewJobButton_Clicked (object sender, EventArgs e)
+        {
+            ImageButton ViewButton = (Xamarin.Forms.ImageButton)sender;
+            if (ViewButton != null)
+            {
+                // CommandParameter is expected to hold the tapped Job; anything else throws here,
+                // and a null parameter leaves the page unchanged.
+                var job = (Job)ViewButton.CommandParameter;
+
+                // Load the job
+                if (job != null)
+                {
+                    ViewModel.BusyText = "";
+                    ViewModel.IsBusy = true;
+
+                    // Loads the photo log for the selected Job.
+                    PhotoLogDashboard.ResetPage();
+                    // App.LoadJob runs on a thread-pool thread so the UI thread stays free to show
+                    // the busy state; navigation waits until the load has finished.
+                    await Task.Run (() => App.LoadJob (job.Id));
+
+                    // Activate the photo log dashboard
+                    await Shell.Current.GoToAsync ("//dashboard");
+                    
+                    // If LoadJob or navigation throws, this line is skipped and the page stays
+                    // busy.
+                    ViewModel.IsBusy = false;
+                }
+            }
+        }
+
+        #endregion
     }
 }

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Dravoto.SelteNor.ViewModels;
-using Dravoto.SelteNor.Lib.Services;
 
 namespace Dravoto.SelteNor.Pages
 {

@@ -4,11 +4,11 @@ namespace Dravoto.SelteNor.Styles
 	using global::Xamarin.Forms.Xaml;
 	using global::Dravoto.SelteNor.Lib.MarkupExtensions;
 
-	[XamlCompilation (XamlCompilationOptions.Compile)]
-	[global::Xamarin.Forms.Xaml.XamlFilePath ("Styles\\ControlsResourceDictionary.xaml")]
 	public partial class ControlsResourceDictionary : global::Xamarin.Forms.ResourceDictionary {
 
 		private sealed partial class bg {
+			internal object[] parentValues;
+
 
 			/// <summary>
 			/// Builds one photo tile: an outer frame sized from the browser view, holding a 3x3
@@ -20,13 +20,12 @@ namespace Dravoto.SelteNor.Styles
 				// A fresh name scope per tile keeps each template instance's names apart.
 				global::Xamarin.Forms.Internals.NameScope.SetNameScope((global::Xamarin.Forms.BindableObject)frame, new global::Xamarin.Forms.Internals.NameScope());
 				frame.Style = (global::Xamarin.Forms.Style)FindStaticResource ("TileInnerFrame");
-				// Width and height come from the nearest ancestor whose BindingContext is a
-				// SectionBrowserView, not from the tile's own item, so every tile takes the size
-				// set on the browser.
+				// Width and height come from the nearest SectionBrowserView ancestor, not from the
+				// tile's own item, so every tile takes the size set on the browser.
 				frame.SetBinding (global::Xamarin.Forms.VisualElement.WidthRequestProperty, new global::Xamarin.Forms.Binding ("TileWidth",
-					source: new global::Xamarin.Forms.RelativeBindingSource (global::Xamarin.Forms.RelativeBindingSourceMode.FindAncestorBindingContext, typeof (global::Dravoto.SelteNor.Controls.SectionBrowserView))));
+					source: new global::Xamarin.Forms.RelativeBindingSource (global::Xamarin.Forms.RelativeBindingSourceMode.FindAncestor, typeof (global::Dravoto.SelteNor.Controls.SectionBrowserView))));
 				frame.SetBinding (global::Xamarin.Forms.VisualElement.HeightRequestProperty, new global::Xamarin.Forms.Binding ("TileHeight",
-					source: new global::Xamarin.Forms.RelativeBindingSource (global::Xamarin.Forms.RelativeBindingSourceMode.FindAncestorBindingContext, typeof (global::Dravoto.SelteNor.Controls.SectionBrowserView))));
+					source: new global::Xamarin.Forms.RelativeBindingSource (global::Xamarin.Forms.RelativeBindingSourceMode.FindAncestor, typeof (global::Dravoto.SelteNor.Controls.SectionBrowserView))));
 
 				var grid = new global::Xamarin.Forms.Grid();
 				grid.Style = (global::Xamarin.Forms.Style)FindStaticResource ("TileLayoutGrid");

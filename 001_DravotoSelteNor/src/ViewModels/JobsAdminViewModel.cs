@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 
-using Dravoto.Models.Lib.Queries;
 using Dravoto.SelteNor.Lib;
 using Dravoto.SelteNor.Resources;
 

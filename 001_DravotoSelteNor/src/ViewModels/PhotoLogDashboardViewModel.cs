@@ -11,6 +11,7 @@ using Dravoto.Models.Lib;
 using Dravoto.SelteNor.Pages;
 using Dravoto.SelteNor.ViewModels;
 using Dravoto.SelteNor.Lib;
+using Dravoto.SelteNor.Models;
 using Dravoto.SelteNor.ViewModels.PhotoLogViewModels;
 
 namespace Dravoto.SelteNor.ViewModels
@@ -1463,6 +1464,7 @@ namespace Dravoto.SelteNor.ViewModels
         {
             Basic = 0,
             Advanced = 1,
+            Create = 2,
         }
     }
 }

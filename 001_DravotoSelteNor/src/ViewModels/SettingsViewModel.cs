@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using static Dravoto.SelteNor.Lib.ResourcesHelper;
 
 namespace Dravoto.SelteNor.ViewModels
 {

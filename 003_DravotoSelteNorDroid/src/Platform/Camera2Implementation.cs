@@ -1,6 +1,7 @@
 using Dravoto.SelteNor.Droid.Lib;
 using Dravoto.SelteNor.Droid.Platform;
 using Dravoto.SelteNor.Lib;
+using Dravoto.SelteNor.Models;
 
 [assembly: Xamarin.Forms.Dependency(typeof(Camera2Implementation))]
 namespace Dravoto.SelteNor.Droid.Platform

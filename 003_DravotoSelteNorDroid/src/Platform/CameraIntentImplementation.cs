@@ -7,9 +7,7 @@ using Android.Content.PM;
 using Android.Graphics;
 using Android.OS;
 using Android.Provider;
-using Android.Renderscripts;
 using Android.Runtime;
-using Android.Support.V4.App;
 
 using Dravoto.SelteNor.Lib;
 using Dravoto.SelteNor.Droid.Platform;

@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Widget;
 using Java.IO;
 using Java.Lang;
-using Java.Util.Concurrent;
 
 using Dravoto.SelteNor.Controls;
 using Dravoto.SelteNor.Droid.Controls;
@@ -18,6 +17,7 @@ using Dravoto.SelteNor.Lib;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using RelativeLayout = Android.Widget.RelativeLayout;
 
 namespace Dravoto.SelteNor.Droid.Renderers
 {

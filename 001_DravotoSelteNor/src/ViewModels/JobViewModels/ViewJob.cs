@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows.Input;
-using Dravoto.Models.AppModels;
 using Dravoto.Models.JobModels;
 using Dravoto.SelteNor.ViewModels.PhotoLogViewModels;
 

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Dravoto.Models.PhotoLogModels;
 using Dravoto.Models.Lib;
 using Dravoto.SelteNor.Lib;
-using Dravoto.SelteNor.Lib.ControlsLib;
 
 namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 {

@@ -8,7 +8,7 @@ using Xamarin.Forms;
 using Dravoto.Models.PhotoLogModels;
 using Dravoto.Models.Lib;
 using Dravoto.SelteNor.Lib;
-using Dravoto.SelteNor.Lib.ControlsLib;
+using ReviewStatus = Dravoto.Models.PhotoLogModels.PhotoCaptureStatus;
 
 namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 {
@@ -138,7 +138,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                         
                         switch (lastCapture?.ReviewStatus)
                         {
-                            case ReviewStatus.InReview:
+                            case ReviewStatus.AwaitingReview:
                                 status |= PhotoStatus.InReview;
                                 break;
                             case ReviewStatus.Rejected:
@@ -155,7 +155,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                         {
                             switch (viewCapture.ReviewStatus)
                             {
-                                case ReviewStatus.InReview:
+                                case ReviewStatus.AwaitingReview:
                                     status |= PhotoStatus.InReview;
                                     break;
                                 case ReviewStatus.Rejected:

@@ -1,5 +1,4 @@
 using Dravoto.Models.PhotoLogModels;
-using Dravoto.Models.InputModels;
 using Dravoto.Models.Lib;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,0 @@
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-
-namespace Dravoto.SelteNor.Styles {
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Styles\\ControlsResourceDictionary.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class ControlsResourceDictionary : global::Xamarin.Forms.ResourceDictionary {
-    }
-}
