@@ -34,6 +34,10 @@ namespace Dravoto.SelteNor.Styles {
             // InitializeComponent must run first, because it creates the four style fields that
             // the setters below are added to.
             InitializeComponent();
+            Add("PhotoTileTemplate", new DataTemplate(() => new bg { parentValues = new object[] { this } }.LoadDataTemplate()));
+            Add("CaptureTileTemplate", new DataTemplate(LoadPhotoTileTemplate));
+            Add("FilterButtonTemplate", new DataTemplate(LoadFilterButtonTemplate));
+            Add("CaptureCarouselItemTemplate", new DataTemplate(CreateCaptureCarouselItem));
 
             // Application.Current.Resources must already hold OpenSansRegular, FontSizeSmall and
             // FontSizeMicro, so this dictionary has to be built after those are loaded. A missing
