@@ -49,10 +49,7 @@ namespace Dravoto.SelteNor.Pages
                 var answer = await DisplayAlert(AppResources.ResetDialogTitle, AppResources.ResetDialogMessage, AppResources.YesText, AppResources.CancelText);
                 if (answer)
                 {
-                    // The data is cleared and saved before closing. Closing with PopModalAsync
-                    // expects this page to have been pushed modally.
                     ResetApplicationData();
-                    await this.Navigation.PopModalAsync();
                 }
             });
         }

@@ -109,7 +109,7 @@ namespace Dravoto.SelteNor.Pages
 	        ViewModel.IsBusy = true; 
 	        Device.BeginInvokeOnMainThread( async () => 
 	        {
-		        await Shell.Current.GoToAsync($"//browse/?filter={filter}");
+		        await Shell.Current.GoToAsync($"//photolog/?filter={filter}");
 	        });
         }
 

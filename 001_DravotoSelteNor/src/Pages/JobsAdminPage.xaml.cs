@@ -523,10 +523,9 @@ namespace Dravoto.SelteNor.Pages
                 if (await ShowLoadJobAlert(newJob.Name))
                 {
                     // IsBusy is set again before navigating, so the overlay stays until the caller
-                    // clears it.
+                    // clears it. LoadJob goes to the job's pages once the job is loaded.
                     ViewModel.IsBusy = true;
                     LoadJob(newJob);
-                    await Shell.Current.GoToAsync("//job/overview");
                 }
                 ViewModel.IsBrowsing = true;
             }
@@ -655,7 +654,6 @@ namespace Dravoto.SelteNor.Pages
                 {
                     ViewModel.IsBusy = true;
                     LoadJob(newJob);
-                    await Shell.Current.GoToAsync("//job/dashboard");
                 }
             }
             else

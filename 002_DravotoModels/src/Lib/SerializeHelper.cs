@@ -21,6 +21,7 @@ namespace Dravoto.Models.Lib
             try
             {
                 XmlSerializer x = new XmlSerializer(obj.GetType());
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 using (Stream stream = File.Create(filePath))
                 {
                     TextWriter writer = new StreamWriter(stream);
