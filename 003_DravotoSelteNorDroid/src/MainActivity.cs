@@ -136,6 +136,11 @@ namespace Dravoto.SelteNor.Droid
         {
             base.OnResume();
             _isRunning = true;
+            if (!string.IsNullOrEmpty(c_pendingCapturePath))
+            {
+                App.NotifyImageAvailable(null, c_pendingCapturePath);
+                c_pendingCapturePath = "";
+            }
         }
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
@@ -156,7 +161,7 @@ namespace Dravoto.SelteNor.Droid
                             } else
                             {
                                 // When the result arrives while paused, only the path is kept
-                                // here; no shown code hands it to the app later.
+                                // here; OnResume hands it on.
                                 c_pendingCapturePath = AndroidApp._file.Path;
                             }
                         }

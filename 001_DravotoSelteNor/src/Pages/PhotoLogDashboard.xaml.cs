@@ -986,7 +986,9 @@ namespace Dravoto.SelteNor.Pages
                 #endregion
 
                 // The photo entity is saved first so that it has an Id before the capture row
-                // refers to it through PhotoId.
+                // refers to it through PhotoId. The note is taken first, because the page clears it
+                // for the next capture while this save runs.
+                var note = ViewModel.NewNote;
                 await App.Database.SaveAsync(ViewModel.SelectedPhoto.InnerEntity);
 
                 var newCapture = new PhotoCapture
@@ -998,7 +1000,7 @@ namespace Dravoto.SelteNor.Pages
                     CapturedDate = ViewModel.CaptureTimestamp,
                     FileName = ViewModel.CaptureImageFileName,
                     CaptureNumber = ViewModel.SelectedPhoto.CaptureCount,
-                    Notes = ViewModel.NewNote,
+                    Notes = note,
                     ExportRotate = exportRotate
                 };
 
@@ -1185,7 +1187,7 @@ namespace Dravoto.SelteNor.Pages
             var f = new FileHelper();
             // This record has no image. Only metadata is written, and FileName on the capture row
             // is empty.
-            string xmlFilePath = f.GetLocalFilePath(ViewModel.CaptureMetadataFileName, "Photos", "Outbox");
+            string xmlFilePath = f.GetLocalFilePath(ViewModel.CaptureMetadataFileName, "Photos", "Workarea");
             
             SerializeHelper.WriteToXmlFile(new CaptureMetadata
             {

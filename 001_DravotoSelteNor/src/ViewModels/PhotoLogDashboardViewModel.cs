@@ -610,6 +610,7 @@ namespace Dravoto.SelteNor.ViewModels
                 Notes = NewNote,
                 Longitude = CaptureLocation.Longitude,
                 Latitude = CaptureLocation.Latitude,
+                CompassHeading = CaptureCompassData.HeadingMagneticNorth,
                 EventTimestamp = CaptureTimestamp,
                 EventUtcTimestamp = CaptureTimestamp.ToUniversalTime(),
                 Pitch = 0,
@@ -718,10 +719,12 @@ namespace Dravoto.SelteNor.ViewModels
         public void AddEventHandlers()
         {
             DependencyService.Get<ICamera>().ImageAvailable += Camera_ImageAvailable;
+            App.ImageAvailable += Camera_ImageAvailable;
         }
         public void RemoveEventHandlers()
         {
             DependencyService.Get<ICamera>().ImageAvailable -= Camera_ImageAvailable;
+            App.ImageAvailable -= Camera_ImageAvailable;
         }
         #endregion
 
@@ -1326,6 +1329,7 @@ namespace Dravoto.SelteNor.ViewModels
                 }
             else 
             {
+                RefreshBrowsePhotos();
                 foreach (var vS in ExpandedSections)
                 {
                     if (vS.IsFilteredIn && vS.IsPopulated)
