@@ -37,7 +37,9 @@ namespace Dravoto.SelteNor.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             // Instance is set before anything else so code run during LoadApplication can already
-            // reach this activity.
+            // reach this activity. A recreated activity takes over the camera handler of the one
+            // before it.
+            if (Instance != null) App.NativeTakePicture -= Instance.Instance_NativeTakePicture;
             Instance = this;
             // Forms.SetFlags must come before Forms.Init, or the flag is not applied.
             Forms.SetFlags("SwipeView_Experimental");
@@ -73,8 +75,6 @@ namespace Dravoto.SelteNor.Droid
                 GetStoragePermissionAsync();
             }
 
-            // The handler is added on every OnCreate and never removed, so a recreated activity
-            // adds another handler.
             App.NativeTakePicture += Instance_NativeTakePicture;
         }
 
