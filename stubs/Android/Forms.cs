@@ -97,7 +97,7 @@ namespace Xamarin.Forms
             public Ticker CreateTicker() => new AndroidTicker();
 
             public Assembly[] GetAssemblies() =>
-                AppDomain.CurrentDomain.GetAssemblies().Append(_appAssembly).Distinct().ToArray();
+                AppDomain.CurrentDomain.GetAssemblies().Append(_appAssembly).Append(typeof(Xamarin.Forms.Xaml.Extensions).Assembly).Distinct().ToArray();
 
             public string GetHash(string input) =>
                 string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
@@ -324,12 +324,15 @@ namespace Xamarin.Forms.Platform.Android
             {
                 _shell.PropertyChanged -= OnShellPropertyChanged;
                 _shell.Navigated -= OnShellNavigated;
+                foreach (var item in _shell.Items) item.PropertyChanged -= OnShellPropertyChanged;
             }
             _shell = _application.MainPage as Shell;
             if (_shell != null)
             {
                 _shell.PropertyChanged += OnShellPropertyChanged;
                 _shell.Navigated += OnShellNavigated;
+                // A tab chosen within an item changes that item's CurrentItem, not the Shell's.
+                foreach (var item in _shell.Items) item.PropertyChanged += OnShellPropertyChanged;
             }
             ShowCurrentPage();
         }
