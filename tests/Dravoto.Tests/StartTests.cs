@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Dravoto.SelteNor;
 using Dravoto.SelteNor.Lib;
 using Dravoto.SelteNor.Pages;
 using Xamarin.Forms;
@@ -11,21 +12,32 @@ namespace Dravoto.Tests
     {
         /// <summary>
         /// A new install (no AppState.xml) starts through MainActivity on the Register page with its
-        /// texts from the resx; when the activity stops, the app's sleep stores its state, still
-        /// without a web root.
+        /// texts from the resx; with a web address stored it starts on the Jobs page; sleep writes
+        /// AppState.xml and resume reads it back.
         /// </summary>
         [Fact]
-        public void NewInstallStartsOnTheRegisterPage()
+        public void StartShowsRegisterOrJobsAndSleepAndResumeKeepTheState()
         {
             var activity = AppHost.Start();
             var page = AppHost.WaitForPage<RegisterPage>(activity);
             Assert.Equal(AppHost.Resx("RegisterPageTitle"), page.Title);
             Assert.Contains(AppHost.Resx("RegisterPageTitle"), AppHost.OnUi(activity, () => AppHost.Descendants(page).OfType<Label>().Select(l => l.Text).ToList()));
             Assert.False(File.Exists(AppHost.AppStatePath));
-
             AppHost.Stop(activity);
-
             Assert.True(string.IsNullOrEmpty(AppState.Load(AppHost.AppStatePath).RegisterBundle.WebRootURL));
+
+            activity = AppHost.Start(AppHost.WebRoot);
+            AppHost.WaitForPage<JobsAdminPage>(activity);
+            Assert.Equal(AppHost.WebRoot, App.WebRootURL);
+
+            activity.Pause();
+            var state = AppState.Load(AppHost.AppStatePath);
+            Assert.Equal(AppHost.WebRoot, state.RegisterBundle.WebRootURL);
+            state.UIBundle.LabelTextSize = 23;
+            state.Save(AppHost.AppStatePath);
+            activity.Resume();
+            Assert.Equal(23, App.LabelTextSize);
+            AppHost.Stop(activity);
             Assert.Equal("", AppHost.TakeUiErrors());
         }
     }
