@@ -434,8 +434,8 @@ namespace Dravoto.SelteNor.Controls {
 			int head2X = System.Convert.ToInt32(centerX + (radius) * Math.Cos(angle - headAngleOut));
 			int head2Y = System.Convert.ToInt32(centerY + (radius) * Math.Sin(angle - headAngleOut));
 
-			int headCenterX = 0;
-			int headCenterY = 0;
+			int headCenterX = centerX;
+			int headCenterY = centerY;
 			var color = ColorHelper.ToColor(stroke);
 			var paint = new SKPaint { Style = SKPaintStyle.Stroke, Color = color.ToSKColor(), StrokeWidth = 5 };
 
@@ -459,8 +459,7 @@ namespace Dravoto.SelteNor.Controls {
 				case HighlightStyle.Box:
 					break;
 			}
-			// For Circle and Box the head centre stays at (0,0), so the line runs from the canvas
-			// origin to the end point.
+			// For Circle and Box the line runs from the highlight point to the end point.
 			if ((x2 > 0) || (y2 > 0)) {
 				canvas.DrawLine(headCenterX, headCenterY, x2, y2, paint);
 			}

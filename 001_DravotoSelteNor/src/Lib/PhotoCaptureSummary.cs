@@ -48,12 +48,11 @@ namespace Dravoto.SelteNor.Lib
                         {
                             string millis = m.Groups[1].Value;
                             int offsetHours = int.Parse(m.Groups[2].Value);
-                            int offsetMins = int.Parse(m.Groups[3].Value);
+                            // The minutes take the sign of the hours: -0330 is three and a half hours back.
+                            int offsetMins = int.Parse(m.Groups[2].Value.Substring(0, 1) + m.Groups[3].Value);
 
                             DateTime temp = new DateTime(1970, 1, 1);
                             temp = temp.AddMilliseconds(long.Parse(millis));
-                            // The offset minutes are added as positive values even when the hour
-                            // sign is negative.
                             temp = temp.AddHours(offsetHours);
                             res = temp.AddMinutes(offsetMins);
                         }

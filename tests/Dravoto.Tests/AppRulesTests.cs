@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using Dravoto.Models.Lib;
+using Dravoto.Models.PhotoLogModels;
+using Dravoto.SelteNor;
+using Dravoto.SelteNor.Controls;
+using Dravoto.SelteNor.Lib;
+using Dravoto.SelteNor.ViewModels.PhotoLogViewModels;
+using Newtonsoft.Json;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Dravoto.Tests
+{
+    /// <summary>
+    /// The rules of the shared app (001) that the jobs rest on: the stamped capture notes, the
+    /// markup overlay, the capture summaries and lookup lists read from the server's JSON, and the
+    /// image cache's paths and URLs.
+    /// </summary>
+    public class AppRulesTests
+    {
+        /// <summary>Runs the action with the invariant culture, as the notes' "{2:g}" dates depend on it.</summary>
+        private static void Invariant(Action action)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            try { action(); }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        /// <summary>
+        /// ViewPhotoCapture formats each stamp text&lt;by:user;date:yyMMddHHmmss[;status:n][;overlay:…]&gt;
+        /// through the resx PrettyNotesFormat: status and overlay parts are dropped, an empty source is
+        /// "appuser", an entry with empty content (the exclude list) and text after the last stamp are
+        /// dropped, unstamped notes stay as they are and no notes show the placeholder. A note stamped
+        /// by 002's AddNote with the NoteAdded status (as the web site stamps the app's notes) is read
+        /// back by the capture view and by the capture summary, which hands on to 002.
+        /// </summary>
+        [Fact]
+        public void CaptureNotes_ShowOneLinePerStampWithSourceAndDate()
+        {
+            Invariant(() =>
+            {
+                var notes = "Pole leaning<by:ann;date:240315093000;status:-7>"
+                    + "<by:rev;date:240316101500;status:1>"
+                    + " See markup <by:;date:240317120000;status:-1;overlay:{\"Crack\" 0.5 0.5 Arial 12 Black Yellow Red;a:0.25 0.5 0.05 Blue}>"
+                    + "half-typed";
+                var capture = new ViewPhotoCapture(new PhotoCapture { Notes = notes });
+                Assert.Equal("Pole leaning (ann, 03/15/2024 09:30)\nSee markup (appuser, 03/17/2024 12:00)", capture.FormattedNotes);
+
+                Assert.Equal("plain text, no stamp", ViewPhotoCapture.PrettyFormatNotes("plain text, no stamp"));
+                Assert.Equal(AppHost.Resx("PhotoCaptureNoNotesPlaceholderText"), new ViewPhotoCapture(new PhotoCapture()).FormattedNotes);
+
+                var entity = new PhotoCapture();
+                string stamped = null;
+                entity.AddNote((int)PhotoCaptureStatus.NoteAdded, "Bolt missing", "", "appuser", DateTime.UtcNow, new DateTime(2024, 3, 18, 7, 5, 9), ref stamped);
+                entity.AddNote((int)PhotoCaptureStatus.Flagged, "Retake", "{\"Here\" 0.1 0.1 Arial 10 Black White Red}", "rev", DateTime.UtcNow, new DateTime(2024, 3, 19, 8, 0, 0), ref stamped);
+                Assert.Equal("Retake<by:rev;date:240319080000;status:-1;overlay:{\"Here\" 0.1 0.1 Arial 10 Black White Red}>", stamped);
+                Assert.Equal("Bolt missing (appuser, 03/18/2024 07:05)\nRetake (rev, 03/19/2024 08:00)", new ViewPhotoCapture(entity).FormattedNotes);
+                Assert.Equal("Bolt missing (appuser 03/18/2024 07:05)\nRetake (rev 03/19/2024 08:00)", new PhotoCaptureSummary { Notes = entity.Notes }.FormattedNotes);
+            });
+        }
+
+        /// <summary>A CaptureImageView whose canvas is sized and painted as the dashboard shows it; the pixels of the paint.</summary>
+        private static SKBitmap PaintMarkup(CaptureImageView view, string markup)
+        {
+            SKBitmap painted = null;
+            var canvas = view.FindByName<SKCanvasView>("MarkupCanvas");
+            canvas.Layout(new Rectangle(0, 0, 640, 480));
+            EventHandler<SKPaintSurfaceEventArgs> snapshot = (sender, e) =>
+            {
+                using (var image = e.Surface.Snapshot())
+                    painted = SKBitmap.FromImage(image);
+            };
+            view.OnAppearing();
+            canvas.PaintSurface += snapshot;
+            try { view.MarkupData = markup; }
+            finally { canvas.PaintSurface -= snapshot; view.OnDisappearing(); }
+            return painted;
+        }
+
+        private static int Count(SKBitmap bitmap, SKColor color, out SKRectI bounds)
+        {
+            int count = 0, left = int.MaxValue, top = int.MaxValue, right = -1, bottom = -1;
+            for (int y = 0; y < bitmap.Height; y++)
+                for (int x = 0; x < bitmap.Width; x++)
+                    if (bitmap.GetPixel(x, y) == color)
+                    {
+                        count++;
+                        left = Math.Min(left, x); top = Math.Min(top, y); right = Math.Max(right, x); bottom = Math.Max(bottom, y);
+                    }
+            bounds = new SKRectI(left, top, right, bottom);
+            return count;
+        }
+
+        /// <summary>
+        /// CaptureImageView parses a stamp's overlay {"text" x y font size textColour fill stroke;a:x y r stroke}
+        /// and draws it on its SkiaSharp canvas: the label's box (fill, then stroke) centred at the
+        /// fractions x, y of the surface, and the arrow's shaft from the highlight point to the label.
+        /// HasMarkup counts a stamp with an overlay or "&lt;svg"; svg and stamps without an overlay
+        /// draw nothing. A circle highlight draws no line from the canvas's corner.
+        /// </summary>
+        [Fact]
+        public void MarkupOverlay_DrawsLabelBoxAndArrowAtTheStampedFractions()
+        {
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                AppHost.OnUi(activity, () =>
+                {
+                    var view = new CaptureImageView();
+                    var markup = "Look<by:rev;date:240315093000;status:-1;overlay:{\"Crack\" 0.5 0.5 Arial 12 Black Yellow Red;a:0.25 0.5 0.05 Blue}>";
+                    view.MarkupData = "Looks fine<by:rev;date:240315093000;status:1>";
+                    Assert.False(view.HasMarkup);
+                    view.MarkupData = "<svg width=\"10\"></svg>";
+                    Assert.True(view.HasMarkup);
+                    Assert.Equal(640 * 480, Count(PaintMarkup(view, "<svg><circle r=\"5\"/></svg>"), SKColors.Empty, out _));
+
+                    var bitmap = PaintMarkup(view, markup);
+                    Assert.True(view.HasMarkup);
+                    // The label box: its stroke is centred on the label point (0.5, 0.5 of 640 x 480), filled inside.
+                    Assert.True(Count(bitmap, SKColors.Red, out var box) > 0);
+                    Assert.InRange(box.MidX, 318, 322);
+                    Assert.InRange(box.MidY, 238, 242);
+                    Assert.Equal(SKColors.Yellow, bitmap.GetPixel(box.Left + 6, box.MidY));
+                    Assert.True(Count(bitmap, SKColors.Black, out var text) > 0);
+                    Assert.True(box.Contains(text));
+                    // The arrow: from the highlight point (160, 240) to the label; nothing beyond its tip.
+                    Assert.Equal(SKColors.Blue, bitmap.GetPixel(250, 240));
+                    Assert.Equal(SKColors.Blue, bitmap.GetPixel(box.Left - 4, 240));
+                    Assert.Equal(SKColors.Empty, bitmap.GetPixel(150, 240));
+
+                    bitmap = PaintMarkup(view, "Look<by:rev;date:240315093000;status:-1;overlay:{\"Crack\" 0.5 0.5 Arial 12 Black Yellow Red;c:0.75 0.5 0.05 Blue}>");
+                    Assert.True(Count(bitmap, SKColors.Red, out _) > 0);
+                    // (40, 30) lies on the line from the canvas's corner (0, 0) to the label point (320, 240).
+                    Assert.Equal(SKColors.Empty, bitmap.GetPixel(40, 30));
+                    return true;
+                });
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+        }
+
+        /// <summary>
+        /// The capture list, read from the server's JSON as CmdCentralWSClient reads it: the photo
+        /// code is the capture code less its "_NN_n" tail, Status maps to PhotoCaptureStatus by value,
+        /// "/Date(ms±hhmm)/" gives the local time of the offset, a date in another form none.
+        /// </summary>
+        [Fact]
+        public void CaptureSummaries_FromJson_GivePhotoCodeStatusAndCapturedTime()
+        {
+            var json = "[{\"Code\":\"NN24A001-A-G1-7_02_1718\",\"CapturedDate\":\"/Date(1710495000000+1000)/\",\"Status\":1,\"FileName\":\"NN24A001-A-G1-7_02_1718.jpg\",\"ExportRotate\":90},"
+                + "{\"Code\":\"NN24A001-B-G1-7_10_5\",\"CapturedDate\":\"2024-03-15T09:30:00\",\"Status\":-2},"
+                + "{\"Code\":\"NN24A001-B-G1-8_01_6\",\"CapturedDate\":\"/Date(1710495000000-0330)/\",\"Status\":-1}]";
+            var summaries = JsonConvert.DeserializeObject<List<PhotoCaptureSummary>>(json);
+
+            Assert.Equal(new[] { "NN24A001-A-G1-7", "NN24A001-B-G1-7", "NN24A001-B-G1-8" }, summaries.ConvertAll(s => s.PhotoCode));
+            Assert.Equal(new[] { PhotoCaptureStatus.Accepted, PhotoCaptureStatus.Rejected, PhotoCaptureStatus.Flagged }, summaries.ConvertAll(s => s.Status));
+            Assert.Equal(90, summaries[0].ExportRotate);
+            Assert.Equal(new DateTime(2024, 3, 15, 19, 30, 0), summaries[0].CapturedDateTime);
+            Assert.Null(summaries[1].CapturedDateTime);
+            // 09:30 UTC at an offset of -03:30 is 06:00.
+            Assert.Equal(new DateTime(2024, 3, 15, 6, 0, 0), summaries[2].CapturedDateTime);
+        }
+
+        /// <summary>
+        /// The project and template lists arrive as [{"Key": code, "Value": name}] and are read
+        /// through SerializeHelper.JsonDeserialize as CmdCentralWSClient reads them; the pickers
+        /// show Name and send Code, the aliases of Value and Key. Equal items need both to match.
+        /// </summary>
+        [Fact]
+        public void LookupItems_FromJson_ReadKeyAndValueAsCodeAndName()
+        {
+            var items = SerializeHelper.JsonDeserialize<List<LookupItem>>("[{\"Key\":\"P1\",\"Value\":\"Pole audit\"},{\"Key\":\"P2\",\"Value\":\"Tower survey\"}]");
+
+            Assert.Equal(new[] { "P1", "P2" }, items.ConvertAll(i => i.Code));
+            Assert.Equal(new[] { "Pole audit", "Tower survey" }, items.ConvertAll(i => i.Name));
+            Assert.Equal(new LookupItem("P1", "Pole audit"), items[0]);
+            Assert.NotEqual(new LookupItem("P1", "Other"), items[0]);
+        }
+
+        /// <summary>
+        /// The image cache keeps tiles and low-resolution copies in Photos/Cache/Tiles and
+        /// Photos/Cache/LoRes, adds ".jpg" to a bare capture code, and asks the web site for
+        /// Content/Jobs/{first 8 characters}/Photos/TileLg or LoRes.
+        /// </summary>
+        [Fact]
+        public void ImageCache_KeepsEachResolutionApartAndAsksForTheJobsFolder()
+        {
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                const string code = "NN24A001-A-G1-7_03_99";
+                var loRes = ImageCache.GetLocalFilePath(code + ".jpg", ImageCache.Resolution.LoRes);
+                Assert.EndsWith(Path.Combine("Photos", "Cache", "LoRes", code + ".jpg"), loRes);
+                Assert.EndsWith(Path.Combine("Photos", "Cache", "Tiles", code + ".jpg"), ImageCache.GetLocalFilePath(code + ".jpg", ImageCache.Resolution.Tile));
+
+                Directory.CreateDirectory(Path.GetDirectoryName(loRes));
+                File.WriteAllBytes(loRes, new byte[] { 0xFF, 0xD8 });
+                Assert.True(ImageCache.HasLocalCopy(code, ImageCache.Resolution.LoRes));
+                Assert.False(ImageCache.HasLocalCopy(code, ImageCache.Resolution.Tile));
+                File.Delete(loRes);
+
+                Assert.Equal(AppHost.WebRoot + "/Content/Jobs/NN24A001/Photos/TileLg/" + code + ".jpg", ImageCache.GetFileUrl(code + ".jpg", ImageCache.Resolution.Tile));
+                Assert.Equal(AppHost.WebRoot + "/Content/Jobs/NN24A001/Photos/LoRes/" + code + ".jpg", ImageCache.GetFileUrl(code + ".jpg", ImageCache.Resolution.LoRes));
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+        }
+    }
+}
