@@ -96,6 +96,34 @@ namespace Dravoto.Tests
             return activity;
         }
 
+        /// <summary>
+        /// Start(WebRoot), then the sample job NN24A001 is loaded through the Jobs page, opened when
+        /// it is on the device, else downloaded by its record locator; returns once it is ready.
+        /// </summary>
+        public static MainActivity StartWithSampleJob()
+        {
+            var activity = Start(WebRoot);
+            var jobs = WaitForPage<Dravoto.SelteNor.Pages.JobsAdminPage>(activity).ViewModel;
+            if (OnUi(activity, () => jobs.AvailableJobsList.Any(j => j.Code == "NN24A001")))
+            {
+                activity.InvokeOnUiThread(() => jobs.OpenCommand.Execute("NN24A001"));
+            }
+            else
+            {
+                activity.InvokeOnUiThread(() =>
+                {
+                    jobs.DownloadCommand.Execute(null);
+                    jobs.RecordLocator = "NN24A001";
+                    jobs.SubmitCommand.Execute(null);
+                });
+                AnswerAlert(activity, true);
+                AnswerAlert(activity, true);
+            }
+            WaitForPage<Dravoto.SelteNor.Pages.JobInfoPage>(activity);
+            Assert.True(SpinWait.SpinUntil(() => App.IsJobReady && App.CurrentJob?.Code == "NN24A001", TimeSpan.FromSeconds(20)), "The sample job was not loaded.");
+            return activity;
+        }
+
         public static void Stop(MainActivity activity)
         {
             activity.Pause();
