@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading;
+using Dravoto.Models.Lib;
+using Dravoto.Models.PhotoLogModels;
 using Dravoto.SelteNor;
 using Dravoto.SelteNor.Controls;
 using Dravoto.SelteNor.Data;
@@ -40,9 +44,24 @@ namespace Dravoto.Tests
             return page;
         }
 
+        /// <summary>How many pixels the last paint of the view's markup canvas left drawn.</summary>
+        static Func<int> PaintedPixels(CaptureImageView view)
+        {
+            var painted = 0;
+            AppHost.Descendants(view).OfType<SKCanvasView>().Single().PaintSurface += (sender, e) =>
+            {
+                using (var pixels = new SKBitmap(e.Info))
+                {
+                    e.Surface.ReadPixels(e.Info, pixels.GetPixels(), e.Info.RowBytes, 0, 0);
+                    painted = pixels.Pixels.Count(p => p.Alpha != 0);
+                }
+            };
+            return () => painted;
+        }
+
         /// <summary>
-        /// Job 4: a tap on the tile of a photo with captures opens the review of its last capture:
-        /// its image fetched from the web site into the low-resolution cache, its notes formatted;
+        /// Job 4: a tap on a capture's tile opens its review: its image fetched from the web site
+        /// into the low-resolution cache, its notes formatted;
         /// previous shows the other capture with its markup painted on the canvas; taps hide the
         /// caption, then the markup and zoom; Close goes back to browsing.
         /// </summary>
@@ -57,18 +76,9 @@ namespace Dravoto.Tests
                 var page = OpenPhotoLog(activity);
                 var vm = page.ViewModel;
                 var view = page.FindByName<CaptureImageView>("captureImageView");
-                var canvas = AppHost.Descendants(view).OfType<SKCanvasView>().Single();
-                var painted = 0;
-                canvas.PaintSurface += (sender, e) =>
-                {
-                    using (var pixels = new SKBitmap(e.Info))
-                    {
-                        e.Surface.ReadPixels(e.Info, pixels.GetPixels(), e.Info.RowBytes, 0, 0);
-                        painted = pixels.Pixels.Count(p => p.Alpha != 0);
-                    }
-                };
+                var painted = PaintedPixels(view);
 
-                activity.InvokeOnUiThread(() => vm.TileTapCommand.Execute(Photo));
+                activity.InvokeOnUiThread(() => vm.TileTapCommand.Execute(Plain));
                 activity.InvokeOnUiThread(() => { });
                 Assert.True(vm.IsReviewing);
                 Assert.Equal(Plain, vm.SelectedCapture.Code);
@@ -76,7 +86,7 @@ namespace Dravoto.Tests
                     $"The image was not shown: {view.ImageSource}");
                 Assert.Contains("Bond bar after cleaning (appuser, ", view.Info);
                 Assert.False(view.HasMarkup);
-                Assert.Equal(0, painted);
+                Assert.Equal(0, painted());
 
                 activity.InvokeOnUiThread(() => vm.ReviewPrevCaptureCommand.Execute(null));
                 activity.InvokeOnUiThread(() => { });
@@ -84,7 +94,7 @@ namespace Dravoto.Tests
                 Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => (view.ImageSource as FileImageSource)?.File) == LoRes(Marked), TimeSpan.FromSeconds(20)));
                 Assert.Contains("Earth strap corroded (appuser, ", view.Info);
                 Assert.True(view.HasMarkup);
-                Assert.True(painted > 0, "The markup was not painted.");
+                Assert.True(painted() > 0, "The markup was not painted.");
 
                 activity.InvokeOnUiThread(() => vm.ImageTapCommand.Execute(null));
                 Assert.False(view.CaptioningIsVisible);
@@ -107,6 +117,154 @@ namespace Dravoto.Tests
                 AppHost.Stop(activity);
             }
             Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        /// <summary>
+        /// Job 5: a note added to the reviewed capture goes to the web site (UpdateCapture), comes
+        /// back over the hub stamped, and reaches the capture's row and the page's caption.
+        /// </summary>
+        [Fact]
+        public void ANoteOnACaptureGoesToTheSiteAndComesBackOverTheHub()
+        {
+            var note = "Lug retorqued " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var activity = AppHost.StartWithSampleJob();
+            try
+            {
+                var page = OpenPhotoLog(activity);
+                var vm = page.ViewModel;
+                var view = page.FindByName<CaptureImageView>("captureImageView");
+                Assert.True(SpinWait.SpinUntil(() => App.IsPushEnabled, TimeSpan.FromSeconds(20)), "The hub did not connect.");
+                activity.InvokeOnUiThread(() => vm.TileTapCommand.Execute(Plain));
+                activity.InvokeOnUiThread(() => vm.AddNoteCommand.Execute(null));
+                Assert.True(vm.IsAddingNote);
+                activity.InvokeOnUiThread(() =>
+                {
+                    page.FindByName<AddNoteDialog>("addNoteDialog").Text = note;
+                    vm.SaveNoteCommand.Execute(null);
+                });
+
+                Assert.True(SpinWait.SpinUntil(() => (CapturesRepository.Get(Plain).Notes ?? "").Contains(note + "<by:appuser;date:"), TimeSpan.FromSeconds(20)),
+                    $"The note did not reach the capture's row: {CapturesRepository.Get(Plain).Notes}");
+                Assert.Contains(note + "<by:appuser;date:", File.ReadAllText(Path.Combine(AppHost.WebDataDir, "Jobs", "NN24A001", "Job.json")));
+                Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => view.Info).Contains(note + " (appuser, "), TimeSpan.FromSeconds(5)), view.Info);
+                Assert.Contains("Bond bar after cleaning (appuser, ", view.Info);
+                Assert.False(vm.IsAddingNote);
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        /// <summary>
+        /// Job 7: the Transfer page shows the outbox's counts and sizes; with no network Upload
+        /// sends nothing and the files stay; online it sends each file to the web site, moves it
+        /// to Transfer/Sent and shows that no file waits.
+        /// </summary>
+        [Fact]
+        public void TheTransferPageUploadsTheOutboxOnlyWhenOnline()
+        {
+            var code = $"{Photo}_02_{DateTime.UtcNow:yyMMddHHmmss}";
+            var outbox = Path.Combine(AppHost.FilesDir, "Transfer", "Outbox");
+            var sent = Path.Combine(AppHost.FilesDir, "Transfer", "Sent");
+            var uploads = Path.Combine(AppHost.WebDataDir, "Jobs", "NN24A001", "Uploads");
+            var files = new[] { code + ".jpg.thumb.jpg", code + ".xml" };
+            // What an earlier visit to the photo log left: the transfer folders and a kept capture.
+            Directory.CreateDirectory(sent);
+            Directory.CreateDirectory(outbox);
+            File.Copy(Path.Combine(AppHost.WebDataDir, "Jobs", "NN24A001", "Photos", "LoRes", Plain + ".jpg"), Path.Combine(outbox, files[0]));
+            new CaptureMetadata { EventType = CaptureEventType.Image, EventTimestamp = DateTime.Now, EventUtcTimestamp = DateTime.UtcNow, DeviceCode = "appuser" }
+                .WriteToXmlFile(Path.Combine(outbox, files[1]));
+            long Bytes(string pattern) => Directory.GetFiles(outbox, pattern).Sum(f => new FileInfo(f).Length);
+
+            Environment.SetEnvironmentVariable("DRAVOTO_NETWORK_ACCESS", "None");
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                AppHost.WaitForPage<JobsAdminPage>(activity);
+                AppHost.OnUi(activity, () => ((IShellController)Shell.Current).OnFlyoutItemSelectedAsync(
+                    Shell.Current.CurrentItem.Items.Single(i => i.Title == AppHost.Resx("TransferTabTitle")))).Wait(TimeSpan.FromSeconds(20));
+                var vm = AppHost.WaitForPage<TransferPage>(activity).ViewModel;
+                Assert.Equal(AppHost.Resx("TransferMessageFilesWaiting"), vm.TransferMessage);
+                Assert.Contains($"{Directory.GetFiles(outbox, "*.jpg.thumb.jpg").Length,6} Photo(s)      {Bytes("*.jpg.thumb.jpg"),15:#,##0} bytes", vm.TransferFilesSummary);
+                Assert.Contains($"{Directory.GetFiles(outbox, "*.xml").Length,6} Data file(s)  {Bytes("*.xml"),15:#,##0} bytes", vm.TransferFilesSummary);
+                Assert.True(vm.UploadCommand.CanExecute(null));
+
+                activity.InvokeOnUiThread(() => vm.UploadCommand.Execute(null));
+                Assert.Equal(AppHost.Resx("NetworkUnavailableTitle"), AppHost.AnswerAlert(activity, true)?.Title);
+                Assert.All(files, f => Assert.True(File.Exists(Path.Combine(outbox, f))));
+                Assert.All(files, f => Assert.False(File.Exists(Path.Combine(uploads, f))));
+
+                Environment.SetEnvironmentVariable("DRAVOTO_NETWORK_ACCESS", null);
+                Assert.True(SpinWait.SpinUntil(() => App.IsNetworkAvailable, TimeSpan.FromSeconds(5)));
+                activity.InvokeOnUiThread(() => vm.UploadCommand.Execute(null));
+                Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => vm.TransferMessage) == AppHost.Resx("TransferMessageNoFilesWaiting"), TimeSpan.FromSeconds(20)),
+                    vm.TransferFilesSummary);
+                Assert.Equal("", vm.TransferFilesSummary);
+                Assert.False(vm.UploadCommand.CanExecute(null));
+                Assert.All(files, f => Assert.Equal(File.ReadAllBytes(Path.Combine(sent, f)), File.ReadAllBytes(Path.Combine(uploads, f))));
+                Assert.Empty(Directory.GetFiles(outbox));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DRAVOTO_NETWORK_ACCESS", null);
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        /// <summary>
+        /// Job 8: a reviewer's accept, then reject with a note and markup, on the web site reach the
+        /// app over the hub: the capture's status, notes and markup and the photo's completion in
+        /// the database, the photo log, and the capture under review with its markup painted.
+        /// </summary>
+        [Fact]
+        public void AReviewersResultsReachTheDatabaseAndThePhotoLog()
+        {
+            var note = "Replace the lug " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var markup = "<by:reviewer;date:240118110000;overlay:{\"Check bolt\" 0.2 0.8 Arial 10 Black White Red;a:0.6 0.4 0.04}>";
+            var activity = AppHost.StartWithSampleJob();
+            try
+            {
+                var page = OpenPhotoLog(activity);
+                var vm = page.ViewModel;
+                var view = page.FindByName<CaptureImageView>("captureImageView");
+                var painted = PaintedPixels(view);
+                Assert.True(SpinWait.SpinUntil(() => App.IsPushEnabled, TimeSpan.FromSeconds(20)), "The hub did not connect.");
+                activity.InvokeOnUiThread(() => vm.TileTapCommand.Execute(Marked));
+                var photo = AppHost.OnUi(activity, () => vm.ViewPhotoLog.AllPhotos.Single(p => p.Code == Photo));
+
+                Review("Action=accept");
+                Assert.True(SpinWait.SpinUntil(() => PhotosRepository.Get(Photo).IsComplete && photo.IsComplete, TimeSpan.FromSeconds(20)), "The accept did not complete the photo.");
+                Assert.Equal(PhotoCaptureStatus.Accepted, CapturesRepository.Get(Marked).ReviewStatus);
+
+                Review("Action=reject&Note=" + Uri.EscapeDataString(note) + "&Markup=" + Uri.EscapeDataString(markup));
+                Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => view.MarkupData) == markup, TimeSpan.FromSeconds(20)), "The markup did not reach the page.");
+                var capture = CapturesRepository.Get(Marked);
+                Assert.Equal(PhotoCaptureStatus.Rejected, capture.ReviewStatus);
+                Assert.Contains(note + "<by:reviewer;date:", capture.Notes);
+                Assert.Equal(markup, capture.MarkupData);
+                Assert.False(PhotosRepository.Get(Photo).IsComplete);
+                Assert.False(photo.IsComplete);
+                Assert.Equal(PhotoCaptureStatus.Rejected, vm.SelectedCapture.ReviewStatus);
+                Assert.Contains(note + " (reviewer, ", view.Info);
+                Assert.True(view.HasMarkup);
+                Assert.True(painted() > 0, "The markup was not painted.");
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        /// <summary>A reviewer's call on the web site's review screen (POST /review/{captureCode}).</summary>
+        static void Review(string form)
+        {
+            using (var client = new HttpClient())
+                client.PostAsync(AppHost.WebRoot + "review/" + Marked, new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded"))
+                    .Result.EnsureSuccessStatusCode();
         }
     }
 }
