@@ -66,6 +66,45 @@ namespace Dravoto.Tests
             Assert.Equal("", AppHost.TakeUiErrors());
         }
 
+        [Fact]
+        public void CreateFromAProjectTemplateSavesListsAndOpensTheNewJob()
+        {
+            var jobRef = "WO-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                var page = AppHost.WaitForPage<JobsAdminPage>(activity);
+                var viewModel = JobsAdminViewModel.Instance;
+                activity.InvokeOnUiThread(() => Find<Button>(page, AppHost.Resx("CreateText")).SendClicked());
+                Assert.True(SpinWait.SpinUntil(() => viewModel.ProjectLookupList?.Count > 0, TimeSpan.FromSeconds(10)));
+                activity.InvokeOnUiThread(() => AppHost.Descendants(page).OfType<ListView>().First(Shown).NotifyRowTapped(0, null));
+                activity.InvokeOnUiThread(() => page.FindByName<ListView>("projectsListView").NotifyRowTapped(0, null));
+                Assert.True(SpinWait.SpinUntil(() => viewModel.SelectedTemplateItem?.Key == "TWRINSP", TimeSpan.FromSeconds(10)));
+                activity.InvokeOnUiThread(() =>
+                {
+                    var entries = AppHost.Descendants(page).OfType<Entry>().Where(Shown).ToList();
+                    entries[0].Text = "NN-TWR-099";
+                    entries[1].Text = jobRef;
+                    Find<Button>(page, AppHost.Resx("SubmitText")).SendClicked();
+                });
+                Assert.Equal(AppHost.Resx("CreateJobDialogTitle"), AppHost.AnswerAlert(activity, true)?.Title);
+                Assert.Equal(AppHost.Resx("AlertSuccessTitle"), AppHost.AnswerAlert(activity, true)?.Title);
+
+                var code = App.Database.GetList<Job>().Single(j => j.Name == "Tower inspection " + jobRef).Code;
+                Assert.Contains(jobRef, File.ReadAllText(Path.Combine(AppHost.WebDataDir, "Jobs", code, "Job.json")));
+                Assert.True(PhotoLogsRepository.Exists(code));
+                Assert.Contains(viewModel.AvailableJobsList, j => j.Code == code);
+                AppHost.WaitForPage<JobInfoPage>(activity);
+                Assert.True(SpinWait.SpinUntil(() => App.IsJobReady, TimeSpan.FromSeconds(20)));
+                Assert.Equal(code, App.CurrentJob.Code);
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
         /// <summary>Download, the form's entries, Submit, and the confirmation accepted.</summary>
         static void Download(MainActivity activity, JobsAdminPage page, string locator, string siteCode = null, string jobRef = null)
         {
