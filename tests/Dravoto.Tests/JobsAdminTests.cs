@@ -8,6 +8,7 @@ using Dravoto.SelteNor.Data;
 using Dravoto.SelteNor.Droid;
 using Dravoto.SelteNor.Pages;
 using Dravoto.SelteNor.ViewModels;
+using Dravoto.SelteNor.ViewModels.PhotoLogViewModels;
 using Xamarin.Forms;
 using Xunit;
 
@@ -103,6 +104,80 @@ namespace Dravoto.Tests
                 AppHost.Stop(activity);
             }
             Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        [Fact]
+        public void OpenButtonOfAStoredJobLoadsItIntoTheJobPages()
+        {
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                var page = AppHost.WaitForPage<JobsAdminPage>(activity);
+                Download(activity, page, "NN24A001");
+                AppHost.AnswerAlert(activity, false);
+                var id = App.Database.GetList<Job>().Where(j => j.Code == "NN24A001").Max(j => j.Id);
+                activity.InvokeOnUiThread(() =>
+                {
+                    var row = (ViewCell)page.FindByName<ListView>("jobsListView").TemplatedItems[0];
+                    AppHost.Descendants(row.View).OfType<Button>().Single().SendClicked();
+                });
+                var jobInfo = AppHost.WaitForPage<JobInfoPage>(activity);
+                Assert.True(SpinWait.SpinUntil(() => App.IsJobReady, TimeSpan.FromSeconds(20)));
+                Assert.Equal(id, App.CurrentJob.Id);
+                Assert.Equal("NN24A001", AppHost.OnUi(activity, () => jobInfo.ViewModel.Job.RecordLocator));
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        [Fact]
+        public void JobInfoShowsTheJobSiteAndProgressAndAFilterTileOpensThePhotoLogFiltered()
+        {
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                var jobInfo = OpenSampleJob(activity);
+                AppHost.OnUi(activity, () => Shell.Current.GoToAsync("//photolog")).Wait(TimeSpan.FromSeconds(20));
+                AppHost.WaitForPage<PhotoLogDashboard>(activity);
+                AppHost.OnUi(activity, () => Shell.Current.GoToAsync("//job/dashboard")).Wait(TimeSpan.FromSeconds(20));
+                AppHost.WaitForPage<JobInfoPage>(activity);
+                var texts = AppHost.OnUi(activity, () => AppHost.Descendants(jobInfo).OfType<Label>().Select(l => l.Text).ToList());
+                Assert.Contains("Tower inspection WO-2024-0117", texts);
+                Assert.Contains("NN24A001", texts);
+                Assert.Contains(texts, t => t != null && t.StartsWith("17 Ridge Road\nSpringfield, NSW 2000"));
+                Assert.Contains(string.Format("{0:P0}", 0.2), texts);
+                var map = (Xamarin.Forms.Maps.Map)jobInfo.FindByName<Dravoto.SelteNor.Controls.JobDetailsView>("jobDetailsView").FindByName<Frame>("mapContainer").Content;
+                Assert.Equal((-33.8688, 151.2093), (map.VisibleRegion.Center.Latitude, map.VisibleRegion.Center.Longitude));
+
+                var tiles = AppHost.OnUi(activity, () => ((Grid)jobInfo.FindByName<Dravoto.SelteNor.Controls.JobInfoView>("jobInfoView").FindByName<ContentView>("photoFilterButtons").Content)
+                    .Children.Cast<Dravoto.SelteNor.Controls.PhotoLogElementTileView>().ToDictionary(t => (PhotoFilter)t.CommandParameter));
+                Assert.Equal((1, 4, 1, 0), (tiles[PhotoFilter.IsComplete].Count, tiles[PhotoFilter.NotComplete].Count, tiles[PhotoFilter.Accepted].Count, tiles[PhotoFilter.Rejected].Count));
+                activity.InvokeOnUiThread(() => AppHost.Descendants(tiles[PhotoFilter.IsComplete]).OfType<Button>().Single().SendClicked());
+                AppHost.WaitForPage<PhotoLogDashboard>(activity);
+                var dashboard = PhotoLogDashboardViewModel.Instance;
+                Assert.True(SpinWait.SpinUntil(() => dashboard.AllDisplayPhotoFilter == PhotoFilter.IsComplete, TimeSpan.FromSeconds(10)));
+                Assert.Equal(new[] { false, true }, dashboard.AllPhotoLogSections.Select(s => s.IsFilteredIn));
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        /// <summary>The sample job downloaded by its record locator and opened; its Job Info page once the job is ready.</summary>
+        static JobInfoPage OpenSampleJob(MainActivity activity)
+        {
+            var page = AppHost.WaitForPage<JobsAdminPage>(activity);
+            Download(activity, page, "NN24A001");
+            AppHost.AnswerAlert(activity, true);
+            var jobInfo = AppHost.WaitForPage<JobInfoPage>(activity);
+            Assert.True(SpinWait.SpinUntil(() => App.IsJobReady, TimeSpan.FromSeconds(20)), "The job was not loaded.");
+            activity.InvokeOnUiThread(() => { });
+            return jobInfo;
         }
 
         /// <summary>Download, the form's entries, Submit, and the confirmation accepted.</summary>
