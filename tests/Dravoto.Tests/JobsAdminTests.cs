@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -165,6 +166,60 @@ namespace Dravoto.Tests
             {
                 AppHost.Stop(activity);
             }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        [Fact]
+        public void PhotoLogShowsItsSectionsFiltersAndTilesAndKeepsTheSelectedPhoto()
+        {
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                OpenSampleJob(activity);
+                AppHost.OnUi(activity, () => Shell.Current.GoToAsync("//photolog")).Wait(TimeSpan.FromSeconds(20));
+                var page = AppHost.WaitForPage<PhotoLogDashboard>(activity);
+                var viewModel = page.ViewModel;
+                var browsers = page.FindByName<StackLayout>("browseTilesLayout");
+                Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => browsers.Children.Count) == 2, TimeSpan.FromSeconds(10)));
+                var titles = AppHost.OnUi(activity, () => AppHost.Descendants(browsers).OfType<Label>().Select(l => l.Text).ToList());
+                Assert.Contains("Site access", titles);
+                Assert.Contains("Tower", titles);
+                var tower = viewModel.AllPhotoLogSections.Single(s => s.Code == "NN24A001.B");
+                activity.InvokeOnUiThread(() => AppHost.Descendants(browsers).OfType<Button>().First(b => b.Command == viewModel.ToggleSectionCommand && (string)b.CommandParameter == tower.Code).SendClicked());
+                Assert.True(SpinWait.SpinUntil(() => tower.FilteredPhotos?.Count == 3, TimeSpan.FromSeconds(10)));
+
+                // "*" and the Accepted filter of the menu, as its list shows it.
+                activity.InvokeOnUiThread(() => Find<Button>(page, "*").SendClicked());
+                activity.InvokeOnUiThread(() =>
+                {
+                    var menu = AppHost.Descendants(page).OfType<CollectionView>().Single(c => c.ItemsSource == viewModel.ViewPhotoLog.AllDisplayFilters && Shown(c));
+                    var item = (View)menu.ItemTemplate.CreateContent();
+                    item.BindingContext = ((IEnumerable<ViewFilter>)menu.ItemsSource).Single(f => f.Code == "Accepted");
+                    AppHost.Descendants(item).OfType<Button>().Single().SendClicked();
+                });
+                Assert.True(SpinWait.SpinUntil(() => viewModel.AllDisplayPhotoFilter == PhotoFilter.Accepted, TimeSpan.FromSeconds(10)));
+                Assert.Equal(new[] { false, true }, viewModel.AllPhotoLogSections.Select(s => s.IsFilteredIn));
+                Assert.True(SpinWait.SpinUntil(() => tower.FilteredPhotos.Count == 1, TimeSpan.FromSeconds(10)));
+
+                // Capture tiles, one more tile a row.
+                var span = viewModel.BrowseTilesSpan;
+                activity.InvokeOnUiThread(() => Find<Button>(page, "[]").SendClicked());
+                activity.InvokeOnUiThread(() => Find<Button>(page, "-").SendClicked());
+                Assert.Equal(new[] { Capture }, tower.FilteredCaptures.Select(c => c.Code));
+                Assert.Equal(span + 1, viewModel.BrowseTilesSpan);
+
+                // A photo with no capture opens the camera with its pickers; the Tower section and its Antennas sets are picked.
+                activity.InvokeOnUiThread(() => viewModel.TileTapCommand.Execute("NN24A001.A.1.01"));
+                Assert.True(SpinWait.SpinUntil(() => viewModel.IsPreviewing, TimeSpan.FromSeconds(10)));
+                activity.InvokeOnUiThread(() => page.FindByName<CollectionView>("sectionPicker").SelectedItem = tower);
+                activity.InvokeOnUiThread(() => page.FindByName<CollectionView>("photoSetFilterPicker").SelectedItem = viewModel.DisplayPhotoSetFilters.Last());
+                Assert.Equal("NN24A001.B.2.01", AppHost.OnUi(activity, () => viewModel.SelectedPhoto.Code));
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+            Assert.Contains("<SelectedPhotoCode>NN24A001.B.2.01</SelectedPhotoCode>", File.ReadAllText(AppHost.AppStatePath));
             Assert.Equal("", AppHost.TakeUiErrors());
         }
 
