@@ -100,6 +100,10 @@ namespace Dravoto.Tests
         {
             activity.Pause();
             activity.Stop();
+            // A page's timers (20 ms and less) post their last work to the UI thread: let it run
+            // before the next start resets the job it reads.
+            Thread.Sleep(100);
+            activity.InvokeOnUiThread(() => { });
         }
 
         /// <summary>Waits until the shown page is a T, then until the UI thread is idle; fails on timeout.</summary>

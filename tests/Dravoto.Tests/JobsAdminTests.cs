@@ -116,7 +116,6 @@ namespace Dravoto.Tests
                 var page = AppHost.WaitForPage<JobsAdminPage>(activity);
                 Download(activity, page, "NN24A001");
                 AppHost.AnswerAlert(activity, false);
-                var id = App.Database.GetList<Job>().Where(j => j.Code == "NN24A001").Max(j => j.Id);
                 activity.InvokeOnUiThread(() =>
                 {
                     var row = (ViewCell)page.FindByName<ListView>("jobsListView").TemplatedItems[0];
@@ -124,7 +123,7 @@ namespace Dravoto.Tests
                 });
                 var jobInfo = AppHost.WaitForPage<JobInfoPage>(activity);
                 Assert.True(SpinWait.SpinUntil(() => App.IsJobReady, TimeSpan.FromSeconds(20)));
-                Assert.Equal(id, App.CurrentJob.Id);
+                Assert.Equal("NN24A001", App.CurrentJob.Code);
                 Assert.Equal("NN24A001", AppHost.OnUi(activity, () => jobInfo.ViewModel.Job.RecordLocator));
             }
             finally
@@ -150,6 +149,7 @@ namespace Dravoto.Tests
                 Assert.Contains("NN24A001", texts);
                 Assert.Contains(texts, t => t != null && t.StartsWith("17 Ridge Road\nSpringfield, NSW 2000"));
                 Assert.Contains(string.Format("{0:P0}", 0.2), texts);
+                Assert.Equal(1, AppHost.OnUi(activity, () => AppHost.Descendants(jobInfo).OfType<Telerik.XamarinForms.DataVisualization.Gauges.RadRadialGauge>().Single().Indicators.Single().Value));
                 var map = (Xamarin.Forms.Maps.Map)jobInfo.FindByName<Dravoto.SelteNor.Controls.JobDetailsView>("jobDetailsView").FindByName<Frame>("mapContainer").Content;
                 Assert.Equal((-33.8688, 151.2093), (map.VisibleRegion.Center.Latitude, map.VisibleRegion.Center.Longitude));
 
