@@ -107,7 +107,8 @@ namespace Dravoto.Tests
         {
             SpinWait.SpinUntil(() => activity.ShownPage is T, TimeSpan.FromSeconds(timeoutSeconds));
             activity.InvokeOnUiThread(() => { });
-            Assert.True(activity.ShownPage is T, $"{typeof(T).Name} was not shown (shown: {activity.ShownPage?.GetType().Name}). {TakeUiErrors()}");
+            if (!(activity.ShownPage is T))
+                Assert.Fail($"{typeof(T).Name} was not shown (shown: {activity.ShownPage?.GetType().Name}). {TakeUiErrors()}");
             return (T)activity.ShownPage;
         }
 

@@ -73,7 +73,7 @@ namespace Dravoto.Tests
                 });
                 Assert.Equal(AppHost.WebRoot, App.WebRootURL);
                 Assert.Equal(AppHost.WebRoot, s_client.GetProperty("WebRootUrl").GetValue(null));
-                Assert.True(SpinWait.SpinUntil(() => App.IsPushEnabled, TimeSpan.FromSeconds(20)), $"The review hub did not connect. {AppHost.TakeUiErrors()}");
+                Assert.True(SpinWait.SpinUntil(() => App.IsPushEnabled, TimeSpan.FromSeconds(20)), "The review hub did not connect.");
             }
             finally
             {
@@ -148,7 +148,7 @@ namespace Dravoto.Tests
 
                 activity.InvokeOnUiThread(() => Find<Button>(activity, page, AppHost.Resx("ResetText")).SendClicked());
                 Assert.Equal(AppHost.Resx("ResetDialogMessage"), AppHost.AnswerAlert(activity, true)?.Message);
-                Assert.True(SpinWait.SpinUntil(() => App.WebRootURL == "", TimeSpan.FromSeconds(20)), AppHost.TakeUiErrors());
+                Assert.True(SpinWait.SpinUntil(() => App.WebRootURL == "", TimeSpan.FromSeconds(20)));
                 activity.InvokeOnUiThread(() => { });
                 Assert.Equal("", App.WebAccessToken);
                 Assert.True(string.IsNullOrEmpty(AppState.Load(AppHost.AppStatePath).RegisterBundle.WebRootURL));
