@@ -11,6 +11,7 @@ using System.Threading;
 using Dravoto.SelteNor;
 using Dravoto.SelteNor.Droid;
 using Dravoto.SelteNor.Lib;
+using Dravoto.SelteNor.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
@@ -94,6 +95,37 @@ namespace Dravoto.Tests
             activity.Create();
             activity.Resume();
             return activity;
+        }
+
+        public const string SampleJob = "NN24A001";
+
+        /// <summary>
+        /// Start(WebRoot), then the sample job loaded from the Jobs page as the user loads it (Open
+        /// when it is stored, else Download by its record locator), and the photo log page shown.
+        /// </summary>
+        public static PhotoLogDashboard StartWithSampleJob(out MainActivity activity)
+        {
+            activity = Start(WebRoot);
+            var jobs = WaitForPage<JobsAdminPage>(activity).ViewModel;
+            if (App.Database.GetList<Dravoto.Models.JobModels.Job>().Any(j => j.Code == SampleJob))
+            {
+                activity.InvokeOnUiThread(() => jobs.OpenCommand.Execute(SampleJob));
+            }
+            else
+            {
+                activity.InvokeOnUiThread(() =>
+                {
+                    jobs.DownloadCommand.Execute(null);
+                    jobs.RecordLocator = SampleJob;
+                    jobs.SubmitCommand.Execute(null);
+                });
+                AnswerAlert(activity, true);
+                AnswerAlert(activity, true);
+            }
+            WaitForPage<JobInfoPage>(activity);
+            Assert.True(SpinWait.SpinUntil(() => App.IsJobReady, TimeSpan.FromSeconds(20)), "The sample job was not loaded.");
+            OnUi(activity, () => Shell.Current.GoToAsync("//photolog")).Wait(TimeSpan.FromSeconds(20));
+            return WaitForPage<PhotoLogDashboard>(activity);
         }
 
         public static void Stop(MainActivity activity)

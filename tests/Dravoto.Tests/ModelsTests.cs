@@ -247,7 +247,7 @@ namespace Dravoto.Tests
             return head.Concat(tail).ToArray();
         }
 
-        private static byte[] CreateJpeg()
+        internal static byte[] CreateJpeg()
         {
             const int exifStart = 8;
             var exif = Ifd(exifStart,
