@@ -280,7 +280,7 @@ namespace Xamarin.Forms.Platform.Android
             SetMainPage();
         }
 
-        // The application starts with the first resume, sleeps when the activity leaves the screen and resumes when it comes back.
+        // The application starts with the first resume, sleeps when the activity is stopped and resumes when it comes back.
         protected override void OnResume()
         {
             base.OnResume();
@@ -296,22 +296,20 @@ namespace Xamarin.Forms.Platform.Android
                 _asleep = false;
                 _application.SendResume();
             }
+            // As AppCompat does by default (SendAppearingEventOnResume), the page appears again on resume.
+            ShownPage?.SendAppearing();
         }
 
         protected override void OnPause()
         {
             base.OnPause();
-            Sleep();
+            // ... and disappears on pause (SendDisappearingEventOnPause).
+            ShownPage?.SendDisappearing();
         }
 
         protected override void OnStop()
         {
             base.OnStop();
-            Sleep();
-        }
-
-        void Sleep()
-        {
             if (_application == null || !_started || _asleep)
                 return;
             _asleep = true;
