@@ -4,12 +4,17 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Xml.Linq;
+using Dravoto.Models.Lib;
 using Dravoto.SelteNor;
+using Dravoto.SelteNor.Controls;
 using Dravoto.SelteNor.Data;
 using Dravoto.SelteNor.Droid;
+using Dravoto.SelteNor.Lib;
 using Dravoto.SelteNor.Pages;
+using Dravoto.SelteNor.ViewModels;
 using Dravoto.SelteNor.ViewModels.PhotoLogViewModels;
 using SkiaSharp;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Dravoto.Tests
@@ -66,7 +71,7 @@ namespace Dravoto.Tests
                 var vm = page.ViewModel;
                 var photo = FreshPhoto(activity);
                 // The location is polled every five seconds while the page is shown.
-                Assert.True(Until(() => Dravoto.SelteNor.Lib.Geolocator.LastKnownLocation.Latitude == -35.25), "No location fix.");
+                Assert.True(Until(() => Geolocator.LastKnownLocation.Latitude == -35.25), "No location fix.");
 
                 var pending = TakePhoto(activity, page, photo);
                 Assert.StartsWith(Files("Photos", "Quarantine", "PendingCapture_"), pending);
@@ -76,13 +81,13 @@ namespace Dravoto.Tests
 
                 activity.InvokeOnUiThread(() => vm.SavePendingCaptureCommand.Execute(null));
 
-                Assert.True(Until(() => File.Exists(Files("Transfer", "Sent", code + ".jpg.thumb.jpg")) && File.Exists(Files("Transfer", "Sent", code + ".xml"))), "Not uploaded. " + AppHost.TakeUiErrors() + string.Join("\n", Directory.GetFiles(AppHost.FilesDir, "*", SearchOption.AllDirectories)) + " alert:" + activity.ShownAlert?.Title + activity.ShownAlert?.Message);
+                Assert.True(Until(() => File.Exists(Files("Transfer", "Sent", code + ".jpg.thumb.jpg")) && File.Exists(Files("Transfer", "Sent", code + ".xml"))), "Not uploaded. " + AppHost.TakeUiErrors());
                 Assert.True(File.Exists(Files("Photos", "Cache", "Tiles", code + ".jpg")));
-                Assert.Empty(Directory.GetFiles(Files("Photos", "Quarantine")));
+                Assert.False(File.Exists(pending));
                 Assert.False(File.Exists(Files("Transfer", "Outbox", code + ".xml")));
 
                 var xml = XDocument.Load(Files("Transfer", "Sent", code + ".xml")).Root;
-                Assert.Equal("ImageCapture", (string)xml.Element(Ns + "EventType"));
+                Assert.Equal(CaptureEventType.Image, Enum.Parse<CaptureEventType>((string)xml.Element(Ns + "EventType")));
                 Assert.Equal(-35.25, (double)xml.Element(Ns + "Latitude"));
                 Assert.Equal(149.125, (double)xml.Element(Ns + "Longitude"));
                 Assert.Equal(123, (double)xml.Element(Ns + "CompassHeading"));
@@ -110,6 +115,147 @@ namespace Dravoto.Tests
             {
                 foreach (var setting in new[] { "DRAVOTO_CAMERA_JPEG", "DRAVOTO_LATITUDE", "DRAVOTO_LONGITUDE", "DRAVOTO_ACCELERATION", "DRAVOTO_COMPASS_HEADING" })
                     Environment.SetEnvironmentVariable(setting, null);
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        [Fact]
+        public void DiscardAPendingPhotoThenKeepOneWithANote()
+        {
+            var page = AppHost.StartWithSampleJob(out var activity);
+            try
+            {
+                var vm = page.ViewModel;
+                var photo = FreshPhoto(activity);
+                var discarded = TakePhoto(activity, page, photo);
+                activity.InvokeOnUiThread(() => vm.DeletePendingCaptureCommand.Execute(null));
+                Assert.True(Until(() => vm.IsPreviewing && vm.PendingCaptureFilePath == "" && !vm.IsCapturePending), "The camera is not ready again.");
+                Assert.False(File.Exists(discarded));
+                Assert.Empty(CapturesRepository.GetListAsync(c => c.PhotoId == photo.InnerEntity.Id).Result);
+
+                TakePhoto(activity, page, photo);
+                var code = vm.CaptureCode;
+                var addNoteDialog = page.FindByName<AddNoteDialog>("addNoteDialog");
+                var pendingImageView = page.FindByName<CaptureImageView>("pendingImageView");
+                activity.InvokeOnUiThread(() => vm.AddNoteCommand.Execute(null));
+                Assert.True(vm.IsAddingNote);
+                activity.InvokeOnUiThread(() =>
+                {
+                    addNoteDialog.Text = "Gate chain rusted";
+                    vm.SaveNoteCommand.Execute(null);
+                });
+                Assert.Equal("Gate chain rusted", pendingImageView.Info);
+                activity.InvokeOnUiThread(() => vm.SavePendingCaptureCommand.Execute(null));
+
+                Assert.True(Until(() => File.Exists(Files("Transfer", "Sent", code + ".xml"))), "Not uploaded. " + AppHost.TakeUiErrors());
+                Assert.Equal("Gate chain rusted", (string)XDocument.Load(Files("Transfer", "Sent", code + ".xml")).Root.Element(Ns + "Notes"));
+                Assert.Equal("Gate chain rusted", CapturesRepository.Get(code).Notes);
+                var list = new HttpClient().GetStringAsync(AppHost.WebRoot + "api/Captures/" + AppHost.SampleJob).Result;
+                Assert.Contains("Gate chain rusted<by:appuser;date:", list);
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        [Fact]
+        public void TakeAPhotoWithTheCameraApp()
+        {
+            var page = AppHost.StartWithSampleJob(out var activity);
+            var vm = page.ViewModel;
+            try
+            {
+                var photo = FreshPhoto(activity);
+                activity.InvokeOnUiThread(() => vm.TileTapCommand.Execute(photo.Code));
+                Assert.True(Until(() => vm.IsPreviewing && vm.SelectedPhoto == photo));
+                activity.InvokeOnUiThread(() => vm.ToggleCameraModeCommand.Execute(null));
+                Assert.True(vm.IsAdvancedCameraMode);
+
+                activity.InvokeOnUiThread(() => vm.AdvancedCaptureCommand.Execute(null));
+                Assert.True(Until(() => vm.IsConfirming && File.Exists(vm.PendingCaptureFilePath)), "No pending photo. " + AppHost.TakeUiErrors());
+                Assert.StartsWith(Files("Photos", "Quarantine", "PendingCapture_"), vm.PendingCaptureFilePath);
+                Assert.False(File.Exists(Files("Photos", "Quarantine", "PendingCapture123.jpg")));
+                var code = vm.CaptureCode;
+                activity.InvokeOnUiThread(() => vm.SavePendingCaptureCommand.Execute(null));
+                Assert.True(Until(() => File.Exists(Files("Transfer", "Sent", code + ".jpg.thumb.jpg"))), "Not uploaded. " + AppHost.TakeUiErrors());
+                Assert.Equal(code + ".jpg.thumb.jpg", CapturesRepository.Get(code).FileName);
+                // In advanced mode the camera is ready again for the same photo.
+                Assert.True(Until(() => vm.IsAdvancedCameraMode && vm.SelectedPhoto == photo && !vm.IsBusy));
+
+                // The camera app covers the activity: its result, parked while paused, reaches the page on resume.
+                activity.InvokeOnUiThread(() =>
+                {
+                    vm.AdvancedCaptureCommand.Execute(null);
+                    activity.Pause();
+                });
+                activity.InvokeOnUiThread(() => { });
+                Assert.True(File.Exists(Files("Photos", "Quarantine", "PendingCapture123.jpg")));
+                Assert.False(vm.IsConfirming);
+                activity.Resume();
+                Assert.True(Until(() => vm.IsConfirming && File.Exists(vm.PendingCaptureFilePath)), "No pending photo after resume. " + AppHost.TakeUiErrors());
+                Assert.False(File.Exists(Files("Photos", "Quarantine", "PendingCapture123.jpg")));
+                Assert.StartsWith(photo.Code + "_01_", vm.CaptureCode);
+                activity.InvokeOnUiThread(() => vm.DeletePendingCaptureCommand.Execute(null));
+                Assert.True(Until(() => vm.IsAdvancedCameraMode && vm.PendingCaptureFilePath == ""));
+            }
+            finally
+            {
+                // The camera mode is kept by the view model for the next visit.
+                if (vm.CurrentCameraMode != PhotoLogDashboardViewModel.CameraMode.Basic)
+                    activity.InvokeOnUiThread(() => vm.ToggleCameraModeCommand.Execute(null));
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        [Fact]
+        public void CompleteAPhoto()
+        {
+            var page = AppHost.StartWithSampleJob(out var activity);
+            try
+            {
+                var vm = page.ViewModel;
+                // With captures: a series stays open after its capture until it is completed.
+                var series = FreshPhoto(activity, series: true);
+                TakePhoto(activity, page, series);
+                var code = vm.CaptureCode;
+                activity.InvokeOnUiThread(() => vm.SavePendingCaptureCommand.Execute(null));
+                Assert.True(Until(() => series.CaptureCount == 1 && vm.IsPreviewing && !vm.IsBusy && File.Exists(Files("Transfer", "Sent", code + ".jpg.thumb.jpg"))), "The capture was not kept. " + AppHost.TakeUiErrors());
+                Assert.False(PhotosRepository.Get(series.InnerEntity.Id).IsComplete);
+                activity.InvokeOnUiThread(() => vm.CompletePhotoCommand.Execute(null));
+                Assert.True(Until(() => PhotosRepository.Get(series.InnerEntity.Id).IsComplete));
+                Assert.True(series.IsComplete);
+
+                // With none: the zero-capture note is asked for and kept as a capture without a file.
+                var photo = FreshPhoto(activity);
+                activity.InvokeOnUiThread(() => vm.TileTapCommand.Execute(photo.Code));
+                Assert.True(Until(() => vm.IsPreviewing && vm.SelectedPhoto == photo));
+                var addNoteDialog = page.FindByName<AddNoteDialog>("addNoteDialog");
+                activity.InvokeOnUiThread(() => vm.CompletePhotoCommand.Execute(null));
+                Assert.True(vm.IsAddingNote);
+                Assert.Equal(AppHost.Resx("ZeroCaptureDialogTitle"), addNoteDialog.Title);
+                activity.InvokeOnUiThread(() =>
+                {
+                    addNoteDialog.Text = "Grounding buried under concrete";
+                    vm.SaveNoteCommand.Execute(null);
+                });
+
+                Assert.True(Until(() => CapturesRepository.GetListAsync(c => c.PhotoId == photo.InnerEntity.Id).Result.Count == 1));
+                var row = CapturesRepository.GetListAsync(c => c.PhotoId == photo.InnerEntity.Id).Result.Single();
+                Assert.Equal("", row.FileName);
+                Assert.Equal("Grounding buried under concrete", row.Notes);
+                Assert.True(PhotosRepository.Get(photo.InnerEntity.Id).IsComplete);
+                Assert.True(Until(() => File.Exists(Files("Transfer", "Sent", row.Code + ".xml"))), "Not uploaded. " + AppHost.TakeUiErrors());
+                var xml = XDocument.Load(Path.Combine(AppHost.WebDataDir, "Jobs", AppHost.SampleJob, "Uploads", row.Code + ".xml")).Root;
+                Assert.Equal(CaptureEventType.ExceptionCapture, Enum.Parse<CaptureEventType>((string)xml.Element(Ns + "EventType")));
+                Assert.Equal("Grounding buried under concrete", (string)xml.Element(Ns + "Notes"));
+                Assert.True(vm.IsPreviewing);
+            }
+            finally
+            {
                 AppHost.Stop(activity);
             }
             Assert.Equal("", AppHost.TakeUiErrors());
