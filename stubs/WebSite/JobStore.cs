@@ -176,7 +176,8 @@ public class JobStore
                 {
                     ["Code"] = siteCode ?? "",
                     ["Name"] = siteName ?? "",
-                    ["Address"] = new JsonObject { ["Name"] = siteName ?? "" },
+                    // The app reads a site's coordinates without a null check: an unknown place is 0, 0.
+                    ["Address"] = new JsonObject { ["Name"] = siteName ?? "", ["Latitude"] = 0.0, ["Longitude"] = 0.0 },
                 },
                 ["JobFolders"] = new JsonArray(new JsonObject { ["Code"] = code, ["Name"] = name, ["PhotoLogs"] = new JsonArray(log.DeepClone()) }),
             };

@@ -5,12 +5,15 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Resources;
 using System.Threading;
 using Dravoto.SelteNor;
 using Dravoto.SelteNor.Droid;
 using Dravoto.SelteNor.Lib;
+using Dravoto.SelteNor.Pages;
+using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
@@ -96,32 +99,53 @@ namespace Dravoto.Tests
             return activity;
         }
 
+        public const string SampleJob = "NN24A001";
+
+        /// <summary>A new job that a web user makes on the site from the sample template; its record locator.</summary>
+        public static string NewJobOnSite()
+        {
+            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["JobTemplateName"] = "TWRINSP", ["Code"] = "{auto}", ["Name"] = "{auto}", ["ProjectCode"] = "NORTHNET",
+                ["CustomerJobCode"] = Guid.NewGuid().ToString("N").Substring(0, 8), ["SiteCode"] = "NEW-" + Guid.NewGuid().ToString("N").Substring(0, 8), ["SiteName"] = "New site"
+            });
+            var log = new HttpClient().PostAsync(WebRoot + "api/Jobs/Create", form).Result.Content.ReadAsStringAsync().Result;
+            return (string)JObject.Parse(log)["Code"];
+        }
+
         /// <summary>
-        /// Start(WebRoot), then the sample job NN24A001 is loaded through the Jobs page, opened when
-        /// it is on the device, else downloaded by its record locator; returns once it is ready.
+        /// Start(WebRoot), then the job loaded from the Jobs page as the user loads it (Open when it
+        /// is stored, else Download by its record locator); returns once it is ready.
         /// </summary>
-        public static MainActivity StartWithSampleJob()
+        public static MainActivity StartWithJob(string job = SampleJob)
         {
             var activity = Start(WebRoot);
-            var jobs = WaitForPage<Dravoto.SelteNor.Pages.JobsAdminPage>(activity).ViewModel;
-            if (OnUi(activity, () => jobs.AvailableJobsList.Any(j => j.Code == "NN24A001")))
+            var jobs = WaitForPage<JobsAdminPage>(activity).ViewModel;
+            if (OnUi(activity, () => jobs.AvailableJobsList.Any(j => j.Code == job)))
             {
-                activity.InvokeOnUiThread(() => jobs.OpenCommand.Execute("NN24A001"));
+                activity.InvokeOnUiThread(() => jobs.OpenCommand.Execute(job));
             }
             else
             {
                 activity.InvokeOnUiThread(() =>
                 {
                     jobs.DownloadCommand.Execute(null);
-                    jobs.RecordLocator = "NN24A001";
+                    jobs.RecordLocator = job;
                     jobs.SubmitCommand.Execute(null);
                 });
                 AnswerAlert(activity, true);
                 AnswerAlert(activity, true);
             }
-            WaitForPage<Dravoto.SelteNor.Pages.JobInfoPage>(activity);
-            Assert.True(SpinWait.SpinUntil(() => App.IsJobReady && App.CurrentJob?.Code == "NN24A001", TimeSpan.FromSeconds(20)), "The sample job was not loaded.");
+            WaitForPage<JobInfoPage>(activity);
+            Assert.True(SpinWait.SpinUntil(() => App.IsJobReady && App.CurrentJob?.Code == job, TimeSpan.FromSeconds(20)), "The job was not loaded.");
             return activity;
+        }
+
+        /// <summary>The photo log tab, as its tab is tapped.</summary>
+        public static PhotoLogDashboard ShowPhotoLog(MainActivity activity)
+        {
+            OnUi(activity, () => Shell.Current.GoToAsync("//photolog")).Wait(TimeSpan.FromSeconds(20));
+            return WaitForPage<PhotoLogDashboard>(activity);
         }
 
         public static void Stop(MainActivity activity)

@@ -34,8 +34,7 @@ namespace Dravoto.Tests
         /// <summary>The photo log page of the loaded sample job, with the section of "Grounding" expanded.</summary>
         static PhotoLogDashboard OpenPhotoLog(MainActivity activity)
         {
-            AppHost.OnUi(activity, () => Shell.Current.GoToAsync("//photolog")).Wait(TimeSpan.FromSeconds(20));
-            var page = AppHost.WaitForPage<PhotoLogDashboard>(activity);
+            var page = AppHost.ShowPhotoLog(activity);
             Assert.True(SpinWait.SpinUntil(() => !AppHost.OnUi(activity, () => page.ViewModel.IsBusy), TimeSpan.FromSeconds(20)));
             if (!AppHost.OnUi(activity, () => page.ViewModel.AllPhotoLogSections.Single(s => s.Code == "NN24A001.B").IsExpanded))
                 activity.InvokeOnUiThread(() => page.ViewModel.ToggleSectionCommand.Execute("NN24A001.B"));
@@ -70,7 +69,7 @@ namespace Dravoto.Tests
         {
             foreach (var code in new[] { Marked, Plain })
                 if (File.Exists(LoRes(code))) File.Delete(LoRes(code));
-            var activity = AppHost.StartWithSampleJob();
+            var activity = AppHost.StartWithJob();
             try
             {
                 var page = OpenPhotoLog(activity);
@@ -127,7 +126,7 @@ namespace Dravoto.Tests
         public void ANoteOnACaptureGoesToTheSiteAndComesBackOverTheHub()
         {
             var note = "Lug retorqued " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            var activity = AppHost.StartWithSampleJob();
+            var activity = AppHost.StartWithJob();
             try
             {
                 var page = OpenPhotoLog(activity);
@@ -224,7 +223,7 @@ namespace Dravoto.Tests
         {
             var note = "Replace the lug " + Guid.NewGuid().ToString("N").Substring(0, 6);
             var markup = "<by:reviewer;date:240118110000;overlay:{\"Check bolt\" 0.2 0.8 Arial 10 Black White Red;a:0.6 0.4 0.04}>";
-            var activity = AppHost.StartWithSampleJob();
+            var activity = AppHost.StartWithJob();
             try
             {
                 var page = OpenPhotoLog(activity);
@@ -245,8 +244,7 @@ namespace Dravoto.Tests
                 Assert.Equal(PhotoCaptureStatus.Rejected, capture.ReviewStatus);
                 Assert.Contains(note + "<by:reviewer;date:", capture.Notes);
                 Assert.Equal(markup, capture.MarkupData);
-                Assert.False(PhotosRepository.Get(Photo).IsComplete);
-                Assert.False(photo.IsComplete);
+                Assert.True(SpinWait.SpinUntil(() => !PhotosRepository.Get(Photo).IsComplete && !photo.IsComplete, TimeSpan.FromSeconds(20)), "The reject did not reopen the photo.");
                 Assert.Equal(PhotoCaptureStatus.Rejected, vm.SelectedCapture.ReviewStatus);
                 Assert.Contains(note + " (reviewer, ", view.Info);
                 Assert.True(view.HasMarkup);

@@ -31,6 +31,7 @@ namespace Dravoto.Tests
             Assert.Equal(AppHost.WebRoot, App.WebRootURL);
 
             activity.Pause();
+            activity.Stop();
             var state = AppState.Load(AppHost.AppStatePath);
             Assert.Equal(AppHost.WebRoot, state.RegisterBundle.WebRootURL);
             state.UIBundle.LabelTextSize = 23;
