@@ -14,6 +14,7 @@ using Dravoto.SelteNor.Pages;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
+using Dravoto.SelteNor.Services;
 using Xunit;
 
 namespace Dravoto.Tests
@@ -234,8 +235,13 @@ namespace Dravoto.Tests
                 activity.InvokeOnUiThread(() => vm.TileTapCommand.Execute(Marked));
                 var photo = AppHost.OnUi(activity, () => vm.ViewPhotoLog.AllPhotos.Single(p => p.Code == Photo));
 
+                // The page takes each pushed update before this later handler does.
+                var updates = 0;
+                PhotoReviewHubClient.UpdateReceived counted = (id, status, newNote, overlay, rotate, formatted, all) => updates++;
+                App.OnPhotoReviewUpdateReceived += counted;
                 Review("Action=accept");
-                Assert.True(SpinWait.SpinUntil(() => PhotosRepository.Get(Photo).IsComplete && photo.IsComplete, TimeSpan.FromSeconds(20)), "The accept did not complete the photo.");
+                Assert.True(SpinWait.SpinUntil(() => updates == 1 && PhotosRepository.Get(Photo).IsComplete && photo.IsComplete, TimeSpan.FromSeconds(20)), "The accept did not complete the photo.");
+                App.OnPhotoReviewUpdateReceived -= counted;
                 Assert.Equal(PhotoCaptureStatus.Accepted, CapturesRepository.Get(Marked).ReviewStatus);
 
                 Review("Action=reject&Note=" + Uri.EscapeDataString(note) + "&Markup=" + Uri.EscapeDataString(markup));
