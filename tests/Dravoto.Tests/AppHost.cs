@@ -181,6 +181,12 @@ namespace Dravoto.Tests
         public static IEnumerable<Element> Descendants(Element element) =>
             ((IElementController)element).LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
 
+        /// <summary>The first control of type T on screen (it and its layouts visible), with the text if one is given.</summary>
+        public static T Find<T>(Page page, string text = null) where T : View =>
+            Descendants(page).OfType<T>().First(v => (text == null || (v as Button)?.Text == text) && Shown(v));
+
+        static bool Shown(Element element) => element is Page || element is VisualElement view && view.IsVisible && Shown(view.Parent);
+
         /// <summary>Runs the function on the UI thread and returns its result.</summary>
         public static TResult OnUi<TResult>(MainActivity activity, Func<TResult> function)
         {

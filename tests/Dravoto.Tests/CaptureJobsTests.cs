@@ -224,6 +224,13 @@ namespace Dravoto.Tests
             Assert.Equal("", AppHost.TakeUiErrors());
         }
 
+        static void PressComplete(MainActivity activity, PhotoLogDashboard page)
+        {
+            var complete = AppHost.OnUi(activity, () => AppHost.Find<Button>(page, AppHost.Resx("CompleteText")));
+            Assert.True(AppHost.OnUi(activity, () => complete.IsEnabled));
+            activity.InvokeOnUiThread(() => complete.SendClicked());
+        }
+
         [Fact]
         public void CompleteAPhoto()
         {
@@ -240,16 +247,16 @@ namespace Dravoto.Tests
                 activity.InvokeOnUiThread(() => vm.SavePendingCaptureCommand.Execute(null));
                 Assert.True(Until(() => series.CaptureCount == 1 && vm.IsPreviewing && !vm.IsBusy && File.Exists(Files("Transfer", "Sent", code + ".jpg.thumb.jpg"))), "The capture was not kept. " + AppHost.TakeUiErrors());
                 Assert.False(PhotosRepository.Get(series.InnerEntity.Id).IsComplete);
-                activity.InvokeOnUiThread(() => vm.CompletePhotoCommand.Execute(null));
+                PressComplete(activity, page);
                 Assert.True(Until(() => PhotosRepository.Get(series.InnerEntity.Id).IsComplete));
                 Assert.True(series.IsComplete);
 
-                // With none: the zero-capture note is asked for and kept as a capture without a file.
+                // With none, tapped after a completed photo: the zero-capture note is asked for and kept as a capture without a file.
                 var photo = FreshPhoto(activity);
                 activity.InvokeOnUiThread(() => vm.TileTapCommand.Execute(photo.Code));
                 Assert.True(Until(() => vm.IsPreviewing && vm.SelectedPhoto == photo));
                 var addNoteDialog = page.FindByName<AddNoteDialog>("addNoteDialog");
-                activity.InvokeOnUiThread(() => vm.CompletePhotoCommand.Execute(null));
+                PressComplete(activity, page);
                 Assert.True(vm.IsAddingNote);
                 Assert.Equal(AppHost.Resx("ZeroCaptureDialogTitle"), addNoteDialog.Title);
                 activity.InvokeOnUiThread(() =>

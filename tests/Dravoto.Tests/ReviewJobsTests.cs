@@ -179,30 +179,34 @@ namespace Dravoto.Tests
             long Bytes(string pattern) => Directory.GetFiles(outbox, pattern).Sum(f => new FileInfo(f).Length);
 
             Environment.SetEnvironmentVariable("DRAVOTO_NETWORK_ACCESS", "None");
+            // A fresh process has counted no outbox yet.
+            typeof(App).Assembly.GetType("Dravoto.SelteNor.Lib.TransferCache").GetProperty("OutboxFileCount").SetValue(null, 0L);
             var activity = AppHost.Start(AppHost.WebRoot);
             try
             {
                 AppHost.WaitForPage<JobsAdminPage>(activity);
                 AppHost.OnUi(activity, () => ((IShellController)Shell.Current).OnFlyoutItemSelectedAsync(
                     Shell.Current.CurrentItem.Items.Single(i => i.Title == AppHost.Resx("TransferTabTitle")))).Wait(TimeSpan.FromSeconds(20));
-                var vm = AppHost.WaitForPage<TransferPage>(activity).ViewModel;
+                var page = AppHost.WaitForPage<TransferPage>(activity);
+                var vm = page.ViewModel;
                 Assert.Equal(AppHost.Resx("TransferMessageFilesWaiting"), vm.TransferMessage);
                 Assert.Contains($"{Directory.GetFiles(outbox, "*.jpg.thumb.jpg").Length,6} Photo(s)      {Bytes("*.jpg.thumb.jpg"),15:#,##0} bytes", vm.TransferFilesSummary);
                 Assert.Contains($"{Directory.GetFiles(outbox, "*.xml").Length,6} Data file(s)  {Bytes("*.xml"),15:#,##0} bytes", vm.TransferFilesSummary);
-                Assert.True(vm.UploadCommand.CanExecute(null));
+                var upload = AppHost.OnUi(activity, () => AppHost.Find<Button>(page, AppHost.Resx("UploadText")));
+                Assert.True(upload.IsEnabled);
 
-                activity.InvokeOnUiThread(() => vm.UploadCommand.Execute(null));
+                activity.InvokeOnUiThread(() => upload.SendClicked());
                 Assert.Equal(AppHost.Resx("NetworkUnavailableTitle"), AppHost.AnswerAlert(activity, true)?.Title);
                 Assert.All(files, f => Assert.True(File.Exists(Path.Combine(outbox, f))));
                 Assert.All(files, f => Assert.False(File.Exists(Path.Combine(uploads, f))));
 
                 Environment.SetEnvironmentVariable("DRAVOTO_NETWORK_ACCESS", null);
                 Assert.True(SpinWait.SpinUntil(() => App.IsNetworkAvailable, TimeSpan.FromSeconds(5)));
-                activity.InvokeOnUiThread(() => vm.UploadCommand.Execute(null));
-                Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => vm.TransferMessage) == AppHost.Resx("TransferMessageNoFilesWaiting"), TimeSpan.FromSeconds(20)),
+                Assert.True(upload.IsEnabled);
+                activity.InvokeOnUiThread(() => upload.SendClicked());
+                Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => vm.TransferMessage == AppHost.Resx("TransferMessageNoFilesWaiting") && !upload.IsEnabled), TimeSpan.FromSeconds(20)),
                     vm.TransferFilesSummary);
                 Assert.Equal("", vm.TransferFilesSummary);
-                Assert.False(vm.UploadCommand.CanExecute(null));
                 Assert.All(files, f => Assert.Equal(File.ReadAllBytes(Path.Combine(sent, f)), File.ReadAllBytes(Path.Combine(uploads, f))));
                 Assert.Empty(Directory.GetFiles(outbox));
             }

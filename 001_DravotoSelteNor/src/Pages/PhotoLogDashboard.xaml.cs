@@ -2471,6 +2471,7 @@ namespace Dravoto.SelteNor.Pages
                     ViewModel.ReviewCapturesCommand.ChangeCanExecute();
                     ViewModel.ReviewPrevCaptureCommand.ChangeCanExecute();
                     ViewModel.ReviewNextCaptureCommand.ChangeCanExecute();
+                    ViewModel.CompletePhotoCommand.ChangeCanExecute();
 
                 });
             }

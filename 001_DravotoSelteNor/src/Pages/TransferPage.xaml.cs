@@ -87,9 +87,9 @@ namespace Dravoto.SelteNor.Pages
 
         private void InitializeViewModel()
         {
+            ViewModel.TransferFilesSummary = TransferCache.OutboxFilesSummary;
             ViewModel.UploadCommand = new Command(DoUpload, CanUpload);
             ViewModel.CancelCommand = new Command(DoCancel, CanCancel);
-            ViewModel.TransferFilesSummary = TransferCache.OutboxFilesSummary;
 
             // Runs before base.OnAppearing so the bound properties hold current values when the
             // page shows.
