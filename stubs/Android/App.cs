@@ -129,7 +129,6 @@ namespace Android.App
         public void Resume() => Looper.MainLooper.Send(OnResume);
         public void Pause() => Looper.MainLooper.Send(OnPause);
         public void Stop() => Looper.MainLooper.Send(OnStop);
-        public void ActivityResult(int requestCode, Result resultCode, Intent data) => Looper.MainLooper.Send(() => OnActivityResult(requestCode, resultCode, data));
 
         /// <summary>Runs the action on the main thread and waits until it (and everything posted before it) has run.</summary>
         public void InvokeOnUiThread(Action action) => Looper.MainLooper.Send(action);

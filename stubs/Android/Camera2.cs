@@ -101,8 +101,6 @@ namespace Android.Hardware.Camera2
 
         internal CameraCaptureSession(CameraDevice device, List<Surface> outputs) { _device = device; _outputs = outputs; }
 
-        public CameraDevice Device => _device;
-
         // The preview frames go to the texture view; nothing on this device reads them.
         public int SetRepeatingRequest(CaptureRequest request, CaptureCallback listener, Handler handler) => CheckOpen();
 

@@ -34,31 +34,28 @@ namespace Xamarin.Forms
     public static class Forms
     {
         static string[] s_flags;
-
-        public static bool IsInitialized { get; private set; }
-        public static Context Context { get; private set; }
+        static bool s_initialized;
 
         // Flags count only before Init; later calls are ignored.
         public static void SetFlags(params string[] flags)
         {
-            if (!IsInitialized)
+            if (!s_initialized)
                 s_flags = flags;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Init(Context activity, Bundle bundle)
         {
-            Context = activity;
             Device.PlatformServices = new AndroidPlatformServices(Assembly.GetCallingAssembly());
             Device.Info = new AndroidDeviceInfo();
             Device.SetIdiom(Device.Info.ScaledScreenSize.Width >= 600 && Device.Info.ScaledScreenSize.Height >= 600 ? TargetIdiom.Tablet : TargetIdiom.Phone);
-            if (IsInitialized)
+            if (s_initialized)
                 return;
             Device.SetFlags(s_flags ?? new string[0]);
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
             // Scans the assemblies for [assembly: ExportRenderer] and, through DependencyService, [assembly: Dependency].
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-            IsInitialized = true;
+            s_initialized = true;
         }
 
         sealed class ResourcesProvider : ISystemResourcesProvider

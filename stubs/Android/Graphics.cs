@@ -35,9 +35,6 @@ namespace Android.Graphics
         internal Bitmap(SKBitmap bitmap) { SkBitmap = bitmap; }
         internal SKBitmap SkBitmap { get; }
 
-        public int Width => SkBitmap.Width;
-        public int Height => SkBitmap.Height;
-
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) =>
             new Bitmap(src.SkBitmap.Resize(new SKImageInfo(dstWidth, dstHeight), filter ? SKFilterQuality.Medium : SKFilterQuality.None));
 
@@ -100,18 +97,14 @@ namespace Android.Media
         IOnImageAvailableListener _listener;
         Android.OS.Handler _handler;
 
-        ImageReader(int width, int height)
+        ImageReader()
         {
-            Width = width;
-            Height = height;
             Surface = new Android.Views.Surface { Consumer = OnFrame };
         }
 
-        public int Width { get; }
-        public int Height { get; }
         public Android.Views.Surface Surface { get; }
 
-        public static ImageReader NewInstance(int width, int height, Android.Graphics.ImageFormatType format, int maxImages) => new ImageReader(width, height);
+        public static ImageReader NewInstance(int width, int height, Android.Graphics.ImageFormatType format, int maxImages) => new ImageReader();
 
         public void SetOnImageAvailableListener(IOnImageAvailableListener listener, Android.OS.Handler handler)
         {

@@ -18,7 +18,7 @@ namespace Android.Views
     public class KeyEvent : Java.Lang.Object { }
 
     [Flags]
-    public enum WindowManagerFlags { Fullscreen = 0x400, ForceNotFullscreen = 0x800 }
+    public enum WindowManagerFlags { Fullscreen = 0x400 }
 
     public class WindowManagerLayoutParams : Java.Lang.Object
     {

@@ -77,25 +77,15 @@ public class JobStore
         return list;
     }
 
-    /// <summary>The project's templates (its JobTemplateLookupList); every template when no project is named.</summary>
+    /// <summary>The project's templates (its JobTemplateLookupList).</summary>
     public JsonArray Templates(string projectCode)
     {
         var list = new JsonArray();
-        if (string.IsNullOrEmpty(projectCode))
+        var file = Path.Combine(Root, "Projects", projectCode + ".json");
+        if (!File.Exists(file)) return null;
+        foreach (var item in JobTemplateLookup.Parse(Str(Read(file), "JobTemplateLookupList_SerializedValue")))
         {
-            foreach (var file in Directory.GetFiles(Path.Combine(Root, "Templates"), "*.json").OrderBy(f => f))
-            {
-                list.Add(new JsonObject { ["Key"] = Path.GetFileNameWithoutExtension(file), ["Value"] = Str(Read(file), "Name") });
-            }
-        }
-        else
-        {
-            var file = Path.Combine(Root, "Projects", projectCode + ".json");
-            if (!File.Exists(file)) return null;
-            foreach (var item in JobTemplateLookup.Parse(Str(Read(file), "JobTemplateLookupList_SerializedValue")))
-            {
-                list.Add(new JsonObject { ["Key"] = item.Key, ["Value"] = item.Value });
-            }
+            list.Add(new JsonObject { ["Key"] = item.Key, ["Value"] = item.Value });
         }
         return list;
     }

@@ -49,12 +49,9 @@ public class Program
 
     static void MapWebService(WebApplication app, JobStore store, ReviewHub hub)
     {
-        // VersionUrl
-        app.MapGet("/api/Version", () => Results.Text(typeof(Program).Assembly.GetName().Version.ToString(), "text/plain"));
-
         // AvailableProjectsUrl, AvailableTemplatesUrl (+ "/" + project code)
         app.MapGet("/api/Projects", () => Json(store.Projects()));
-        app.MapGet("/api/Templates/{projectCode?}", (string projectCode) => Json(store.Templates(projectCode)));
+        app.MapGet("/api/Templates/{projectCode}", (string projectCode) => Json(store.Templates(projectCode)));
 
         // CreateJobUrl: answers the new job's PhotoLog
         app.MapPost("/api/Jobs/Create", async (HttpRequest request) =>
@@ -68,15 +65,6 @@ public class Program
         {
             var form = await request.ReadFormAsync();
             return Json(store.FindJob(form["RecordLocator"], form["JobRef"], form["SiteCode"]));
-        });
-
-        // QueryJobInfoUrl: the Job without its folders and photo log
-        app.MapPost("/api/Jobs/Query", async (HttpRequest request) =>
-        {
-            var form = await request.ReadFormAsync();
-            var job = store.FindJob(form["Code"], form["JobRef"], form["SiteCode"]);
-            job?.Remove("JobFolders");
-            return Json(job);
         });
 
         // GetCaptureListUrl (+ "/" + job code)
@@ -108,12 +96,12 @@ public class Program
             {
                 clientTime = DateTimeOffset.Now;
             }
-            return Review(store, hub, code ?? "", record ? status : null, form["NewNote"], form["OverlayMetadata"], "appuser", clientTime.DateTime, null)
+            return Review(store, hub, code ?? "", record ? status : null, form["NewNote"], form["OverlayMetadata"], "appuser", clientTime.DateTime)
                 ? Results.Text("\"OK\"", "application/json")
                 : Results.NotFound();
         });
 
-        // A reviewer's call on the web site's review screen: Action=accept|reject, or Status=n; Note; Markup; By; Rotate
+        // A reviewer's call on the web site's review screen: Action=accept|reject, or Status=n; Note; Markup
         app.MapPost("/review/{captureCode}", async (string captureCode, HttpRequest request) =>
         {
             var form = await request.ReadFormAsync();
@@ -123,9 +111,7 @@ public class Program
                 "reject" => JobStore.Status("ReviewRejected", (int)PhotoCaptureStatus.Rejected),
                 _ => int.TryParse(form["Status"], out var n) ? n : null,
             };
-            int? rotate = int.TryParse(form["Rotate"], out var r) ? r : null;
-            var by = string.IsNullOrEmpty(form["By"]) ? "reviewer" : form["By"].ToString();
-            return Review(store, hub, captureCode, status, form["Note"], form["Markup"], by, DateTime.Now, rotate)
+            return Review(store, hub, captureCode, status, form["Note"], form["Markup"], "reviewer", DateTime.Now)
                 ? Json(store.CaptureList(captureCode.Substring(0, 8))?.OfType<JsonObject>().FirstOrDefault(c => (string)c["Code"] == captureCode))
                 : Results.NotFound();
         });
@@ -142,11 +128,11 @@ public class Program
     }
 
     /// <summary>
-    /// Records a status, note, markup or rotation on a capture and pushes UpdateReceived(id,
+    /// Records a status, note or markup on a capture and pushes UpdateReceived(id,
     /// status, newNote, overlayMetadata, exportRotate, formattedNotes, allNotes) to the hub's
     /// clients. False when the capture is unknown.
     /// </summary>
-    static bool Review(JobStore store, ReviewHub hub, string code, int? status, string note, string markup, string by, DateTime time, int? rotate)
+    static bool Review(JobStore store, ReviewHub hub, string code, int? status, string note, string markup, string by, DateTime time)
     {
         var stamped = "";
         var markupData = "";
@@ -155,7 +141,6 @@ public class Program
             if (status.HasValue) capture["ReviewStatus"] = status.Value;
             stamped = JobStore.AddNote(capture, status ?? 0, note, by, time);
             if (!string.IsNullOrEmpty(markup)) capture["MarkupData"] = markup;
-            if (rotate.HasValue) capture["ExportRotate"] = rotate.Value;
             markupData = capture["MarkupData"]?.ToString() ?? "";
         });
         if (summary == null) return false;

@@ -1,4 +1,4 @@
-// Stands in for the web site's classic ASP.NET SignalR 2 endpoint (/signalr) and its PhotoReviewHub: negotiate, connect and reconnect (server-sent events or long polling), start, poll, send, abort, ping and keep-alive, pushing hub messages to every client.
+// Stands in for the web site's classic ASP.NET SignalR 2 endpoint (/signalr) and its PhotoReviewHub: negotiate, connect and reconnect (server-sent events or long polling), start, poll, abort and keep-alive, pushing hub messages to every client.
 using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -76,7 +76,6 @@ public class ReviewHub
         app.MapMethods("/signalr/reconnect", new[] { "GET", "POST" }, (HttpContext context) => Receive(context, initialize: false));
         app.MapMethods("/signalr/poll", new[] { "GET", "POST" }, (HttpContext context) => Receive(context, initialize: false));
         app.MapMethods("/signalr/start", new[] { "GET", "POST" }, () => Results.Text("{\"Response\":\"started\"}", "application/json"));
-        app.MapGet("/signalr/ping", () => Results.Text("{\"Response\":\"pong\"}", "application/json"));
         app.MapPost("/signalr/abort", (HttpRequest request) =>
         {
             // The client's stop waits for its open stream or poll to end.
@@ -85,13 +84,6 @@ public class ReviewHub
                 connection.Closed.Cancel();
             }
             return Results.Ok();
-        });
-        // The app invokes no hub method; a call is answered with its id and no result.
-        app.MapPost("/signalr/send", async (HttpRequest request) =>
-        {
-            var form = await request.ReadFormAsync();
-            var data = JsonNode.Parse(form["data"].FirstOrDefault() ?? "{}");
-            return Results.Text(new JsonObject { ["I"] = data?["I"]?.ToString() }.ToJsonString(), "application/json");
         });
     }
 
