@@ -33,11 +33,11 @@ namespace Dravoto.Tests
                 Check(activity, Select<TransferPage>(activity, shell => shell.CurrentItem.Items.Single(s => s.Title == AppHost.Resx("TransferTabTitle"))), "TransferTabTitle", "UploadText");
 
                 jobs = Select<JobsAdminPage>(activity, shell => shell.CurrentItem.Items.Single(s => s.Title == AppHost.Resx("JobsTabTitle")));
-                activity.InvokeOnUiThread(() => Find<Button>(jobs, AppHost.Resx("DownloadText")).SendClicked());
+                activity.InvokeOnUiThread(() => AppHost.Find<Button>(jobs, AppHost.Resx("DownloadText")).SendClicked());
                 activity.InvokeOnUiThread(() =>
                 {
-                    Find<Entry>(jobs).Text = "NN24A001";
-                    Find<Button>(jobs, AppHost.Resx("SubmitText")).SendClicked();
+                    AppHost.Find<Entry>(jobs).Text = "NN24A001";
+                    AppHost.Find<Button>(jobs, AppHost.Resx("SubmitText")).SendClicked();
                 });
                 Assert.Equal(AppHost.Resx("DownloadJobDialogTitle"), AppHost.AnswerAlert(activity, true)?.Title);
                 Assert.Equal(AppHost.Resx("AlertSuccessTitle"), AppHost.AnswerAlert(activity, true)?.Title);
@@ -79,11 +79,5 @@ namespace Dravoto.Tests
             Assert.Empty(texts.Intersect(AppHost.ResxEntries().Select(e => (string)e.Key)));
             return texts;
         }
-
-        /// <summary>The first control of type T on screen (it and its layouts visible), with the text if one is given.</summary>
-        static T Find<T>(Page page, string text = null) where T : View =>
-            AppHost.Descendants(page).OfType<T>().First(v => (text == null || (v as Button)?.Text == text) && Shown(v));
-
-        static bool Shown(Element element) => element is Page || element is VisualElement view && view.IsVisible && Shown(view.Parent);
     }
 }

@@ -183,8 +183,6 @@ namespace Dravoto.Tests
 
         /// <summary>The first visible control of type T on the page, with the text if one is given.</summary>
         static T Find<T>(MainActivity activity, Page page, string text = null) where T : View =>
-            AppHost.OnUi(activity, () => AppHost.Descendants(page).OfType<T>().First(v => (text == null || (v as Button)?.Text == text) && Shown(v)));
-
-        static bool Shown(Element element) => element is Page || element is VisualElement view && view.IsVisible && Shown(view.Parent);
+            AppHost.OnUi(activity, () => AppHost.Find<T>(page, text));
     }
 }
