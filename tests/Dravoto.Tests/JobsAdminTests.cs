@@ -211,6 +211,12 @@ namespace Dravoto.Tests
                 // A photo with no capture opens the camera with its pickers; the Tower section and its Antennas sets are picked.
                 activity.InvokeOnUiThread(() => viewModel.TileTapCommand.Execute("NN24A001.A.1.01"));
                 Assert.True(SpinWait.SpinUntil(() => viewModel.IsPreviewing, TimeSpan.FromSeconds(10)));
+                // The second photo of its set, "Fence line" of "Gate and fence", by its tile's button in the photo picker.
+                var fenceLine = AppHost.OnUi(activity, () => AppHost.Descendants(page.FindByName<Grid>("photoSelectLayoutGrid")).OfType<Grid>()
+                    .Single(tile => tile.Children.OfType<Label>().Any(l => l.Text == "Fence line" && Shown(l))).Children.OfType<Button>().Single());
+                Assert.True(AppHost.OnUi(activity, () => fenceLine.IsEnabled));
+                activity.InvokeOnUiThread(() => fenceLine.SendClicked());
+                Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => viewModel.SelectedPhoto.Code == "NN24A001.A.1.02" && ((ViewPhoto)fenceLine.BindingContext).IsSelected), TimeSpan.FromSeconds(10)));
                 activity.InvokeOnUiThread(() => page.FindByName<CollectionView>("sectionPicker").SelectedItem = tower);
                 activity.InvokeOnUiThread(() => page.FindByName<CollectionView>("photoSetFilterPicker").SelectedItem = viewModel.DisplayPhotoSetFilters.Last());
                 Assert.Equal("NN24A001.B.2.01", AppHost.OnUi(activity, () => viewModel.SelectedPhoto.Code));

@@ -23,6 +23,8 @@ namespace Dravoto.SelteNor.Styles
 		{
 			// Loads the XAML-defined styles into this dictionary; required before use.
 			InitializeComponent();
+			Add("RecordCellTemplate", CreateRecordCellTemplate());
+			Add("LookupItemTemplate", CreateNameCellTemplate());
 		}
 
         private ControlTemplate CreateGradientBackgroundTemplate()

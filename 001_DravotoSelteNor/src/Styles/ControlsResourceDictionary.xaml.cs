@@ -38,6 +38,9 @@ namespace Dravoto.SelteNor.Styles {
             Add("CaptureTileTemplate", new DataTemplate(LoadPhotoTileTemplate));
             Add("FilterButtonTemplate", new DataTemplate(LoadFilterButtonTemplate));
             Add("CaptureCarouselItemTemplate", new DataTemplate(CreateCaptureCarouselItem));
+            Add("PickerItemTemplate", new DataTemplate(() => new bj { parentValues = new object[] { this } }.LoadDataTemplate()));
+            Add("InversePickerItemTemplate", new DataTemplate(() => new bk { parentValues = new object[] { this } }.LoadDataTemplate()));
+            Add("PickerTileTemplate", new DataTemplate(() => new bp { parentValues = new object[] { this } }.LoadDataTemplate()));
 
             // Application.Current.Resources must already hold OpenSansRegular, FontSizeSmall and
             // FontSizeMicro, so this dictionary has to be built after those are loaded. A missing

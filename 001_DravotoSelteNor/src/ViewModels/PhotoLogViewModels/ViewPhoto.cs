@@ -281,7 +281,19 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             }
         }
         public int DisplayOrder => InnerEntity.DisplayOrder;
-        public ICommand SelectCommand { get; set; } = null;
+        ICommand _selectCommand = null;
+        public ICommand SelectCommand
+        {
+            get { return _selectCommand; }
+            set
+            {
+                if (_selectCommand != value)
+                {
+                    _selectCommand = value;
+                    NotifyPropertyChanged();
+                }
+            }
+        }
 
         bool _isFilteredIn = true;
         public bool IsFilteredIn
