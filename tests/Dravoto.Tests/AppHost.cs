@@ -185,7 +185,7 @@ namespace Dravoto.Tests
         public static T Find<T>(Page page, string text = null) where T : View =>
             Descendants(page).OfType<T>().First(v => (text == null || (v as Button)?.Text == text) && Shown(v));
 
-        static bool Shown(Element element) => element is Page || element is VisualElement view && view.IsVisible && Shown(view.Parent);
+        public static bool Shown(Element element) => element is Page || element is VisualElement view && view.IsVisible && Shown(view.Parent);
 
         /// <summary>Runs the function on the UI thread and returns its result.</summary>
         public static TResult OnUi<TResult>(MainActivity activity, Func<TResult> function)

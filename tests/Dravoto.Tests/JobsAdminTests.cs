@@ -77,17 +77,17 @@ namespace Dravoto.Tests
             {
                 var page = AppHost.WaitForPage<JobsAdminPage>(activity);
                 var viewModel = JobsAdminViewModel.Instance;
-                activity.InvokeOnUiThread(() => Find<Button>(page, AppHost.Resx("CreateText")).SendClicked());
+                activity.InvokeOnUiThread(() => AppHost.Find<Button>(page, AppHost.Resx("CreateText")).SendClicked());
                 Assert.True(SpinWait.SpinUntil(() => viewModel.ProjectLookupList?.Count > 0, TimeSpan.FromSeconds(10)));
-                activity.InvokeOnUiThread(() => AppHost.Descendants(page).OfType<ListView>().First(Shown).NotifyRowTapped(0, null));
+                activity.InvokeOnUiThread(() => AppHost.Descendants(page).OfType<ListView>().First(AppHost.Shown).NotifyRowTapped(0, null));
                 activity.InvokeOnUiThread(() => page.FindByName<ListView>("projectsListView").NotifyRowTapped(0, null));
                 Assert.True(SpinWait.SpinUntil(() => viewModel.SelectedTemplateItem?.Key == "TWRINSP", TimeSpan.FromSeconds(10)));
                 activity.InvokeOnUiThread(() =>
                 {
-                    var entries = AppHost.Descendants(page).OfType<Entry>().Where(Shown).ToList();
+                    var entries = AppHost.Descendants(page).OfType<Entry>().Where(AppHost.Shown).ToList();
                     entries[0].Text = "NN-TWR-099";
                     entries[1].Text = jobRef;
-                    Find<Button>(page, AppHost.Resx("SubmitText")).SendClicked();
+                    AppHost.Find<Button>(page, AppHost.Resx("SubmitText")).SendClicked();
                 });
                 Assert.Equal(AppHost.Resx("CreateJobDialogTitle"), AppHost.AnswerAlert(activity, true)?.Title);
                 Assert.Equal(AppHost.Resx("AlertSuccessTitle"), AppHost.AnswerAlert(activity, true)?.Title);
@@ -189,10 +189,10 @@ namespace Dravoto.Tests
                 Assert.True(SpinWait.SpinUntil(() => tower.FilteredPhotos?.Count == 3, TimeSpan.FromSeconds(10)));
 
                 // "*" and the Accepted filter of the menu, as its list shows it.
-                activity.InvokeOnUiThread(() => Find<Button>(page, "*").SendClicked());
+                activity.InvokeOnUiThread(() => AppHost.Find<Button>(page, "*").SendClicked());
                 activity.InvokeOnUiThread(() =>
                 {
-                    var menu = AppHost.Descendants(page).OfType<CollectionView>().Single(c => c.ItemsSource == viewModel.ViewPhotoLog.AllDisplayFilters && Shown(c));
+                    var menu = AppHost.Descendants(page).OfType<CollectionView>().Single(c => c.ItemsSource == viewModel.ViewPhotoLog.AllDisplayFilters && AppHost.Shown(c));
                     var item = (View)menu.ItemTemplate.CreateContent();
                     item.BindingContext = ((IEnumerable<ViewFilter>)menu.ItemsSource).Single(f => f.Code == "Accepted");
                     AppHost.Descendants(item).OfType<Button>().Single().SendClicked();
@@ -203,8 +203,8 @@ namespace Dravoto.Tests
 
                 // Capture tiles, one more tile a row.
                 var span = viewModel.BrowseTilesSpan;
-                activity.InvokeOnUiThread(() => Find<Button>(page, "[]").SendClicked());
-                activity.InvokeOnUiThread(() => Find<Button>(page, "-").SendClicked());
+                activity.InvokeOnUiThread(() => AppHost.Find<Button>(page, "[]").SendClicked());
+                activity.InvokeOnUiThread(() => AppHost.Find<Button>(page, "-").SendClicked());
                 Assert.Equal(new[] { Capture }, tower.FilteredCaptures.Select(c => c.Code));
                 Assert.Equal(span + 1, viewModel.BrowseTilesSpan);
 
@@ -213,7 +213,7 @@ namespace Dravoto.Tests
                 Assert.True(SpinWait.SpinUntil(() => viewModel.IsPreviewing, TimeSpan.FromSeconds(10)));
                 // The second photo of its set, "Fence line" of "Gate and fence", by its tile's button in the photo picker.
                 var fenceLine = AppHost.OnUi(activity, () => AppHost.Descendants(page.FindByName<Grid>("photoSelectLayoutGrid")).OfType<Grid>()
-                    .Single(tile => tile.Children.OfType<Label>().Any(l => l.Text == "Fence line" && Shown(l))).Children.OfType<Button>().Single());
+                    .Single(tile => tile.Children.OfType<Label>().Any(l => l.Text == "Fence line" && AppHost.Shown(l))).Children.OfType<Button>().Single());
                 Assert.True(AppHost.OnUi(activity, () => fenceLine.IsEnabled));
                 activity.InvokeOnUiThread(() => fenceLine.SendClicked());
                 Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => viewModel.SelectedPhoto.Code == "NN24A001.A.1.02" && ((ViewPhoto)fenceLine.BindingContext).IsSelected), TimeSpan.FromSeconds(10)));
@@ -244,22 +244,16 @@ namespace Dravoto.Tests
         /// <summary>Download, the form's entries, Submit, and the confirmation accepted.</summary>
         static void Download(MainActivity activity, JobsAdminPage page, string locator, string siteCode = null, string jobRef = null)
         {
-            activity.InvokeOnUiThread(() => Find<Button>(page, AppHost.Resx("DownloadText")).SendClicked());
+            activity.InvokeOnUiThread(() => AppHost.Find<Button>(page, AppHost.Resx("DownloadText")).SendClicked());
             activity.InvokeOnUiThread(() =>
             {
-                var entries = AppHost.Descendants(page).OfType<Entry>().Where(Shown).ToList();
+                var entries = AppHost.Descendants(page).OfType<Entry>().Where(AppHost.Shown).ToList();
                 entries[0].Text = locator;
                 entries[1].Text = siteCode;
                 entries[2].Text = jobRef;
-                Find<Button>(page, AppHost.Resx("SubmitText")).SendClicked();
+                AppHost.Find<Button>(page, AppHost.Resx("SubmitText")).SendClicked();
             });
             Assert.Equal(AppHost.Resx("DownloadJobDialogTitle"), AppHost.AnswerAlert(activity, true)?.Title);
         }
-
-        /// <summary>The first control of type T on screen, with the text if one is given.</summary>
-        static T Find<T>(Page page, string text = null) where T : View =>
-            AppHost.Descendants(page).OfType<T>().First(v => (text == null || (v as Button)?.Text == text) && Shown(v));
-
-        static bool Shown(Element element) => element is Page || element is VisualElement view && view.IsVisible && Shown(view.Parent);
     }
 }
