@@ -634,22 +634,30 @@ namespace Dravoto.SelteNor
                 Task.Run(async () =>
                 {
                     await RefreshCurrentJobCapturesAsync();
-                    // Forces ViewPhotoLog to be rebuilt from the refreshed captures rather than
-                    // from the job as it was first loaded.
-                    _viewPhotoLog = null;
+                    // The log is rebuilt on the main thread, where the job is set and the pages
+                    // read it, and only while this job is current: a job loaded since then is
+                    // rebuilt, and made ready, by its own load.
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (CurrentJob != job)
+                            return;
+                        // Forces ViewPhotoLog to be rebuilt from the refreshed captures rather than
+                        // from the job as it was first loaded.
+                        _viewPhotoLog = null;
 
-                    // Selects the first photo of the new log. This also overwrites the empty code
-                    // set above.
-                    SelectedPhotoCode = ViewPhotoLog.AllPhotos[0]?.Code;
+                        // Selects the first photo of the new log. This also overwrites the empty code
+                        // set above.
+                        SelectedPhotoCode = ViewPhotoLog.AllPhotos[0]?.Code;
 
-                    PhotoLogDashboardViewModel.Instance.CreateAllSectionControls(ViewPhotoLog, null);
-                    PhotoLogDashboardViewModel.Instance.InvalidateJob();
-                    JobInfoViewModel.Instance.InvalidateJob();
-                    JobDetailsViewModel.Instance.InvalidateJob();
-                    // Ready is raised only after every view model has been rebuilt or invalidated,
-                    // so listeners on IsJobReady see a consistent job.
-                    IsJobReady = true;
-                    IsJobLoading = false;
+                        PhotoLogDashboardViewModel.Instance.CreateAllSectionControls(ViewPhotoLog, null);
+                        PhotoLogDashboardViewModel.Instance.InvalidateJob();
+                        JobInfoViewModel.Instance.InvalidateJob();
+                        JobDetailsViewModel.Instance.InvalidateJob();
+                        // Ready is raised only after every view model has been rebuilt or invalidated,
+                        // so listeners on IsJobReady see a consistent job.
+                        IsJobReady = true;
+                        IsJobLoading = false;
+                    });
                 });
             }
         }
@@ -1393,11 +1401,12 @@ namespace Dravoto.SelteNor
 
             ResumeBundle bundle = TheAppState.ResumeBundle;
 
-            // A stored job id above 0 reloads that job on a background thread. LoadJob clears
+            // A stored job id above 0 reloads that job on the main thread, as the Jobs page loads
+            // one, once the start is done, so a job opened after it loads after it. LoadJob clears
             // SelectedPhotoCode, so the saved code is reapplied afterwards.
             if (bundle.JobId > 0)
             {
-                Task.Run(async () =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     LoadJob(bundle.JobId);
                     if (!string.IsNullOrEmpty(bundle.SelectedPhotoCode))
