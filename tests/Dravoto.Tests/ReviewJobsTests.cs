@@ -179,11 +179,11 @@ namespace Dravoto.Tests
             long Bytes(string pattern) => Directory.GetFiles(outbox, pattern).Sum(f => new FileInfo(f).Length);
 
             Environment.SetEnvironmentVariable("DRAVOTO_NETWORK_ACCESS", "None");
-            // A fresh process has counted no outbox yet.
-            typeof(App).Assembly.GetType("Dravoto.SelteNor.Lib.TransferCache").GetProperty("OutboxFileCount").SetValue(null, 0L);
             var activity = AppHost.Start(AppHost.WebRoot);
             try
             {
+                // A fresh process has counted no outbox yet.
+                typeof(App).Assembly.GetType("Dravoto.SelteNor.Lib.TransferCache").GetProperty("OutboxFileCount").SetValue(null, 0L);
                 AppHost.WaitForPage<JobsAdminPage>(activity);
                 AppHost.OnUi(activity, () => ((IShellController)Shell.Current).OnFlyoutItemSelectedAsync(
                     Shell.Current.CurrentItem.Items.Single(i => i.Title == AppHost.Resx("TransferTabTitle")))).Wait(TimeSpan.FromSeconds(20));
