@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Text;
+using Dravoto.Models.AdminModels;
+using Dravoto.Models.JobModels;
 using Dravoto.Models.Lib;
 using Dravoto.Models.PhotoLogModels;
 using Dravoto.Models.VocabularyModels;
@@ -99,6 +102,8 @@ namespace Dravoto.Tests
             // A path may call a method; a null link or a missing member, with no template of
             // that name, leaves the token visible.
             Assert.Equal("l1-a-g1 {Job.Code} {Nope}", photoA.EvaluateNameTemplateString("{PhotoSet.Code.ToLower()} {Job.Code} {Nope}"));
+            // A repeated word is dropped, a word that ends like the next one is kept.
+            Assert.Equal("Pole in main in hall", photoA.EvaluateNameTemplateString("Pole in in main in hall"));
         }
 
         [Fact]
@@ -138,6 +143,12 @@ namespace Dravoto.Tests
             Assert.Equal(new[] { "GROUP=G1&VIEW=x", "GROUP=G2&VIEW=x" },
                 PhotoSet.CreateList("GROUP=G1,G2&VIEW=x").Select(s => s.SpecifierValues));
             Assert.Empty(PhotoLogSection.CreateList(""));
+
+            // A clone of a section whose photos and specifiers were read describes its own copies.
+            Assert.Same(photo, section.AllPhotos.Single());
+            var clone = PhotoLogSection.Clone(section);
+            Assert.Same(clone.PhotoSets.Single().Photos.Single(), clone.AllPhotos.Single());
+            Assert.Same(clone.SpecifierSet["SECTION"], clone.CompositeSpecifierDictionary["SECTION"]);
         }
 
         [Fact]
@@ -210,6 +221,59 @@ namespace Dravoto.Tests
             Assert.Same(tagSets[0], tags[0].Parent);
             Assert.Equal(50, tags[0].ParentId);
             Assert.Equal("Alpha", lexicon.Find("section", "a").Name);
+
+            // Lists of entities, as the repositories and a deserializer hand them in.
+            var other = new Lexicon();
+            other.AddChildren(new List<IEntity>(tagSets));
+            Assert.Equal(2, other.TagSets.Count);
+            var book = new SubjectBook();
+            book.AddChild(new Category());
+            var category = (Category)book.Children.Single();
+            category.AddChild(new Subject());
+            var subject = (Subject)category.Children.Single();
+            subject.AddChild(new Detail());
+            Assert.IsType<Detail>(subject.Children.Single());
+            sets[0].Photos = photos;
+            log.PhotoLogSections = sections;
+            Assert.Equal(2, sets[0].Photos.Count);
+            Assert.Equal(3, log.PhotoLogSections.Count);
+        }
+
+        [Fact]
+        public void SettingsAndStoredForms_KeepEachValueUnderItsName()
+        {
+            new AppConfig(new AppSettings
+            {
+                FileStoreVolume = "store", JobFoldersFolder = "jobs", PhotoPhotosLocalRoot = "photos",
+                PhotoOutboxLocalPath = Path.Combine("{PhotoLog.Code}", "out"), PhotoFileName = "{Photo.Code}.jpg",
+                PhotoLoResImageUrlPath = "/lores", ImportTemplatesUrlPath = "/templates",
+            });
+            try
+            {
+                Assert.Equal(Path.Combine("store", "jobs", "photos"), AppConfig.PhotoPhotosLocalRoot);
+                Assert.Equal(Path.Combine("store", "jobs", "P12", "out"), AppConfig.GetOutboxPath("P12"));
+                Assert.Equal("{Photo.Code}.jpg", AppConfig.PhotoFileName);
+                Assert.Equal("/lores", AppConfig.PhotoLoResImageUrlPath);
+                // The template's name is encoded wherever it stands in the anchor.
+                Assert.Equal("<a href='/templates/a&#39;b&lt;c&gt;.xlsx' download='a&#39;b&lt;c&gt;.xlsx'>a&#39;b&lt;c&gt;.xlsx</a>",
+                    new Job { TemplateName = "a'b<c>.xlsx" }.TemplateLink);
+            }
+            finally
+            {
+                AppConfig.ConfigSettings = null;
+            }
+
+            // A stored pair keeps a value that holds '='.
+            Assert.Equal("a=b", new PersistableKeyValuePairCollection { Data = "filter=a=b|x=1" }.AsDictionary()["filter"]);
+
+            // A device written by a data contract serializer keeps its members.
+            var serializer = new DataContractSerializer(typeof(Device));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, new Device { Code = "D1", GpsLatitude = -33.8 });
+            stream.Position = 0;
+            var device = (Device)serializer.ReadObject(stream);
+            Assert.Equal("D1", device.Code);
+            Assert.Equal(-33.8, device.GpsLatitude);
         }
 
         #region A JPEG written by the test
@@ -247,13 +311,13 @@ namespace Dravoto.Tests
             return head.Concat(tail).ToArray();
         }
 
-        internal static byte[] CreateJpeg()
+        internal static byte[] CreateJpeg(string dateTaken = "2024:03:05 14:07:09")
         {
             const int exifStart = 8;
             var exif = Ifd(exifStart,
                 (0x829D, 5, Rationals(28, 10)),                    // FNumber 2.8
                 (0x8827, 3, U16(400)),                              // ISO
-                (0x9003, 2, Ascii("2024:03:05 14:07:09")),          // DateTimeOriginal
+                (0x9003, 2, Ascii(dateTaken)),                      // DateTimeOriginal
                 (0xA002, 4, U32(4032)));                            // PixelXDimension
             var gpsStart = exifStart + exif.Length;
             var gps = Ifd(gpsStart,
@@ -296,6 +360,10 @@ namespace Dravoto.Tests
             var none = new ExifProperties(new MemoryStream(new byte[] { 1, 2, 3 }));
             Assert.Null(none.Make);
             Assert.Equal(0, none.GPSLatitude);
+            // A malformed capture date is left at its default, and the other tags are still read.
+            var undated = new ExifProperties(new MemoryStream(CreateJpeg("2024:03:05")));
+            Assert.Equal(default, undated.DateTaken);
+            Assert.Equal(4032u, undated.XPixels);
         }
 
         [Fact]
@@ -340,6 +408,8 @@ namespace Dravoto.Tests
                 Assert.False(File.Exists(txt));
                 File.Copy(path, txt);
                 Assert.Null(CaptureMetadata.CreateFromFile(txt));
+                // A file that can't be written is no silent success.
+                Assert.ThrowsAny<IOException>(() => meta.SaveToFile(Path.Combine(path, "under-a-file.xml")));
             }
             finally
             {

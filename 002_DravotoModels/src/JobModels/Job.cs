@@ -1,9 +1,11 @@
 using Dravoto.Models.Lib;
+using Dravoto.Models.Lib.Extensions;
 using Dravoto.Models.PhotoLogModels;
 using SQLite;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 
 namespace Dravoto.Models.JobModels
 {
@@ -51,8 +53,8 @@ namespace Dravoto.Models.JobModels
         public virtual Site Site { get; set; }
 
         /// <summary>
-        /// Kept in memory only. A value set here must be a HashSet or the cast throws
-        /// InvalidCastException. After a null is set, the getter creates an empty set.
+        /// Kept in memory only. A value set here that is not a HashSet is copied into one. After a
+        /// null is set, the getter creates an empty set.
         /// </summary>
         [Ignore]
         public virtual ICollection<JobFolder> JobFolders
@@ -67,15 +69,15 @@ namespace Dravoto.Models.JobModels
             set
             {
                 if (!ReferenceEquals(_jobFolders, value))
-                    this._jobFolders = (HashSet<JobFolder>)value;
+                    this._jobFolders = value.AsHashSet();
             }
         }
 
         /// <summary>
-        /// HTML anchor that downloads the file at TemplatePath under TemplateName.
+        /// HTML anchor that downloads the file at TemplatePath under TemplateName, both HTML-encoded.
         /// </summary>
         [Ignore]
-        public string TemplateLink => $"<a href='{this.TemplatePath}' download='{this.TemplateName}'>{this.TemplateName}</a>";
+        public string TemplateLink => $"<a href='{WebUtility.HtmlEncode(this.TemplatePath)}' download='{WebUtility.HtmlEncode(this.TemplateName)}'>{WebUtility.HtmlEncode(this.TemplateName)}</a>";
         /// <summary>
         /// For TemplateName "a.xlsx" this gives ImportTemplatesUrlPath followed by "/a.xlsx".
         /// </summary>

@@ -1,4 +1,5 @@
 using Dravoto.Models.Lib;
+using Dravoto.Models.Lib.Extensions;
 using Dravoto.Models.PhotoLogModels;
 using SQLite;
 using System.Collections.Generic;
@@ -31,8 +32,8 @@ namespace Dravoto.Models.JobModels
         public virtual JobFolderTemplate JobFolderTemplate { get; set; }
 
         /// <summary>
-        /// As with Job.JobFolders, a value set here must be a HashSet&lt;PhotoLog&gt; or the cast
-        /// throws. A null makes the getter create an empty set.
+        /// As with Job.JobFolders, a value set here that is not a HashSet&lt;PhotoLog&gt; is
+        /// copied into one. A null makes the getter create an empty set.
         /// </summary>
         [Ignore]
         public virtual ICollection<PhotoLog> PhotoLogs
@@ -47,7 +48,7 @@ namespace Dravoto.Models.JobModels
             set
             {
                 if (!ReferenceEquals(_photoLogs, value))
-                    this._photoLogs = (HashSet<PhotoLog>)value;
+                    this._photoLogs = value.AsHashSet();
             }
         }
     }

@@ -1,4 +1,5 @@
 using Dravoto.Models.Lib;
+using Dravoto.Models.Lib.Extensions;
 
 using SQLite;
 
@@ -44,8 +45,8 @@ namespace Dravoto.Models.JobModels
         public virtual JobFolderTemplate JobFolderTemplate { get; set; }
 
         /// <summary>
-        /// A value set here must be a HashSet&lt;Job&gt; or the cast throws. After a null is set,
-        /// the getter creates an empty set.
+        /// A value set here that is not a HashSet&lt;Job&gt; is copied into one. After a null is
+        /// set, the getter creates an empty set.
         /// </summary>
         [Ignore]
         public virtual ICollection<Job> Jobs
@@ -60,7 +61,7 @@ namespace Dravoto.Models.JobModels
             set
             {
                 if (!ReferenceEquals(_jobs, value))
-                    this._jobs = (HashSet<Job>)value;
+                    this._jobs = value.AsHashSet();
             }
         }
 

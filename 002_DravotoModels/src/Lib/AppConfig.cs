@@ -198,7 +198,7 @@ namespace Dravoto.Models.Lib
             {
                 // Photo folders are nested under JobFoldersRoot. For example, a volume "D:\store",
                 // a job folder "jobs" and a subfolder "photos" give "D:\store\jobs\photos".
-                return Path.Combine(JobFoldersRoot, Config("Photo.PhotosSubfolder"));
+                return Path.Combine(JobFoldersRoot, Config("PhotoPhotosLocalRoot"));
             }
         }
 
@@ -206,7 +206,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Path.Combine(JobFoldersRoot, Config("Photo.OutboxSubfolder"));
+                return Path.Combine(JobFoldersRoot, Config("PhotoOutboxLocalPath"));
             }
         }
 
@@ -215,7 +215,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Path.Combine(JobFoldersRoot, Config("Photo.ExportSubfolder"));
+                return Path.Combine(JobFoldersRoot, Config("PhotoExportLocalPath"));
             }
         }
 
@@ -224,7 +224,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Path.Combine(JobFoldersRoot, Config("Photo.LoResSubfolder"));
+                return Path.Combine(JobFoldersRoot, Config("PhotoLoResImageLocalPath"));
             }
         }
 
@@ -232,7 +232,7 @@ namespace Dravoto.Models.Lib
         {
             get
         {
-                return Path.Combine(JobFoldersRoot, Config("Photo.HiResSubfolder"));
+                return Path.Combine(JobFoldersRoot, Config("PhotoHiResImageLocalPath"));
         }
         }
 
@@ -241,7 +241,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Path.Combine(JobFoldersRoot, Config("Photo.SlideSubfolder"));
+                return Path.Combine(JobFoldersRoot, Config("PhotoSlideImageLocalPath"));
             }
         }
 
@@ -250,7 +250,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Path.Combine(JobFoldersRoot, Config("Photo.ThumbnailSubfolder"));
+                return Path.Combine(JobFoldersRoot, Config("PhotoThumbnailImageLocalPath"));
             }
         }
 
@@ -261,7 +261,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Path.Combine(JobFoldersRoot, Config("Photo.MetadataSubfolder"));
+                return Path.Combine(JobFoldersRoot, Config("PhotoMetadataLocalPath"));
             }
         }
 
@@ -290,7 +290,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Config("Photo.FileName");
+                return Config("PhotoFileName");
             }
         }
 
@@ -299,7 +299,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Config("Photo.FileFilter");
+                return Config("PhotoFileFilter");
             }
         }
 
@@ -308,7 +308,7 @@ namespace Dravoto.Models.Lib
             get
             {
                 // A raw template, expanded for each set by PhotoSet.FileFilter.
-                return Config("PhotoSet.FileFilter");
+                return Config("PhotoSetFileFilter");
             }
         }
 
@@ -316,7 +316,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Config("PhotoSet.PhotoLogSectionFileFilter");
+                return Config("PhotoLogSectionFileFilter");
             }
         }
 
@@ -326,7 +326,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Config("Photo.OutboxUrlPath");
+                return Config("PhotoOutboxUrlPath");
             }
         }
 
@@ -334,7 +334,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Config("Photo.HiResImageUrlPath");
+                return Config("PhotoHiResImageUrlPath");
             }
         }
 
@@ -343,7 +343,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Config("Photo.LoResImageUrlPath");
+                return Config("PhotoLoResImageUrlPath");
             }
         }
 
@@ -351,7 +351,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Config("Photo.SlideImageUrlPath");
+                return Config("PhotoSlideImageUrlPath");
             }
         }
 
@@ -360,7 +360,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Config("Photo.ThumbnailImageUrlPath");
+                return Config("PhotoThumbnailImageUrlPath");
             }
         }
 
@@ -371,7 +371,7 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                return Config("Photo.ExportExifCopyright");
+                return Config("PhotoExportExifCopyright");
             }
         }
 
@@ -417,7 +417,7 @@ namespace Dravoto.Models.Lib
             // Replaces the literal token "{PhotoLog.Code}" in the subfolder setting. For example,
             // "{PhotoLog.Code}\out" with "P12" gives JobFoldersRoot\P12\out. A null folderCode
             // removes the token.
-            return Path.Combine(JobFoldersRoot, Config("Photo.OutboxSubfolder").Replace("{PhotoLog.Code}", folderCode));
+            return Path.Combine(JobFoldersRoot, Config("PhotoOutboxLocalPath").Replace("{PhotoLog.Code}", folderCode));
         }
 
 
@@ -425,7 +425,7 @@ namespace Dravoto.Models.Lib
 
         public static string GetExportPath(string folderCode)
         {
-            return Path.Combine(JobFoldersRoot, Config("Photo.ExportSubfolder").Replace("{PhotoLog.Code}", folderCode));
+            return Path.Combine(JobFoldersRoot, Config("PhotoExportLocalPath").Replace("{PhotoLog.Code}", folderCode));
         }
 
     }

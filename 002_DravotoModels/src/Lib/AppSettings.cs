@@ -50,6 +50,7 @@ namespace Dravoto.Models.Lib
         public string PhotoFileName { get; set; }
         public string PhotoFileFilter { get; set; }
         public string PhotoSetFileFilter { get; set; }
+        public string PhotoLogSectionFileFilter { get; set; }
 
         public string PhotoOutboxUrlPath { get; set; }
         public string PhotoHiResImageUrlPath { get; set; }

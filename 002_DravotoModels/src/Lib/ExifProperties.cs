@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -76,8 +77,8 @@ namespace Dravoto.Models.Lib
                 using (var reader = new ExifReader(File.Open(fileName, FileMode.Open, FileAccess.Read)))
                 {
                     // The readers run in this order, and an exception in one stops the ones after
-                    // it; GPS reading catches its own errors, so only the general and camera
-                    // readers can cut the image reader short.
+                    // it; the general reader skips a malformed date and GPS reading catches its
+                    // own errors, so only the camera reader can cut the image reader short.
                     ReadGeneralProperties(reader);
                     ReadCameraProperties(reader);
                     ReadGPSProperties(reader);
@@ -278,15 +279,15 @@ namespace Dravoto.Models.Lib
 
         private void ReadGeneralProperties(ExifReader reader)
         {
-            // The capture date is expected as "yyyy:MM:dd HH:mm:ss"; splitting on ':' and ' '
-            // gives six numbers, e.g. "2020:05:17 14:03:09" gives 2020, 5, 17, 14, 3, 9.
+            // The capture date is expected as "yyyy:MM:dd HH:mm:ss", e.g. "2020:05:17 14:03:09".
             string dateString;
-            if (reader.GetTagValue(ExifTags.DateTimeOriginal, out dateString))
+            DateTime dateTaken;
+            // A shorter string, a non-number or an impossible date leaves DateTaken at its default,
+            // and the other readers still run.
+            if (reader.GetTagValue(ExifTags.DateTimeOriginal, out dateString)
+                && DateTime.TryParseExact(dateString, "yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out dateTaken))
             {
-                string[] dateStringParts = dateString.Split(new[] { ':', ' ' });
-                // A shorter string, a non-number or an impossible date throws here and ends the
-                // constructor's reading.
-                this.DateTaken = new DateTime(int.Parse(dateStringParts[0]), int.Parse(dateStringParts[1]), int.Parse(dateStringParts[2]), int.Parse(dateStringParts[3]), int.Parse(dateStringParts[4]), int.Parse(dateStringParts[5]));
+                this.DateTaken = dateTaken;
             }
         }
 

@@ -14,9 +14,9 @@ namespace Dravoto.Models.Lib
 
         protected override KeyValuePair<string, string> ConvertSingleValueToRuntime(string rawValue)
         {
-            // Every '=' splits, so a value containing '=' loses everything after its first '='; an
-            // entry with no '=' throws on strings[1].
-            var strings = rawValue.Split(DefaultPairSeparators);
+            // Only the first '=' splits, so a value may itself contain '='; an entry with no '='
+            // throws on strings[1].
+            var strings = rawValue.Split(DefaultPairSeparators, 2);
             return new KeyValuePair<string, string>(strings[0], strings[1]);
         }
 

@@ -17,7 +17,7 @@ namespace Dravoto.Models.Lib
         /// <param name="filePath">The file path.</param>
         public static void WriteToXmlFile<T>(this T obj, string filePath)
         {
-            // Any failure is only logged, so the caller cannot tell that the file was not written.
+            // Any failure is logged and then rethrown, so the caller knows the file was not written.
             try
             {
                 XmlSerializer x = new XmlSerializer(obj.GetType());
@@ -39,6 +39,7 @@ namespace Dravoto.Models.Lib
                         ex = ex.InnerException;
                     }
                 }
+                throw;
             }
         }
 
@@ -50,7 +51,7 @@ namespace Dravoto.Models.Lib
         /// <returns></returns>
         public static object ReadFromXmlFile(this Type objectType, string filePath)
         {
-            // Unlike the write method, exceptions from reading or deserializing reach the caller.
+            // Exceptions from reading or deserializing reach the caller.
             object result = null;
             {
                 XmlSerializer xs = new XmlSerializer(objectType);

@@ -261,9 +261,8 @@ namespace Dravoto.Models.PhotoLogModels
       {
         if (this._photoCaptures != value)
         {
-          // The cast requires a HashSet; any other ICollection passed in throws
-          // InvalidCastException.
-          this._photoCaptures = (HashSet<PhotoCapture>)value;
+          // Any other ICollection passed in is copied into a HashSet.
+          this._photoCaptures = value.AsHashSet();
         }
       }
     }

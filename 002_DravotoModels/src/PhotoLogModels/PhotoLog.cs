@@ -209,7 +209,7 @@ namespace Dravoto.Models.PhotoLogModels
             set
             {
                 if (_photoLogSections != value)
-                    _photoLogSections = (HashSet<PhotoLogSection>)value;
+                    _photoLogSections = value.AsHashSet();
             }
         }
 

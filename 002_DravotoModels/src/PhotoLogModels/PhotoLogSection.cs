@@ -154,12 +154,14 @@ namespace Dravoto.Models.PhotoLogModels
 
         public static PhotoLogSection Clone(PhotoLogSection objToClone)
         {
-            // MemberwiseClone copies every field, including cached names, codes, the composite
-            // dictionary, AllPhotos and the PhotoLog reference. Only the specifier set and the
-            // photo sets are replaced with copies.
+            // MemberwiseClone copies every field, including cached names, codes and the PhotoLog
+            // reference. The specifier set and the photo sets are replaced with copies, and the
+            // composite dictionary and AllPhotos are built again from those.
             PhotoLogSection clone = (PhotoLogSection)objToClone.MemberwiseClone();
 
             clone.SpecifierSet = SpecifierSet.Clone(objToClone.SpecifierSet);
+            clone._compositeSpecifierDictionary = null;
+            clone._allPhotos = null;
 
             // A fresh set is always assigned so the clone never shares the original's collection,
             // even when the original has none.
@@ -338,9 +340,8 @@ namespace Dravoto.Models.PhotoLogModels
             {
                 if(_photoSets != value)
                 {
-                    // The cast means any assigned collection must be a HashSet<PhotoSet>; any
-                    // other type throws InvalidCastException.
-                    _photoSets = (HashSet<PhotoSet>)value;
+                    // Any other assigned collection is copied into a HashSet<PhotoSet>.
+                    _photoSets = value.AsHashSet();
                 }
             }
         }

@@ -196,10 +196,9 @@ namespace Dravoto.Models.PhotoLogModels
             {
                 if (_photos != value)
                 {
-                    // The cast requires a HashSet<Photo>, and any other collection type throws
-                    // InvalidCastException. Assigning null is allowed; the next read then creates
-                    // an empty set.
-                    _photos = (HashSet<Photo>)value;
+                    // Any other collection type is copied into a HashSet<Photo>. Assigning null is
+                    // allowed; the next read then creates an empty set.
+                    _photos = value.AsHashSet();
                 }
             }
         }

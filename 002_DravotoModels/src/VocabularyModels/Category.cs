@@ -97,10 +97,9 @@ namespace Dravoto.Models.VocabularyModels
         }
 
         /// <summary>
-        /// The cast works only if Subjects also implements IList&lt;IEntity&gt;. The default
-        /// HashSet does not, so this throws unless Subjects has been replaced.
+        /// A new list of the subjects, so adding to it does not add a subject.
         /// </summary>
-        public IList<IEntity> Children { get { return (IList<IEntity>)Subjects; } }
+        public IList<IEntity> Children { get { return new List<IEntity>(Subjects); } }
 
         public void AddChild(IEntity child)
         {

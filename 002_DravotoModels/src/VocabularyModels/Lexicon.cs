@@ -473,15 +473,15 @@ namespace Dravoto.Models.VocabularyModels
         }
         public static String RemoveDuplicatedWords(String text)
         {
-            // This removes back-to-back repeats of a word and its trailing space. "the the cat"
-            // becomes "the cat". Only words followed by whitespace match, so a repeat at the end
-            // of the text stays.
-            string pattern = @"(\w+\s)(\1)";
+            // This removes back-to-back repeats of a whole word and its trailing space. "the the
+            // cat" becomes "the cat", while "main in hall" keeps both words. Only words followed
+            // by whitespace match, so a repeat at the end of the text stays.
+            string pattern = @"\b(\w+\s)(\1)";
             for (Match match = Regex.Match(text, pattern); match.Success; match = match.NextMatch())
             {
-                // Half the match is one copy of the word plus its space. Replace acts on the whole
-                // text, not just this match position.
-                text = text.Replace(match.Value, match.Value.Substring(match.Value.Length / 2));
+                // Half the match is one copy of the word plus its space. Every copy of the pair
+                // that starts a word is replaced, not just this match position.
+                text = Regex.Replace(text, @"\b" + Regex.Escape(match.Value), match.Value.Substring(match.Value.Length / 2));
             }
             return text;
         }
@@ -632,7 +632,7 @@ namespace Dravoto.Models.VocabularyModels
             // empty sequence throws on ElementAt(0), and a mixed one fails the cast.
             if (children.ElementAt(0) != null && children.ElementAt(0) is TagSet)
             {
-                TagSets.AddRange((IEnumerable<TagSet>)children);
+                TagSets.AddRange(System.Linq.Enumerable.Cast<TagSet>(children));
                 foreach (var child in children)
                 {
                     ((IChildEntity)child).Parent = this;

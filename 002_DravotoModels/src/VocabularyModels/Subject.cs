@@ -80,10 +80,9 @@ namespace Dravoto.Models.VocabularyModels
         }
 
         /// <summary>
-        /// The default HashSet is not an IList&lt;IEntity&gt;, so this cast throws unless Details
-        /// has been replaced with a list.
+        /// A new list of the details, so adding to it does not add a detail.
         /// </summary>
-        public IList<IEntity> Children { get { return (IList<IEntity>)Details; } }
+        public IList<IEntity> Children { get { return new List<IEntity>(Details); } }
 
         public void AddChild(IEntity child)
         {

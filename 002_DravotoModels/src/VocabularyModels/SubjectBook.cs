@@ -43,10 +43,9 @@ namespace Dravoto.Models.VocabularyModels
         }
 
         /// <summary>
-        /// The default HashSet is not an IList&lt;IEntity&gt;, so this cast throws unless
-        /// Categories holds a list.
+        /// A new list of the categories, so adding to it does not add a category.
         /// </summary>
-        public IList<IEntity> Children { get { return (IList<IEntity>)Categories; } }
+        public IList<IEntity> Children { get { return new List<IEntity>(Categories); } }
 
         public void AddChild(IEntity child)
         {

@@ -28,6 +28,15 @@ namespace Dravoto.Models.Lib.Extensions
         }
 
         /// <summary>
+        /// The collection itself when it is a HashSet, else a new HashSet of its items; null stays
+        /// null.
+        /// </summary>
+        public static HashSet<TSource> AsHashSet<TSource>(this ICollection<TSource> source)
+        {
+            return source as HashSet<TSource> ?? (source == null ? null : new HashSet<TSource>(source));
+        }
+
+        /// <summary>
         /// Always returns a new list, so later changes to it never reach the source.
         /// </summary>
         public static List<TSource> ToList<TSource>(this IEnumerable<TSource> source)
