@@ -633,7 +633,15 @@ namespace Dravoto.SelteNor
                 // IsJobLoading is still true.
                 Task.Run(async () =>
                 {
-                    await RefreshCurrentJobCapturesAsync();
+                    // A failed refresh leaves the captures as stored, and the log is still built.
+                    try
+                    {
+                        await RefreshCurrentJobCapturesAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        LogException(ex);
+                    }
                     // The log is rebuilt on the main thread, where the job is set and the pages
                     // read it, and only while this job is current: a job loaded since then is
                     // rebuilt, and made ready, by its own load.
@@ -645,9 +653,10 @@ namespace Dravoto.SelteNor
                         // from the job as it was first loaded.
                         _viewPhotoLog = null;
 
-                        // Selects the first photo of the new log. This also overwrites the empty code
-                        // set above.
-                        SelectedPhotoCode = ViewPhotoLog.AllPhotos[0]?.Code;
+                        // Selects the first photo of the new log, if any, unless a saved selection was
+                        // reapplied since the empty code was set above.
+                        if (string.IsNullOrEmpty(SelectedPhotoCode))
+                            SelectedPhotoCode = ViewPhotoLog.AllPhotos.FirstOrDefault()?.Code;
 
                         PhotoLogDashboardViewModel.Instance.CreateAllSectionControls(ViewPhotoLog, null);
                         PhotoLogDashboardViewModel.Instance.InvalidateJob();
@@ -659,6 +668,10 @@ namespace Dravoto.SelteNor
                         IsJobLoading = false;
                     });
                 });
+            }
+            else
+            {
+                IsJobLoading = false;
             }
         }
         #endregion Load Job
@@ -1403,15 +1416,17 @@ namespace Dravoto.SelteNor
 
             // A stored job id above 0 reloads that job on the main thread, as the Jobs page loads
             // one, once the start is done, so a job opened after it loads after it. LoadJob clears
-            // SelectedPhotoCode, so the saved code is reapplied afterwards.
+            // SelectedPhotoCode in this same bundle, so the saved code is read first and reapplied
+            // afterwards.
             if (bundle.JobId > 0)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    var selectedPhotoCode = bundle.SelectedPhotoCode;
                     LoadJob(bundle.JobId);
-                    if (!string.IsNullOrEmpty(bundle.SelectedPhotoCode))
+                    if (!string.IsNullOrEmpty(selectedPhotoCode))
                     {
-                        SelectedPhotoCode = bundle.SelectedPhotoCode;
+                        SelectedPhotoCode = selectedPhotoCode;
                     }
 
                 });

@@ -25,6 +25,8 @@ namespace Dravoto.Tests
             {
                 var jobs = AppHost.WaitForPage<JobsAdminPage>(activity);
                 Check(activity, jobs, "JobsTabTitle", "SelectJobPanelTitle", "DownloadText");
+                // Job Info from the flyout before any job is loaded.
+                Check(activity, Select<JobInfoPage>(activity, shell => shell.Items.Single(i => i.Items.Any(t => t.Route == "job"))), "JobInfoTabTitle");
                 Check(activity, GoTo<RegisterPage>(activity, "//register"), "RegisterPageTitle");
                 Check(activity, Select<ConfigPage>(activity, shell => shell.Items.Single(i => i.Title == AppHost.Resx("ConfigTabTitle"))), "ConfigTabTitle", "CopyrightNotice", "SaveText");
                 Check(activity, Select<AboutPage>(activity, shell => shell.Items.Single(i => i.Title == AppHost.Resx("AboutPageTitle"))), "AboutPageTitle", "ProductNameAlt", "ResetText");

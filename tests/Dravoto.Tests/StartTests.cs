@@ -13,7 +13,7 @@ namespace Dravoto.Tests
         /// <summary>
         /// A new install (no AppState.xml) starts through MainActivity on the Register page with its
         /// texts from the resx; with a web address stored it starts on the Jobs page; sleep writes
-        /// AppState.xml and resume reads it back.
+        /// AppState.xml and resume reads it back, and reloads the stored job.
         /// </summary>
         [Fact]
         public void StartShowsRegisterOrJobsAndSleepAndResumeKeepTheState()
@@ -35,9 +35,13 @@ namespace Dravoto.Tests
             var state = AppState.Load(AppHost.AppStatePath);
             Assert.Equal(AppHost.WebRoot, state.RegisterBundle.WebRootURL);
             state.UIBundle.LabelTextSize = 23;
+            // A stored job that is no longer on the device loads nothing, and nothing stays loading.
+            state.ResumeBundle.JobId = 999999;
             state.Save(AppHost.AppStatePath);
             activity.Resume();
             Assert.Equal(23, App.LabelTextSize);
+            activity.InvokeOnUiThread(() => { });
+            Assert.False(App.IsJobLoading);
             AppHost.Stop(activity);
             Assert.Equal("", AppHost.TakeUiErrors());
         }

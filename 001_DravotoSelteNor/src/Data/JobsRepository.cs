@@ -142,8 +142,10 @@ namespace Dravoto.SelteNor.Data
                 customers
             );
 
-            // Assumes the job exists; a null result fails on the next property access.
+            // A job that is not stored gives null, as the load by code does.
             job = task.Result;
+            if (job == null)
+                return null;
 
             // Load Project
             if (job.ProjectId != 0)

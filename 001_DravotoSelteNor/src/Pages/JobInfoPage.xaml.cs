@@ -42,7 +42,8 @@ namespace Dravoto.SelteNor.Pages
 
             SetupCommands();
 
-            App.ViewPhotoLog.Invalidate();
+            // With no job loaded there is no photo log, and the page shows no job.
+            App.ViewPhotoLog?.Invalidate();
 
             ViewModel.IsBusy = false;
         }
@@ -98,7 +99,8 @@ namespace Dravoto.SelteNor.Pages
         private void SetupCommands()
         {
             ViewModel.FlipCommand = new Command(DoFlip);
-			ViewModel.Job.FilterTapCommand = new Command<object>(DoFilterTileTap);
+			if (ViewModel.Job != null)
+				ViewModel.Job.FilterTapCommand = new Command<object>(DoFilterTileTap);
         }
 
         private void DoFilterTileTap(object parameter)
