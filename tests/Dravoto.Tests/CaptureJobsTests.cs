@@ -87,11 +87,15 @@ namespace Dravoto.Tests
                 Assert.False(File.Exists(Files("PendingCapture123.jpg")));
                 var code = vm.CaptureCode;
                 Assert.StartsWith(photo.Code + "_00_", code);
+                // A longer tile of the same name left in the cache is replaced as a whole.
+                var tile = Files("Photos", "Cache", "Tiles", code + ".jpg");
+                Directory.CreateDirectory(Path.GetDirectoryName(tile));
+                File.WriteAllBytes(tile, new byte[100000]);
 
                 activity.InvokeOnUiThread(() => vm.SavePendingCaptureCommand.Execute(null));
 
                 Assert.True(Until(() => File.Exists(Files("Transfer", "Sent", code + ".jpg.thumb.jpg")) && File.Exists(Files("Transfer", "Sent", code + ".xml"))), "Not uploaded. " + AppHost.TakeUiErrors());
-                Assert.True(File.Exists(Files("Photos", "Cache", "Tiles", code + ".jpg")));
+                Assert.Equal(new byte[] { 0xFF, 0xD9 }, File.ReadAllBytes(tile)[^2..]);
                 Assert.False(File.Exists(pending));
                 Assert.False(File.Exists(Files("Transfer", "Outbox", code + ".xml")));
 

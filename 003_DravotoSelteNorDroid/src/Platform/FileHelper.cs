@@ -112,9 +112,8 @@ namespace Dravoto.SelteNor.Droid.Platform
                     Directory.CreateDirectory(targetDirectory);
                 }
 
-                // OpenOrCreate does not truncate, so writing a shorter stream over a longer file
-                // leaves its old tail bytes.
-                var output = new System.IO.FileStream(localPath, System.IO.FileMode.OpenOrCreate, FileAccess.Write);
+                // Create truncates an existing file, so a shorter stream leaves none of its old bytes.
+                var output = new System.IO.FileStream(localPath, System.IO.FileMode.Create, FileAccess.Write);
                 ReadWriteStream(inStream, output);
                 output.Close();
 
@@ -131,6 +130,7 @@ namespace Dravoto.SelteNor.Droid.Platform
             catch (System.Exception ex)
             {
                 var message = ex.Message;
+                throw;
             }
         }
 
@@ -147,7 +147,7 @@ namespace Dravoto.SelteNor.Droid.Platform
             var localPath = GetLocalFilePath(filename, specialFolder, subfolder);
 
             // The caller owns the returned stream and must dispose it.
-            return new System.IO.FileStream(localPath, System.IO.FileMode.OpenOrCreate, FileAccess.Write);
+            return new System.IO.FileStream(localPath, System.IO.FileMode.Create, FileAccess.Write);
         }
 
         private void ReadWriteStream(System.IO.Stream readStream, System.IO.Stream writeStream)
@@ -193,7 +193,7 @@ namespace Dravoto.SelteNor.Droid.Platform
                 try
                 {
                     var output = new System.IO.FileStream(sourcePath, System.IO.FileMode.Open, FileAccess.Read);
-                    var input = new System.IO.FileStream(targetPath, System.IO.FileMode.OpenOrCreate, FileAccess.Write);
+                    var input = new System.IO.FileStream(targetPath, System.IO.FileMode.Create, FileAccess.Write);
                     ReadWriteStream(output, input);
                 }
                 catch (System.Exception ex)
