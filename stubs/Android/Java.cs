@@ -41,6 +41,8 @@ namespace Java.Util
             ? "en_US" : System.Globalization.CultureInfo.CurrentCulture.Name.Replace('-', '_'));
 
         public override string ToString() => _name;
+
+        public string ToLanguageTag() => _name.Replace('_', '-');
     }
 }
 

@@ -11,7 +11,7 @@ namespace Dravoto.SelteNor.Droid.Platform
         {
             // The Java locale uses underscores, while .NET culture names use hyphens.
             var androidLocale = Java.Util.Locale.Default;
-            var netLanguage = androidLocale.ToString().Replace("_", "-"); // turns pt_BR into pt-BR
+            var netLanguage = androidLocale.ToLanguageTag(); // turns pt_BR into pt-BR, zh_CN_#Hans into zh-Hans-CN
             // Throws CultureNotFoundException if .NET does not know the converted name.
             return new CultureInfo(netLanguage);
         }
