@@ -101,12 +101,12 @@ namespace Dravoto.Tests
 
         public const string SampleJob = "NN24A001";
 
-        /// <summary>A new job that a web user makes on the site from the sample template; its record locator.</summary>
-        public static string NewJobOnSite()
+        /// <summary>A new job that a web user makes on the site from a template (the sample's); its record locator.</summary>
+        public static string NewJobOnSite(string template = "TWRINSP")
         {
             var form = new FormUrlEncodedContent(new Dictionary<string, string>
             {
-                ["JobTemplateName"] = "TWRINSP", ["Code"] = "{auto}", ["Name"] = "{auto}", ["ProjectCode"] = "NORTHNET",
+                ["JobTemplateName"] = template, ["Code"] = "{auto}", ["Name"] = "{auto}", ["ProjectCode"] = "NORTHNET",
                 ["CustomerJobCode"] = Guid.NewGuid().ToString("N").Substring(0, 8), ["SiteCode"] = "NEW-" + Guid.NewGuid().ToString("N").Substring(0, 8), ["SiteName"] = "New site"
             });
             var log = new HttpClient().PostAsync(WebRoot + "api/Jobs/Create", form).Result.Content.ReadAsStringAsync().Result;

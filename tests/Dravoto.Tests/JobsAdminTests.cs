@@ -220,12 +220,42 @@ namespace Dravoto.Tests
                 activity.InvokeOnUiThread(() => page.FindByName<CollectionView>("sectionPicker").SelectedItem = tower);
                 activity.InvokeOnUiThread(() => page.FindByName<CollectionView>("photoSetFilterPicker").SelectedItem = viewModel.DisplayPhotoSetFilters.Last());
                 Assert.Equal("NN24A001.B.2.01", AppHost.OnUi(activity, () => viewModel.SelectedPhoto.Code));
+
+                // Shown again while the job is still loading, the page waits busy until it is ready, and no longer.
+                AppHost.OnUi(activity, () => Shell.Current.GoToAsync("//job/dashboard")).Wait(TimeSpan.FromSeconds(20));
+                AppHost.WaitForPage<JobInfoPage>(activity);
+                activity.InvokeOnUiThread(() => App.IsJobReady = false);
+                AppHost.OnUi(activity, () => Shell.Current.GoToAsync("//photolog")).Wait(TimeSpan.FromSeconds(20));
+                AppHost.WaitForPage<PhotoLogDashboard>(activity);
+                Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => viewModel.IsBusy), TimeSpan.FromSeconds(5)));
+                activity.InvokeOnUiThread(() => App.IsJobReady = true);
+                Assert.True(SpinWait.SpinUntil(() => !AppHost.OnUi(activity, () => viewModel.IsBusy), TimeSpan.FromSeconds(5)), "The page stayed busy.");
             }
             finally
             {
                 AppHost.Stop(activity);
             }
             Assert.Contains("<SelectedPhotoCode>NN24A001.B.2.01</SelectedPhotoCode>", File.ReadAllText(AppHost.AppStatePath));
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        [Fact]
+        public void AJobWithNoPhotosOpensAndShowsAnEmptyPhotoLog()
+        {
+            // A template whose photo log has no sections yet.
+            var template = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(AppHost.WebDataDir, "Templates", "TWRINSP.json")));
+            template["PhotoLogSections"] = new System.Text.Json.Nodes.JsonArray();
+            File.WriteAllText(Path.Combine(AppHost.WebDataDir, "Templates", "EMPTY.json"), template.ToJsonString());
+            var activity = AppHost.StartWithJob(AppHost.NewJobOnSite("EMPTY"));
+            try
+            {
+                var page = AppHost.ShowPhotoLog(activity);
+                Assert.Null(AppHost.OnUi(activity, () => page.ViewModel.SelectedPhoto));
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
             Assert.Equal("", AppHost.TakeUiErrors());
         }
 

@@ -149,9 +149,23 @@ namespace Dravoto.Tests
                 Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => view.Info).Contains(note + " (appuser, "), TimeSpan.FromSeconds(5)), view.Info);
                 Assert.Contains("Bond bar after cleaning (appuser, ", view.Info);
                 Assert.False(vm.IsAddingNote);
+
+                // With the site out of reach the user is told, and the note waits in the outbox.
+                App.WebRootURL = "http://127.0.0.1:1/";
+                var addNote = AppHost.OnUi(activity, () => AppHost.Find<Button>(page, AppHost.Resx("NotesDialogTitle")));
+                Assert.True(AppHost.OnUi(activity, () => addNote.IsEnabled));
+                activity.InvokeOnUiThread(() => addNote.SendClicked());
+                activity.InvokeOnUiThread(() =>
+                {
+                    page.FindByName<AddNoteDialog>("addNoteDialog").Text = "Site down";
+                    vm.SaveNoteCommand.Execute(null);
+                });
+                Assert.Equal("Upload Error", AppHost.AnswerAlert(activity, true)?.Message);
+                Assert.Contains(Directory.GetFiles(Path.Combine(AppHost.FilesDir, "Transfer", "Outbox"), Plain + "[*].xml"), f => File.ReadAllText(f).Contains("Site down"));
             }
             finally
             {
+                App.WebRootURL = AppHost.WebRoot;
                 AppHost.Stop(activity);
             }
             Assert.Equal("", AppHost.TakeUiErrors());

@@ -197,10 +197,13 @@ namespace Dravoto.SelteNor.Pages
             else
             {
                 // With no preferred code, the first photo of the first set of the first section is
-                // shown. This throws if the log, its first section or that set is empty.
-                ViewPhoto photo = ViewModel.ViewPhotoLog.ViewPhotoLogSections.First().ViewPhotoSets.First().ViewPhotos.First();
-                ViewModel.SetDisplayPhotos(photo.PhotoSet);
-                ViewModel.SelectedPhoto = photo;
+                // shown. When the log, its first section or that set is empty, none is shown.
+                ViewPhoto photo = ViewModel.ViewPhotoLog.ViewPhotoLogSections.FirstOrDefault()?.ViewPhotoSets.FirstOrDefault()?.ViewPhotos.FirstOrDefault();
+                if (photo != null)
+                {
+                    ViewModel.SetDisplayPhotos(photo.PhotoSet);
+                    ViewModel.SelectedPhoto = photo;
+                }
                 RefreshPickerWidths();
             }
         }
@@ -1076,6 +1079,8 @@ namespace Dravoto.SelteNor.Pages
             }
             catch (Exception ex)
             {
+                ViewModel.IsSaveInProgress = false;
+                ViewModel.IsBusy = false;
                 DisplayAlert(string.Format("Message:{0}\nStack:{1}", ex.Message, ex.StackTrace), "Exception", "OK");
             }
         }
@@ -1259,8 +1264,8 @@ namespace Dravoto.SelteNor.Pages
             ViewModel.CaptureLocation = Geolocator.LastKnownLocation;
 
             var f = new FileHelper();
-            // Note amendments are written to Workarea and sent directly to the server. They are
-            // not queued through the outbox.
+            // Note amendments are written to Workarea and sent directly to the server. Only a note
+            // that can't be sent is queued through the outbox.
             string xmlFilePath = f.GetLocalFilePath(ViewModel.AmendCaptureMetadataFileName, "Photos", "Workarea");
 
             SerializeHelper.WriteToXmlFile(new CaptureMetadata
@@ -1282,16 +1287,22 @@ namespace Dravoto.SelteNor.Pages
                 try
                 {
                     var provider = new CmdCentralWSClient();
-                    // Upload failures here are swallowed, so a note that fails to post stays only
-                    // in the local XML file.
-                    await provider.PostCaptureUpdateAsync(selectedCapture.Code, ViewModel.NewNote, PhotoCaptureStatus.NoteAdded);
+                    // A note the site does not take goes to the outbox for the next upload, and
+                    // the user is told.
+                    if (await provider.PostCaptureUpdateAsync(selectedCapture.Code, ViewModel.NewNote, PhotoCaptureStatus.NoteAdded) == null)
+                    {
+                        throw new InvalidOperationException("The note was not taken.");
+                    }
                 }
                 catch (Exception)
                 {
+                    TransferCache.MoveFileToOutbox(xmlFilePath);
+                    await DisplayAlert("There was a problem uploading the note.\n\nIt will be sent with the next upload.\n", "Upload Error", "OK");
                 }
             }
             else
             {
+                TransferCache.MoveFileToOutbox(xmlFilePath);
                 if (!_noNetworkMessageShown)
                 {
                     Device.BeginInvokeOnMainThread(() =>
@@ -1566,6 +1577,7 @@ namespace Dravoto.SelteNor.Pages
     {
         ToggleNotesDialog();
         ViewModel.NewNote = "";
+        _zeroCaptureApprovalPending = false;
     }
     void DoSaveNote()
     {
@@ -1898,9 +1910,8 @@ namespace Dravoto.SelteNor.Pages
                 if (e.CurrentSelection[0] is IListViewItem selx)
                 {
                     ViewModel.SetSelectedDisplaySectionFilter(selx);
-                    // First() throws when the filtered section list is empty; the null check
-                    // covers only a null first element.
-                    var x = ViewModel.DisplaySections.First();
+                    // An empty filtered section list gives null, and no section is picked.
+                    var x = ViewModel.DisplaySections.FirstOrDefault();
                     if (x != null && !_selectionInProgress)
                     {
                         sectionPicker.SelectedItem = x;
@@ -1949,8 +1960,8 @@ namespace Dravoto.SelteNor.Pages
                 if (e.CurrentSelection[0] is IListViewItem selx)
                 {
                     ViewModel.SetSelectedDisplayPhotoSetFilter(selx);
-                    // First() throws when the filter leaves no photo sets.
-                    var x = ViewModel.DisplayPhotoSets.First();
+                    // A filter that leaves no photo sets gives null, and no set is picked.
+                    var x = ViewModel.DisplayPhotoSets.FirstOrDefault();
                     if (x != null)
                     {
                         ViewModel.SetSelectedDisplayPhotoSet(x);
@@ -1980,9 +1991,8 @@ namespace Dravoto.SelteNor.Pages
                     // set.
                     if (!_selectionInProgress)
                     {
-                        var x = ViewModel.DisplayPhotos.First();
-                        // First() throws on an empty DisplayPhotos, so the null check below only
-                        // guards a null element, not an empty set.
+                        // An empty DisplayPhotos gives null, and the selected photo stays.
+                        var x = ViewModel.DisplayPhotos.FirstOrDefault();
                         if (x != null)
                         {
                             ViewModel.SelectedPhoto = x;
@@ -2044,11 +2054,12 @@ namespace Dravoto.SelteNor.Pages
         // First() throws if the photo's section filter code has no match in the display filters,
         // so the filter lists must already contain the photo's codes.
         var df = ViewModel.DisplaySectionFilters.Where(e => e.Code == photo.PhotoLogSection.FilterCode).First();
-        var dp = ViewModel.DisplayPhotoSetFilters.Where(e => e.Code == photo.PhotoSet.FilterCode).First();
         // Order matters: each picker's handler repopulates the lists the next picker binds to, so
-        // section filter, section, photo set filter and photo set are set top-down.
+        // section filter, section, photo set filter and photo set are set top-down, and the photo
+        // set filter is looked up once the section's own filters are in place.
         sectionFilterPicker.SelectedItem = df;
         sectionPicker.SelectedItem = photo.PhotoLogSection;
+        var dp = ViewModel.DisplayPhotoSetFilters.Where(e => e.Code == photo.PhotoSet.FilterCode).First();
         photoSetFilterPicker.SelectedItem = dp;
         photoSetPicker.SelectedItem = photo.PhotoSet;
 
@@ -2207,14 +2218,16 @@ namespace Dravoto.SelteNor.Pages
         /// <summary>
         /// Polls every 20 ms until App.IsJobReady is set, keeping the page busy while waiting;
         /// returning true repeats the timer and returning false stops it after the single build
-        /// pass.
+        /// pass, which ends the busy state.
         /// </summary>
         private void AddAllSectionControls()
         {
+            var isWaiting = false;
             Device.StartTimer(TimeSpan.FromMilliseconds(20), () =>
             {
                 if (!App.IsJobReady)
                 {
+                    isWaiting = true;
                     Device.BeginInvokeOnMainThread(() =>
                         {
                             ViewModel.IsBusy = true;
@@ -2261,6 +2274,11 @@ namespace Dravoto.SelteNor.Pages
                     if (ViewModel.BrowseTilesSpan > 1)
                     {
                         SetTilesSpan(ViewModel.BrowseTilesSpan);
+                    }
+                    // The busy flag raised while waiting for the job ends with the build pass.
+                    if (isWaiting)
+                    {
+                        ViewModel.IsBusy = false;
                     }
                 });
                 return false;
