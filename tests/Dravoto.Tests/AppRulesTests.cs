@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using Dravoto.Models.Lib;
 using Dravoto.Models.PhotoLogModels;
 using Dravoto.SelteNor;
@@ -102,7 +104,8 @@ namespace Dravoto.Tests
         /// and draws it on its SkiaSharp canvas: the label's box (fill, then stroke) centred at the
         /// fractions x, y of the surface, and the arrow's shaft from the highlight point to the label.
         /// HasMarkup counts a stamp with an overlay or "&lt;svg"; svg and stamps without an overlay
-        /// draw nothing. A circle highlight draws no line from the canvas's corner.
+        /// draw nothing. A circle highlight draws its circle round the highlight point and no line
+        /// from the canvas's corner.
         /// </summary>
         [Fact]
         public void MarkupOverlay_DrawsLabelBoxAndArrowAtTheStampedFractions()
@@ -138,6 +141,9 @@ namespace Dravoto.Tests
                     Assert.True(Count(bitmap, SKColors.Red, out _) > 0);
                     // (40, 30) lies on the line from the canvas's corner (0, 0) to the label point (320, 240).
                     Assert.Equal(SKColors.Empty, bitmap.GetPixel(40, 30));
+                    // The circle: radius 0.05 of 640 round (480, 240); its top and its right, away from the line.
+                    Assert.Equal(SKColors.Blue, bitmap.GetPixel(480, 208));
+                    Assert.Equal(SKColors.Blue, bitmap.GetPixel(512, 240));
                     return true;
                 });
             }
@@ -146,6 +152,92 @@ namespace Dravoto.Tests
                 AppHost.Stop(activity);
             }
         }
+
+        /// <summary>
+        /// The overlay's numbers are dot-decimal as the web site writes them, whatever the device's
+        /// culture; a label without a font size is drawn at the label size of the Settings page;
+        /// highlights before the first type letter draw nothing, and the label and later typed ones
+        /// are drawn.
+        /// </summary>
+        [Fact]
+        public void MarkupOverlay_ReadsDotDecimalsAndLeavesOptionalPartsOut()
+        {
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                AppHost.OnUi(activity, () =>
+                {
+                    var markup = "Look<by:rev;date:240315093000;status:-1;overlay:{\"Crack\" 0.5 0.5 Arial Black Yellow Red;0.25 0.5 0.05 Blue,a:0.75 0.5 0.05 Blue}>";
+                    var culture = CultureInfo.CurrentCulture;
+                    var size = App.LabelTextSize;
+                    foreach (var name in new[] { "en-US", "de-DE" })
+                    {
+                        CultureInfo.CurrentCulture = new CultureInfo(name);
+                        App.LabelTextSize = 10;
+                        SKBitmap bitmap;
+                        try { bitmap = PaintMarkup(new CaptureImageView(), markup); }
+                        finally { CultureInfo.CurrentCulture = culture; App.LabelTextSize = size; }
+                        Assert.True(Count(bitmap, SKColors.Red, out var box) > 0, name);
+                        Assert.InRange(box.MidX, 318, 322);
+                        Assert.InRange(box.MidY, 238, 242);
+                        Assert.True(Count(bitmap, SKColors.Black, out _) > 0);
+                        // No arrow from (160, 240); the typed arrow from (480, 240) reaches the box.
+                        Assert.Equal(SKColors.Empty, bitmap.GetPixel(box.Left - 20, 240));
+                        Assert.Equal(SKColors.Blue, bitmap.GetPixel(box.Right + 20, 240));
+                    }
+                    return true;
+                });
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+        }
+
+        /// <summary>
+        /// A photo log tile whose count style is unset gives its count badge the caption style, also
+        /// one set after the tile is made. The tiles grids take the shared spacing when it is set,
+        /// a grid with the default linear layout keeps its own, and a grid no longer referenced (its
+        /// page closed) is collected.
+        /// </summary>
+        [Fact]
+        public void TileControls_FollowTheStylesAndSpacingSetOnThem()
+        {
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                var closed = AppHost.OnUi(activity, () =>
+                {
+                    var tile = new PhotoLogElementTileView();
+                    var style = new Style(typeof(Label));
+                    tile.TextStyle = style;
+                    Assert.Same(style, AppHost.Descendants(tile).OfType<Label>().Single(l => l.Text == "-1").Style);
+
+                    var linear = new PhotoTilesCollectionView();
+                    var grid = new PhotoTilesCollectionView { ItemsLayout = new GridItemsLayout(2, ItemsLayoutOrientation.Vertical) };
+                    var spacing = PhotoTilesCollectionView.Spacing;
+                    try
+                    {
+                        PhotoTilesCollectionView.Spacing = spacing + 4;
+                        Assert.Equal(spacing + 4, ((GridItemsLayout)grid.ItemsLayout).VerticalItemSpacing);
+                    }
+                    finally { PhotoTilesCollectionView.Spacing = spacing; }
+                    GC.KeepAlive(linear);
+                    return NewTilesView();
+                });
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                GC.Collect();
+                Assert.False(closed.TryGetTarget(out _));
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference<PhotoTilesCollectionView> NewTilesView() => new WeakReference<PhotoTilesCollectionView>(new PhotoTilesCollectionView());
 
         /// <summary>
         /// The capture list, read from the server's JSON as CmdCentralWSClient reads it: the photo

@@ -1,6 +1,7 @@
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;
+using System.Globalization;
 using Dravoto.SelteNor.Lib;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
@@ -12,7 +13,7 @@ namespace Dravoto.SelteNor.Controls {
 	public partial class CaptureImageView : ContentView {
 
 		/// <summary>
-		/// Only Arrow draws a head. Circle and Box draw just the shaft line.
+		/// Only Arrow draws a head and only Circle a circle. Box draws just the shaft line.
 		/// </summary>
 		public enum HighlightStyle { Default, Circle, Arrow, Box };
 
@@ -455,6 +456,7 @@ namespace Dravoto.SelteNor.Controls {
 					}
 					break;
 				case HighlightStyle.Circle:
+					canvas.DrawCircle(centerX, centerY, radius, paint);
 					break;
 				case HighlightStyle.Box:
 					break;
@@ -568,16 +570,16 @@ namespace Dravoto.SelteNor.Controls {
 											// centerX and centerY are computed here but never read
 											// afterwards. The label and its highlights are placed
 											// later from the raw normalised x and y.
-											int centerX = System.Convert.ToInt32(double.Parse(x) * containerWidth);
-											int centerY = System.Convert.ToInt32(double.Parse(y) * containerHeight);
+											int centerX = System.Convert.ToInt32(double.Parse(x, CultureInfo.InvariantCulture) * containerWidth);
+											int centerY = System.Convert.ToInt32(double.Parse(y, CultureInfo.InvariantCulture) * containerHeight);
 
 											string highlights = lmatch.Result("${highlights}").Trim();
 											if (!string.IsNullOrEmpty(highlights) && Regex.IsMatch(highlights, highlightPattern)) {
 												var hreg = new Regex(highlightPattern, RegexOptions.Compiled | RegexOptions.IgnoreCase);
 												// The type letter carries forward, so later
 												// highlights without a type reuse the last one
-												// given. If the first highlight has no type, htype
-												// is empty and htype[0] throws.
+												// given. Highlights before the first type letter
+												// draw nothing.
 												string htype = string.Empty;
 												foreach (Match hmatch in hreg.Matches(highlights)) {
 													string type = hmatch.Result("${type}").Trim();
@@ -592,17 +594,17 @@ namespace Dravoto.SelteNor.Controls {
 														hstroke = stroke;
 													}
 
-													float fX2 = float.Parse(x2);
-													float fY2 = float.Parse(y2);
-													float fR = float.Parse(r);
-													float fX1 = float.Parse(x);
-													float fY1 = float.Parse(y);
+													float fX2 = float.Parse(x2, CultureInfo.InvariantCulture);
+													float fY2 = float.Parse(y2, CultureInfo.InvariantCulture);
+													float fR = float.Parse(r, CultureInfo.InvariantCulture);
+													float fX1 = float.Parse(x, CultureInfo.InvariantCulture);
+													float fY1 = float.Parse(y, CultureInfo.InvariantCulture);
 													// The highlight point is passed as the arrow's
 													// centre and the label point as its end, so the
 													// arrow points from the highlight toward the label.
 													// Only 'a' and 'c' are handled; any other letter
 													// draws nothing.
-													switch (char.ToLower(htype[0])) {
+													switch (htype.Length > 0 ? char.ToLower(htype[0]) : ' ') {
 														case 'a': // Arrow
 															RenderOverlayHighlight(canvas, HighlightStyle.Arrow, fX2, fY2, fR, fX1, fY1, hstroke, containerWidth, containerHeight);
 															hasOverlayMarkup = true;
@@ -616,11 +618,11 @@ namespace Dravoto.SelteNor.Controls {
 											}
 											if (!string.IsNullOrEmpty(labeltext)) {
 												// The font size is raised to at least
-												// App.LabelTextSize. float.Parse throws if no size
-												// was given, because the group is then empty.
-												float fsize = Math.Max(float.Parse(fontsize), (float)App.LabelTextSize);
-												float fx = float.Parse(x);
-												float fy = float.Parse(y);
+												// App.LabelTextSize, which is also the size when none
+												// was given.
+												float fsize = Math.Max(string.IsNullOrEmpty(fontsize) ? 0 : float.Parse(fontsize, CultureInfo.InvariantCulture), (float)App.LabelTextSize);
+												float fx = float.Parse(x, CultureInfo.InvariantCulture);
+												float fy = float.Parse(y, CultureInfo.InvariantCulture);
 												RenderOverlayLabel(canvas, labeltext, fx, fy, fontfamily, fsize, textfill, labelfill, stroke, containerWidth, containerHeight);
 												hasOverlayMarkup = true;
 											}

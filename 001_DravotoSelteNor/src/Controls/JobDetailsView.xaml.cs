@@ -43,7 +43,7 @@ namespace Dravoto.SelteNor.Controls
             }
         }
 
-        public static readonly BindableProperty PageOrientationProperty = BindableProperty.Create(nameof(PageOrientation), typeof(PageOrientation), typeof(Controls.JobInfoView), PageOrientation.Portrait, BindingMode.OneWay);
+        public static readonly BindableProperty PageOrientationProperty = BindableProperty.Create(nameof(PageOrientation), typeof(PageOrientation), typeof(JobDetailsView), PageOrientation.Portrait, BindingMode.OneWay);
         public PageOrientation PageOrientation
         {
             get => (PageOrientation)GetValue(PageOrientationProperty);

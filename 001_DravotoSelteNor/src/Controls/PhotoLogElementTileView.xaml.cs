@@ -31,7 +31,8 @@ namespace Dravoto.SelteNor.Controls
             set { if (Text != value) SetValue(TextProperty, value); }
         }
 
-        public static BindableProperty TextStyleProperty = BindableProperty.Create("TextStyle", typeof(Style), typeof(PhotoLogElementTileView), null, BindingMode.OneWay);
+        public static BindableProperty TextStyleProperty = BindableProperty.Create("TextStyle", typeof(Style), typeof(PhotoLogElementTileView), null, BindingMode.OneWay,
+            propertyChanged: (bindable, oldValue, newValue) => ((PhotoLogElementTileView)bindable).OnPropertyChanged(nameof(CountStyle)));
 
         public Style TextStyle
         {
@@ -56,9 +57,7 @@ namespace Dravoto.SelteNor.Controls
         public Style CountStyle
         {
             // When CountStyle is unset (null), the getter returns TextStyle, so the count badge
-            // shares the caption style. The XAML binds the count label to CountStyle, but a change
-            // to TextStyle alone raises no change for CountStyle, so the badge keeps the style it
-            // had before.
+            // shares the caption style, also when TextStyle is set later.
             get { return GetValue(CountStyleProperty) != null ? (Style)GetValue(CountStyleProperty) : (Style)GetValue(TextStyleProperty); }
             set { if (CountStyle != value) SetValue(CountStyleProperty, value); }
         }

@@ -7,19 +7,20 @@ using Xamarin.Forms;
 namespace Dravoto.SelteNor.Controls
 {
   /// <summary>
-  /// Every constructed grid registers itself in a shared static list, so column count and spacing
-  /// set on the class apply to all live grids at once.
+  /// Every constructed grid registers itself in a shared static list of weak references, so column
+  /// count and spacing set on the class apply to all live grids at once, and a closed page's grids
+  /// can still be collected.
   /// </summary>
   public class PhotoTilesCollectionView : CollectionView
   { 
     /// <summary>
     /// Created on first read if it was set to null, so callers never see a null list.
     /// </summary>
-    public static List<PhotoTilesCollectionView> Instances
+    public static List<WeakReference<PhotoTilesCollectionView>> Instances
     {
       get
       {
-        if (_instances == null) _instances = new List<PhotoTilesCollectionView>();
+        if (_instances == null) _instances = new List<WeakReference<PhotoTilesCollectionView>>();
         return _instances;
       }
       set
@@ -27,7 +28,7 @@ namespace Dravoto.SelteNor.Controls
         if (_instances != value) _instances = value;
       }
     }
-    private static List<PhotoTilesCollectionView> _instances = null;
+    private static List<WeakReference<PhotoTilesCollectionView>> _instances = null;
 
     public static double TileSize
     {
@@ -81,9 +82,10 @@ namespace Dravoto.SelteNor.Controls
         if (_span != value)
         {
           _span = value;
-          foreach (var s in Instances)
+          lock (Instances)
+          foreach (var w in Instances)
           {
-            if (s.ItemsLayout is GridItemsLayout)
+            if (w.TryGetTarget(out var s) && s.ItemsLayout is GridItemsLayout)
             {
               (s.ItemsLayout as GridItemsLayout).Span = _span;
 
@@ -104,8 +106,7 @@ namespace Dravoto.SelteNor.Controls
     private static int _span = 5;
 
     /// <summary>
-    /// Applies the same gap both ways to every registered grid; a grid whose layout is not a
-    /// GridItemsLayout would throw here.
+    /// Applies the same gap both ways to every registered grid with a GridItemsLayout.
     /// </summary>
     public static double Spacing
     {
@@ -115,10 +116,14 @@ namespace Dravoto.SelteNor.Controls
         if (_spacing != value)
         {
           _spacing = value;
-          foreach (var s in Instances)
+          lock (Instances)
+          foreach (var w in Instances)
           {
-            (s.ItemsLayout as GridItemsLayout).VerticalItemSpacing = _spacing;
-            (s.ItemsLayout as GridItemsLayout).HorizontalItemSpacing = _spacing;
+            if (w.TryGetTarget(out var s) && s.ItemsLayout is GridItemsLayout)
+            {
+              (s.ItemsLayout as GridItemsLayout).VerticalItemSpacing = _spacing;
+              (s.ItemsLayout as GridItemsLayout).HorizontalItemSpacing = _spacing;
+            }
           }
         }
       }
@@ -127,22 +132,22 @@ namespace Dravoto.SelteNor.Controls
 
     static PhotoTilesCollectionView()
     {
-      _instances = new List<PhotoTilesCollectionView>();
+      _instances = new List<WeakReference<PhotoTilesCollectionView>>();
     }
 
     public PhotoTilesCollectionView()
       : base()
     {
-      Instances.Add(this);
+      lock (Instances) Instances.Add(new WeakReference<PhotoTilesCollectionView>(this));
     }
 
     /// <summary>
-    /// A grid leaves the shared list only when it is finalized, and the list keeps it alive until
-    /// then.
+    /// A grid leaves the shared list when it is finalized; its reference is cleared by then, so each
+    /// cleared one goes. The lock keeps this off the list while the UI thread walks it.
     /// </summary>
     ~PhotoTilesCollectionView()
     {
-      Instances.Remove(this);
+      lock (Instances) Instances.RemoveAll(w => !w.TryGetTarget(out _));
     }
   }
 }

@@ -253,7 +253,7 @@ namespace Dravoto.SelteNor.Lib
         }
 
         /// <summary>
-        /// Accepts "#RGB", "#RRGGBB" or "#AARRGGBB", or a name matched against the properties of
+        /// Accepts "#RGB", "#RRGGBB" or "#AARRGGBB", or a name matched against the named colours of
         /// Color. When nothing matches, the result is Transparent.
         /// </summary>
         private static Color GetColor(string colorNameOrValue)
@@ -309,19 +309,19 @@ namespace Dravoto.SelteNor.Lib
                 
                 var name = colorNameOrValue;
                 // The name is compared case-insensitively with the invariant culture against every
-                // public property. The first property that matches wins.
-                PropertyInfo[] properties = typeof(Color).GetProperties();
-                foreach (var property in properties)
+                // public static field (the named colours). The first field that matches wins.
+                FieldInfo[] fields = typeof(Color).GetFields(BindingFlags.Public | BindingFlags.Static);
+                foreach (var field in fields)
                 {
                     if (
                         string.Compare(
-                            property.Name,
+                            field.Name,
                             name,
                             System.StringComparison.InvariantCultureIgnoreCase) == 0)
                     {
-                        // GetValue with a null target reads a static property, which is what the
+                        // GetValue with a null target reads a static field, which is what the
                         // named colours on Color are.
-                        color = (Color)property.GetValue(null, null);
+                        color = (Color)field.GetValue(null);
                         break;
                     }
                 }
