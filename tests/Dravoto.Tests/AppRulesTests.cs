@@ -2,11 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Dravoto.Models.JobModels;
 using Dravoto.Models.Lib;
 using Dravoto.Models.PhotoLogModels;
 using Dravoto.SelteNor;
 using Dravoto.SelteNor.Controls;
 using Dravoto.SelteNor.Lib;
+using Dravoto.SelteNor.ViewModels;
 using Dravoto.SelteNor.ViewModels.PhotoLogViewModels;
 using Newtonsoft.Json;
 using SkiaSharp;
@@ -63,6 +67,40 @@ namespace Dravoto.Tests
                 Assert.Equal("Bolt missing (appuser, 03/18/2024 07:05)\nRetake (rev, 03/19/2024 08:00)", new ViewPhotoCapture(entity).FormattedNotes);
                 Assert.Equal("Bolt missing (appuser 03/18/2024 07:05)\nRetake (rev 03/19/2024 08:00)", new PhotoCaptureSummary { Notes = entity.Notes }.FormattedNotes);
             });
+        }
+
+        /// <summary>
+        /// A capture with no owner (the list template's empty capture, or a capture of no photo) is
+        /// collapsed by its own flags alone.
+        /// </summary>
+        [Fact]
+        public void CaptureWithoutAnOwner_IsCollapsedByItsOwnFlags()
+        {
+            var capture = new ViewPhotoCapture(new PhotoCapture { Code = "NN24A001.B.1.01_00_1" });
+            Assert.False(capture.IsCollapsed);
+            capture.IsFilteredIn = false;
+            Assert.True(capture.IsCollapsed);
+        }
+
+        /// <summary>
+        /// A populated section's capture tiles are its photos' captures that pass the capture
+        /// filter; another capture filter rebuilds them.
+        /// </summary>
+        [Fact]
+        public void SectionCaptureFilter_RebuildsTheCaptureTiles()
+        {
+            var photo = new Photo();
+            photo.AddChild(new PhotoCapture { Code = "P_00_1", ReviewStatus = PhotoCaptureStatus.New });
+            photo.AddChild(new PhotoCapture { Code = "P_01_2", ReviewStatus = PhotoCaptureStatus.Rejected });
+            var set = new PhotoSet();
+            set.AddChild(photo);
+            var entity = new PhotoLogSection();
+            entity.AddChild(set);
+            var section = new ViewPhotoLogSection(entity) { IsPopulated = true, DisplayPhotoFilter = PhotoFilter.None };
+            Assert.Equal(2, section.FilteredCaptures.Count);
+
+            section.DisplayCaptureFilter = CaptureFilter.Rejected;
+            Assert.Equal(new[] { "P_01_2" }, section.FilteredCaptures.Select(c => c.Code));
         }
 
         /// <summary>A CaptureImageView whose canvas is sized and painted as the dashboard shows it; the pixels of the paint.</summary>
@@ -145,6 +183,72 @@ namespace Dravoto.Tests
             {
                 AppHost.Stop(activity);
             }
+        }
+
+        /// <summary>A filter chip of the photo log's menu: a view bound to its count follows it.</summary>
+        [Fact]
+        public void PhotoFilterChip_RefreshesTheViewsBoundToIt()
+        {
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                var filter = new ViewPhotoFilter { Code = "Accepted", DisplayFilter = PhotoFilter.Accepted, Count = 1 };
+                var label = AppHost.OnUi(activity, () => new Label { BindingContext = filter });
+                activity.InvokeOnUiThread(() => label.SetBinding(Label.TextProperty, "Count"));
+                Assert.Equal("1", label.Text);
+                activity.InvokeOnUiThread(() => filter.Count = 3);
+                activity.InvokeOnUiThread(() => { });
+                Assert.Equal("3", label.Text);
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+        }
+
+        /// <summary>
+        /// Job Info's view model takes the current job and its photo log when another job is
+        /// loaded; a view bound to its photo log shows the new job's log.
+        /// </summary>
+        [Fact]
+        public void JobInfoOfAnotherJob_ShowsItsPhotoLog()
+        {
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                var viewModel = JobInfoViewModel.Instance;
+                var label = AppHost.OnUi(activity, () => new Label { BindingContext = viewModel });
+                activity.InvokeOnUiThread(() => label.SetBinding(Label.TextProperty, "PhotoLog.Name"));
+                foreach (var code in new[] { "JOB00001", "JOB00002" })
+                {
+                    activity.InvokeOnUiThread(() =>
+                    {
+                        App.CurrentJob = new Job { Code = code, Name = "Job " + code };
+                        App.ViewPhotoLog = new ViewPhotoLog(new PhotoLog { Code = code, Name = "Log of " + code });
+                        viewModel.InvalidateJob();
+                    });
+                    Assert.Equal("Log of " + code, label.Text);
+                }
+            }
+            finally
+            {
+                activity.InvokeOnUiThread(() => App.CurrentJob = null);
+                AppHost.Stop(activity);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void NewShellViewModel() => new AppShellViewModel();
+
+        /// <summary>A shell view model replaced by a newer one leaves the newer one as the instance once it is collected.</summary>
+        [Fact]
+        public void ShellViewModel_ReplacedInstanceLeavesTheLiveOne()
+        {
+            NewShellViewModel();
+            var live = new AppShellViewModel();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Same(live, AppShellViewModel.Instance);
         }
 
         /// <summary>

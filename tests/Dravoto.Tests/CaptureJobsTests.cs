@@ -82,6 +82,15 @@ namespace Dravoto.Tests
                 Accelerometer.ReadingChanged -= reading;
                 Assert.True(sensed, "No location fix or sensor reading.");
 
+                // The photo's section opened by its browser's toggle, on capture tiles ("[]").
+                var section = photo.PhotoLogSection;
+                var browsers = page.FindByName<StackLayout>("browseTilesLayout");
+                Button toggle = null;
+                Assert.True(Until(() => (toggle = AppHost.OnUi(activity, () => AppHost.Descendants(browsers).OfType<Button>().FirstOrDefault(b => b.Command == vm.ToggleSectionCommand && (string)b.CommandParameter == section.Code))) != null));
+                activity.InvokeOnUiThread(() => toggle.SendClicked());
+                activity.InvokeOnUiThread(() => AppHost.Find<Button>(page, "[]").SendClicked());
+                Assert.True(Until(() => section.IsPopulated));
+
                 var pending = TakePhoto(activity, page, photo);
                 Assert.StartsWith(Files("Photos", "Quarantine", "PendingCapture_"), pending);
                 Assert.False(File.Exists(Files("PendingCapture123.jpg")));
@@ -115,6 +124,8 @@ namespace Dravoto.Tests
                 Assert.True(Until(() => vm.IsBrowsing));
                 Assert.True(photo.IsComplete);
                 Assert.Contains(photo.ViewCaptures, c => c.Code == code);
+                // The kept photo shows among its section's capture tiles.
+                Assert.Contains(AppHost.OnUi(activity, () => section.FilteredCaptures.ToList()), c => c.Code == code);
 
                 Assert.True(File.Exists(Path.Combine(AppHost.WebDataDir, "Jobs", job, "Uploads", code + ".jpg.thumb.jpg")));
                 var list = new HttpClient().GetStringAsync(AppHost.WebRoot + "api/Captures/" + job).Result;

@@ -28,7 +28,8 @@ namespace Dravoto.SelteNor.ViewModels
 
         ~AppShellViewModel() // destructor
         {
-            Instance = null;
+            if (Instance == this)
+                Instance = null;
         }
 
 

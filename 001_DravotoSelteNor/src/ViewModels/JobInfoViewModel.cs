@@ -53,12 +53,13 @@ namespace Dravoto.SelteNor.ViewModels
                 if (SetProperty(ref _viewJob, value))
                 {
                     NotifyPropertyChanged("JobTitle");
+                    NotifyPropertyChanged("PhotoLog");
                 }
             }
         }
 
         /// <summary>
-        /// Derived from Job but not raised when Job changes.
+        /// Derived from Job and raised when Job changes.
         /// </summary>
         public ViewPhotoLog PhotoLog
         {

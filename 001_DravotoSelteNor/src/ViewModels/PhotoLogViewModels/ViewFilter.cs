@@ -307,7 +307,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 
 		//method Implements INotifyPropertyChanged
 		public event PropertyChangedEventHandler PropertyChanged;
-		private void NotifyPropertyChanged([CallerMemberName] string propertyName = "")
+		protected void NotifyPropertyChanged([CallerMemberName] string propertyName = "")
 		{
             // Handlers always run on the UI thread, later than the change itself, so notifications
             // may be raised from any thread.

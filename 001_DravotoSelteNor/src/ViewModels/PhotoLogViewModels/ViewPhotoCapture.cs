@@ -48,14 +48,14 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         }
 
         /// <summary>
-        /// Throws if Owner is null; PhotoSection and PhotoLog chain through this, so all three need
-        /// a fully linked owner tree.
+        /// Null when Owner is null; PhotoLogSection is then null too, and PhotoLog, which chains
+        /// through both, needs a fully linked owner tree.
         /// </summary>
         public ViewPhotoSet PhotoSet
         {
             get
             {
-                return Owner.Owner;
+                return Owner?.Owner;
             }
         }
 
@@ -63,7 +63,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                return PhotoSet.Owner;
+                return PhotoSet?.Owner;
             }
         }
         public ViewPhotoLog PhotoLog

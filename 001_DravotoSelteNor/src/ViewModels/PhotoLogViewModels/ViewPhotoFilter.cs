@@ -187,13 +187,14 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         #region .. refresh ..
 
         /// <summary>
-        /// Hides the base event, so handlers subscribed through the base type or the interface do
-        /// not receive these notices.
+        /// Hides the base event; these notices are raised on both, so handlers subscribed through
+        /// the base type or the interface receive them too.
         /// </summary>
         public new event PropertyChangedEventHandler PropertyChanged;
 
         private new void NotifyPropertyChanged([CallerMemberName] String propertyName = "")
         {
+            base.NotifyPropertyChanged(propertyName);
             // Handlers run later on the UI thread, not during the setter, so code that reads right
             // after a set must not expect the handler to have run yet.
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>

@@ -53,15 +53,16 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         public double TileHeight { get => _tileHeight; set { if (_tileHeight != value) { _tileHeight = value; NotifyPropertyChanged(); } } }
 
         /// <summary>
-        /// Changing the capture filter does not rebuild FilteredCaptures; only the counts and flags
-        /// are re-announced.
+        /// Changing the capture filter rebuilds FilteredCaptures, then re-announces the counts and
+        /// flags.
         /// </summary>
         public CaptureFilter DisplayCaptureFilter { get => _displayCaptureFilter; set {
                 if (_displayCaptureFilter != value) {
                     _displayCaptureFilter = value;
+                    RefreshFilteredCaptures();
                     NotifyPropertyChanged(nameof(FilteredCaptureCount));
                     NotifyPropertyChanged(nameof(HasCaptureFilter));
-                    NotifyPropertyChanged("DisplayCount");
+                    NotifyPropertyChanged(nameof(DisplayCaptureCount));
                     NotifyPropertyChanged(nameof(DisplayCaptureFilter));
                 }
             }
@@ -299,8 +300,8 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 
         private string _filterCode = null;
         /// <summary>
-        /// Cached on first read; a null entity value is read again next time, but an empty string
-        /// stays cached.
+        /// Cached on first read; a null entity value reads as empty, as for a section without a
+        /// filter code.
         /// </summary>
         public string FilterCode
         {
@@ -308,7 +309,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             {
                 if (_filterCode == null)
                 {
-                    _filterCode = InnerEntity.FilterCode;
+                    _filterCode = InnerEntity.FilterCode ?? "";
                 }
                 return _filterCode;
             }
@@ -386,7 +387,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 
         /// <summary>
         /// Keeps the first name seen for each filter code; later sections with the same code but
-        /// another name are ignored. A null FilterCode throws from the dictionary.
+        /// another name are ignored. Sections without a filter code share the empty code.
         /// </summary>
         public static Dictionary<string,string> GetDistinctFilters(IEnumerable<ViewPhotoLogSection> sections)
         {
@@ -662,16 +663,13 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             NotifyPropertyChanged(nameof(Status));
             NotifyPropertyChanged(nameof(Count));
 
-            // Filtered lists are only rebuilt when a filter is active; with All they keep their
-            // previous contents.
+            // Filtered lists are rebuilt under any filter, so photos and captures added or removed
+            // since show; the photo rebuild also rebuilds the captures.
             if (DisplayCaptureFilter != CaptureFilter.All)
             {
                 RefreshFilteredCaptures();
             }
-            if (DisplayPhotoFilter != PhotoFilter.All)
-            {
-                RefreshFilteredPhotos();
-            }
+            RefreshFilteredPhotos();
 
             //Photo
             NotifyPropertyChanged(nameof(PhotoCount));

@@ -74,15 +74,15 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         string _filterCode;
         string _filterName;
         /// <summary>
-        /// FilterCode is cached once it is read as non-null, while FilterName is read again for as
-        /// long as it stays null or empty.
+        /// FilterCode is cached on first read, a null code reading as empty (no filter code), while
+        /// FilterName is read again for as long as it stays null or empty.
         /// </summary>
-        public string FilterCode { get { if (_filterCode == null) { _filterCode = InnerEntity.FilterCode; } return _filterCode; } }
+        public string FilterCode { get { if (_filterCode == null) { _filterCode = InnerEntity.FilterCode ?? ""; } return _filterCode; } }
 		public string FilterName { get { if (string.IsNullOrEmpty(_filterName)) _filterName = InnerEntity.FilterName; return _filterName; } }
 
 		/// <summary>
-		/// Keeps the first FilterName seen for each FilterCode, and later duplicates are ignored. A
-		/// null FilterCode makes the Dictionary throw.
+		/// Keeps the first FilterName seen for each FilterCode, and later duplicates are ignored.
+		/// Sets without a filter code share the empty code.
 		/// </summary>
 		public static Dictionary<string, string> GetDistinctFilters(IEnumerable<ViewPhotoSet> photoSets)
         {
@@ -97,8 +97,8 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             return distinctFilters;
         }
         /// <summary>
-        /// Matches on exact string equality, so a null filterCode selects only sets whose
-        /// FilterCode is null.
+        /// Matches on exact string equality, so the empty filterCode selects the sets without a
+        /// filter code.
         /// </summary>
         public static List<ViewPhotoSet> ApplyFilter(IEnumerable<ViewPhotoSet> photoSets, string filterCode)
         {
