@@ -143,7 +143,7 @@ namespace Dravoto.SelteNor
             Task.Run(async () =>
             {
                 id = await DeleteAsync(item);
-            });
+            }).Wait();
 
             return id;
         }

@@ -2,13 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using Dravoto.Models.JobModels;
 using Dravoto.Models.Lib;
 using Dravoto.Models.PhotoLogModels;
+using Dravoto.Models.VocabularyModels;
 using Dravoto.SelteNor;
 using Dravoto.SelteNor.Controls;
+using Dravoto.SelteNor.Data;
 using Dravoto.SelteNor.Lib;
 using Dravoto.SelteNor.ViewModels.PhotoLogViewModels;
 using Newtonsoft.Json;
+using SQLite;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
@@ -18,8 +23,8 @@ namespace Dravoto.Tests
 {
     /// <summary>
     /// The rules of the shared app (001) that the jobs rest on: the stamped capture notes, the
-    /// markup overlay, the capture summaries and lookup lists read from the server's JSON, and the
-    /// image cache's paths and URLs.
+    /// markup overlay, the capture summaries and lookup lists read from the server's JSON, the
+    /// image cache's paths and URLs, and the repositories' saves.
     /// </summary>
     public class AppRulesTests
     {
@@ -215,5 +220,55 @@ namespace Dravoto.Tests
                 AppHost.Stop(activity);
             }
         }
+
+        /// <summary>
+        /// The repositories store a tree top-down, each child with its parent's new Id: the blocking
+        /// photo log save down to the captures; a job saved with no folder or no log yet is read back
+        /// without them; Delete returns once its row is gone. While another connection holds the database,
+        /// each lexicon and photo log save fails to its caller.
+        /// </summary>
+        [Fact]
+        public void Repositories_SaveTreesTopDownAndPassOnDatabaseErrors()
+        {
+            var activity = AppHost.Start(AppHost.WebRoot);
+            var other = new SQLiteConnection(Path.Combine(AppHost.FilesDir, App.DatabaseFileName));
+            try
+            {
+                var code = Guid.NewGuid().ToString("N").Substring(0, 8);
+                var log = new PhotoLog { Code = code };
+                var section = new PhotoLogSection { Code = code + ".A" };
+                var set = new PhotoSet { Code = code + ".A.1" };
+                var photo = new Photo { Code = code + ".A.1.01" };
+                var capture = new PhotoCapture { Code = code + ".A.1.01_00_1" };
+                log.AddChild(section);
+                section.AddChild(set);
+                set.AddChild(photo);
+                photo.AddChild(capture);
+                PhotoLogsRepository.Save(log, true);
+                Assert.Equal(photo.Id, CapturesRepository.Get(capture.Code)?.PhotoId);
+
+                var job = new Job { Code = code, Name = code };
+                JobsRepository.SaveAsync(job, true).Wait();
+                Assert.Empty(JobsRepository.EagerLoad(job.Id).JobFolders);
+                job.JobFolders.Add(new JobFolder { Code = code });
+                JobsRepository.SaveAsync(job, true).Wait();
+                Assert.Empty(JobsRepository.EagerLoad(job.Id).JobFolders.Single().PhotoLogs);
+                Assert.Equal(1, App.Database.Delete(job));
+                Assert.Null(JobsRepository.Get(job.Id));
+
+                other.Execute("BEGIN EXCLUSIVE");
+                var lexicon = new Lexicon { Code = code };
+                Assert.ThrowsAny<Exception>(() => LexiconsRepository.Save(lexicon, true));
+                Assert.ThrowsAny<Exception>(() => LexiconsRepository.SaveAsync(lexicon, true).Wait());
+                Assert.ThrowsAny<Exception>(() => PhotoLogsRepository.Save(log, true));
+                Assert.ThrowsAny<Exception>(() => PhotoLogsRepository.SaveAsync(log, true).Wait());
+            }
+            finally
+            {
+                other.Dispose();
+                AppHost.Stop(activity);
+            }
+        }
+
     }
 }

@@ -10,6 +10,7 @@ using Dravoto.SelteNor.Droid;
 using Dravoto.SelteNor.Pages;
 using Dravoto.SelteNor.ViewModels;
 using Dravoto.SelteNor.ViewModels.PhotoLogViewModels;
+using SQLite;
 using Xamarin.Forms;
 using Xunit;
 
@@ -69,6 +70,29 @@ namespace Dravoto.Tests
         }
 
         [Fact]
+        public void DownloadWhileAnotherConnectionHoldsTheDatabaseSaysTheSaveFailed()
+        {
+            var job = AppHost.NewJobOnSite();
+            var activity = AppHost.Start(AppHost.WebRoot);
+            var other = new SQLiteConnection(Path.Combine(AppHost.FilesDir, App.DatabaseFileName));
+            try
+            {
+                var page = AppHost.WaitForPage<JobsAdminPage>(activity);
+                other.Execute("BEGIN EXCLUSIVE");
+                Download(activity, page, job);
+                Assert.Equal(AppHost.Resx("AlertFailedTitle"), AppHost.AnswerAlert(activity, true)?.Title);
+                other.Execute("ROLLBACK");
+                Assert.DoesNotContain(App.Database.GetList<Job>(), j => j.Code == job);
+            }
+            finally
+            {
+                other.Dispose();
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        [Fact]
         public void CreateFromAProjectTemplateSavesListsAndOpensTheNewJob()
         {
             var jobRef = "WO-" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -77,19 +101,7 @@ namespace Dravoto.Tests
             {
                 var page = AppHost.WaitForPage<JobsAdminPage>(activity);
                 var viewModel = JobsAdminViewModel.Instance;
-                activity.InvokeOnUiThread(() => AppHost.Find<Button>(page, AppHost.Resx("CreateText")).SendClicked());
-                Assert.True(SpinWait.SpinUntil(() => viewModel.ProjectLookupList?.Count > 0, TimeSpan.FromSeconds(10)));
-                activity.InvokeOnUiThread(() => AppHost.Descendants(page).OfType<ListView>().First(AppHost.Shown).NotifyRowTapped(0, null));
-                activity.InvokeOnUiThread(() => page.FindByName<ListView>("projectsListView").NotifyRowTapped(0, null));
-                Assert.True(SpinWait.SpinUntil(() => viewModel.SelectedTemplateItem?.Key == "TWRINSP", TimeSpan.FromSeconds(10)));
-                activity.InvokeOnUiThread(() =>
-                {
-                    var entries = AppHost.Descendants(page).OfType<Entry>().Where(AppHost.Shown).ToList();
-                    entries[0].Text = "NN-TWR-099";
-                    entries[1].Text = jobRef;
-                    AppHost.Find<Button>(page, AppHost.Resx("SubmitText")).SendClicked();
-                });
-                Assert.Equal(AppHost.Resx("CreateJobDialogTitle"), AppHost.AnswerAlert(activity, true)?.Title);
+                Create(activity, page, "NN-TWR-099", jobRef);
                 Assert.Equal(AppHost.Resx("AlertSuccessTitle"), AppHost.AnswerAlert(activity, true)?.Title);
 
                 var code = App.Database.GetList<Job>().Single(j => j.Name == "Tower inspection " + jobRef).Code;
@@ -102,6 +114,29 @@ namespace Dravoto.Tests
             }
             finally
             {
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        [Fact]
+        public void CreateWhileAnotherConnectionHoldsTheDatabaseSaysTheSaveFailed()
+        {
+            var jobRef = "WO-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var activity = AppHost.Start(AppHost.WebRoot);
+            var other = new SQLiteConnection(Path.Combine(AppHost.FilesDir, App.DatabaseFileName));
+            try
+            {
+                var page = AppHost.WaitForPage<JobsAdminPage>(activity);
+                other.Execute("BEGIN EXCLUSIVE");
+                Create(activity, page, "NN-TWR-098", jobRef);
+                Assert.Equal(AppHost.Resx("AlertFailedTitle"), AppHost.AnswerAlert(activity, true)?.Title);
+                other.Execute("ROLLBACK");
+                Assert.DoesNotContain(App.Database.GetList<Job>(), j => j.Name == "Tower inspection " + jobRef);
+            }
+            finally
+            {
+                other.Dispose();
                 AppHost.Stop(activity);
             }
             Assert.Equal("", AppHost.TakeUiErrors());
@@ -239,6 +274,25 @@ namespace Dravoto.Tests
             Assert.True(SpinWait.SpinUntil(() => App.IsJobReady, TimeSpan.FromSeconds(20)), "The job was not loaded.");
             activity.InvokeOnUiThread(() => { });
             return jobInfo;
+        }
+
+        /// <summary>Create, the first project and its template, the form's entries, Submit, and the confirmation accepted.</summary>
+        static void Create(MainActivity activity, JobsAdminPage page, string siteCode, string jobRef)
+        {
+            var viewModel = JobsAdminViewModel.Instance;
+            activity.InvokeOnUiThread(() => AppHost.Find<Button>(page, AppHost.Resx("CreateText")).SendClicked());
+            Assert.True(SpinWait.SpinUntil(() => viewModel.ProjectLookupList?.Count > 0, TimeSpan.FromSeconds(10)));
+            activity.InvokeOnUiThread(() => AppHost.Descendants(page).OfType<ListView>().First(AppHost.Shown).NotifyRowTapped(0, null));
+            activity.InvokeOnUiThread(() => page.FindByName<ListView>("projectsListView").NotifyRowTapped(0, null));
+            Assert.True(SpinWait.SpinUntil(() => viewModel.SelectedTemplateItem?.Key == "TWRINSP", TimeSpan.FromSeconds(10)));
+            activity.InvokeOnUiThread(() =>
+            {
+                var entries = AppHost.Descendants(page).OfType<Entry>().Where(AppHost.Shown).ToList();
+                entries[0].Text = siteCode;
+                entries[1].Text = jobRef;
+                AppHost.Find<Button>(page, AppHost.Resx("SubmitText")).SendClicked();
+            });
+            Assert.Equal(AppHost.Resx("CreateJobDialogTitle"), AppHost.AnswerAlert(activity, true)?.Title);
         }
 
         /// <summary>Download, the form's entries, Submit, and the confirmation accepted.</summary>

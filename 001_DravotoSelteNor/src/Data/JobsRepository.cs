@@ -29,8 +29,8 @@ namespace Dravoto.SelteNor.Data
         }
 
         /// <summary>
-        /// Errors are caught and dropped, so a failed cascade can leave some rows written and
-        /// others not, and the caller is never told.
+        /// An error is passed on to the caller; a failed cascade can leave some rows written and
+        /// others not.
         /// </summary>
         public static async Task SaveAsync(Job job, bool cascade = false)
         {
@@ -96,6 +96,7 @@ namespace Dravoto.SelteNor.Data
             catch (Exception ex)
             {
                 var message = ex.Message;
+                throw;
             }
         }
 
@@ -165,15 +166,19 @@ namespace Dravoto.SelteNor.Data
             
             // Load job folder (only one per job)
             var jobFolder = folders.Result.Where(e => e.JobId == job.Id).FirstOrDefault();
-            // Only the first folder for the job is attached, and a job with no folder fails at the
-            // next line.
+            // Only the first folder for the job is attached; a job with no folder comes back
+            // without one.
+            if (jobFolder == null)
+                return job;
             job.JobFolders.Add(jobFolder);
             jobFolder.Job = job;
 
             // Load photolog for this job (there is only one)
             var photolog = logs.Result.Where(e => e.JobFolderId == jobFolder.Id).FirstOrDefault();
             // Only the first photo log of the folder is loaded, with its sections, sets, photos,
-            // captures and lexicon.
+            // captures and lexicon; a folder with no log yet comes back empty.
+            if (photolog == null)
+                return job;
             photolog = PhotoLogsRepository.EagerLoad(photolog.Id);
             photolog.Lexicon = LexiconsRepository.EagerLoad(photolog.LexiconId);
             jobFolder.PhotoLogs.Add(photolog);

@@ -30,7 +30,7 @@ namespace Dravoto.SelteNor.Data
 
         /// <summary>
         /// Saves parents before children, because each child needs its parent's Id, which is
-        /// assigned when the parent is saved. Exceptions are swallowed.
+        /// assigned when the parent is saved. Exceptions are passed on to the caller.
         /// </summary>
         public static async Task SaveAsync(Lexicon lexicon, bool cascade = false)
         {
@@ -83,11 +83,12 @@ namespace Dravoto.SelteNor.Data
             catch (Exception ex)
             {
                 var message = ex.Message;
+                throw;
             }
         }
 
         /// <summary>
-        /// Blocking counterpart of SaveAsync that follows the same order and also swallows errors.
+        /// Blocking counterpart of SaveAsync that follows the same order and also passes errors on.
         /// </summary>
         public static void Save(Lexicon lexicon, bool cascade = false)
         {
@@ -138,6 +139,7 @@ namespace Dravoto.SelteNor.Data
             catch (Exception ex)
             {
                 var message = ex.Message;
+                throw;
             }
         }
 

@@ -107,7 +107,7 @@ namespace Dravoto.SelteNor.Data
 
         /// <summary>
         /// Saves top-down so that each child gets its parent's freshly assigned Id, down to the
-        /// captures. Errors are swallowed.
+        /// captures. Errors are passed on to the caller.
         /// </summary>
         public static async Task SaveAsync(PhotoLog photolog, bool cascade = false)
         {
@@ -145,11 +145,12 @@ namespace Dravoto.SelteNor.Data
             catch (Exception ex)
             {
                 var message = ex.Message;
+                throw;
             }
         }
 
         /// <summary>
-        /// Unlike SaveAsync, this cascade stops at photos and does not save photo captures.
+        /// Blocking counterpart of SaveAsync, down to the captures.
         /// </summary>
         public static void Save(PhotoLog photolog, bool cascade = false)
         {
@@ -172,6 +173,12 @@ namespace Dravoto.SelteNor.Data
                             {
                                 photo.PhotoSetId = photoset.Id;
                                 App.Database.SaveAsync(photo).Wait();
+
+                                foreach (PhotoCapture capture in photo.PhotoCaptures)
+                                {
+                                    capture.PhotoId = photo.Id;
+                                    App.Database.SaveAsync(capture).Wait();
+                                }
                             }
                         }
                     }
@@ -180,6 +187,7 @@ namespace Dravoto.SelteNor.Data
             catch (Exception ex)
             {
                 var message = ex.Message;
+                throw;
             }
         }
         #endregion

@@ -514,7 +514,16 @@ namespace Dravoto.SelteNor.Pages
             {
                 ViewModel.BusyText = AppResources.AdminJobsSavingJobCaption;
                 // The save is awaited before the list refresh, so the new job appears in the list.
-                await JobsRepository.SaveAsync(newJob, true);
+                // A failed save is reported and the job is not offered to load.
+                try
+                {
+                    await JobsRepository.SaveAsync(newJob, true);
+                }
+                catch (Exception error)
+                {
+                    await DisplayAlert(AppResources.AlertFailedTitle, error.Message, AppResources.OKText);
+                    return;
+                }
 
                 // Update "Manage Jobs" list collection
                 RefreshAvailableJobList();
@@ -618,8 +627,16 @@ namespace Dravoto.SelteNor.Pages
                     }
                 }
                 // The completion flags must be set before this save, or they are not stored with
-                // the job.
-                await JobsRepository.SaveAsync(newJob, true);
+                // the job. A failed save is reported and the job is not offered to load.
+                try
+                {
+                    await JobsRepository.SaveAsync(newJob, true);
+                }
+                catch (Exception error)
+                {
+                    await DisplayAlert(AppResources.AlertFailedTitle, error.Message, AppResources.OKText);
+                    return;
+                }
 
                 // Update binary asset associated with job
                 ViewModel.BusyText = AppResources.AdminJobsQueryingCapturesCaption;
