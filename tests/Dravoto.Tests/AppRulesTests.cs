@@ -24,7 +24,7 @@ namespace Dravoto.Tests
     /// <summary>
     /// The rules of the shared app (001) that the jobs rest on: the stamped capture notes, the
     /// markup overlay, the capture summaries and lookup lists read from the server's JSON, the
-    /// image cache's paths and URLs, and the repositories' saves.
+    /// image cache's paths and URLs, the repositories' saves and the fast observable collection.
     /// </summary>
     public class AppRulesTests
     {
@@ -270,5 +270,20 @@ namespace Dravoto.Tests
             }
         }
 
+        /// <summary>
+        /// ObservableCollectionFast takes a query over its own items: Reset keeps what it gives,
+        /// RemoveRange removes it and AddRange adds it again.
+        /// </summary>
+        [Fact]
+        public void ObservableCollectionFast_TakesAQueryOverItsOwnItems()
+        {
+            var items = new ObservableCollectionFast<int>(new List<int> { 1, 2, 3, 4 });
+            items.Reset(items.Where(i => i > 1));
+            Assert.Equal(new[] { 2, 3, 4 }, items);
+            items.RemoveRange(items.Where(i => i > 3));
+            Assert.Equal(new[] { 2, 3 }, items);
+            items.AddRange(items.Where(i => i > 2));
+            Assert.Equal(new[] { 2, 3, 3 }, items);
+        }
     }
 }

@@ -85,6 +85,8 @@ namespace Dravoto.SelteNor.Lib
         {
             if (IsNullOrEmpty(collection))
                 return;
+            // A lazy query over these items is read before they change.
+            collection = new List<T>(collection);
 
 			foreach (T item in collection)
 			{
@@ -106,6 +108,8 @@ namespace Dravoto.SelteNor.Lib
                 return;
 
             bool removedSomething = false;
+            // A lazy query over these items is read before they change.
+            collection = new List<T>(collection);
 			foreach (T item in collection)
 			{
 				if (Items.Remove(item))
@@ -140,6 +144,9 @@ namespace Dravoto.SelteNor.Lib
             // The old count is kept so Count is announced only when the size really changed;
             // Item[] and Reset are always raised.
             int current = Count;
+            // A lazy query over these items is read before they change.
+            if (collection != null)
+                collection = new List<T>(collection);
             Items.Clear();
             if (!IsNullOrEmpty(collection))
             {
