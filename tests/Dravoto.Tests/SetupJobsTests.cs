@@ -110,6 +110,18 @@ namespace Dravoto.Tests
                     save.SendClicked();
                 });
                 Assert.Equal((17, 13), (App.LabelTextSize, App.CaptionTextSize));
+
+                // An edit that is cancelled shows the saved sizes again.
+                activity.InvokeOnUiThread(() => Find<Button>(activity, page, AppHost.Resx("EditText")).SendClicked());
+                var cancel = Find<Button>(activity, page, AppHost.Resx("CancelText"));
+                Assert.True(AppHost.OnUi(activity, () => cancel.IsEnabled));
+                activity.InvokeOnUiThread(() =>
+                {
+                    AppHost.Descendants(page).OfType<Entry>().First().Text = "30";
+                    cancel.SendClicked();
+                });
+                Assert.Equal(new[] { "17", "13" }, AppHost.OnUi(activity, () => AppHost.Descendants(page).OfType<Entry>().Select(e => e.Text).ToList()));
+                Assert.Equal(17, App.LabelTextSize);
             }
             finally
             {

@@ -135,7 +135,18 @@ namespace Dravoto.SelteNor.Lib
                     Device.BeginInvokeOnMainThread(async () =>
                     {
                         bool hasChanged = false;
-                        Location NewLocation = await Geolocation.GetLocationAsync();
+                        Location NewLocation;
+                        // A denied permission or a device without location gives no fix, as
+                        // below, rather than an exception on the main thread.
+                        try
+                        {
+                            NewLocation = await Geolocation.GetLocationAsync();
+                        }
+                        catch (Exception)
+                        {
+                            LastKnownLocation = new Location(0, 0);
+                            return;
+                        }
                         // A latitude of exactly zero is treated as "no fix yet", so the first
                         // non-null location is always reported.
                         if (LastKnownLocation.Latitude == 0)

@@ -78,6 +78,9 @@ namespace Dravoto.SelteNor.Pages
 		private void DoCancel()
 		{
 			this.ViewModel.IsEditing = false;
+			// The discarded edit gives way to the saved sizes.
+			this.ViewModel.LabelTextSize = App.LabelTextSize;
+			this.ViewModel.CaptionTextSize = App.CaptionTextSize;
 
 			UpdateCommands();
 		}
