@@ -277,15 +277,21 @@ namespace Dravoto.Tests
         [Fact]
         public void AJobWithNoPhotosOpensAndShowsAnEmptyPhotoLog()
         {
-            // A template whose photo log has no sections yet.
+            // A template whose photo sets have no photos yet.
             var template = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(AppHost.WebDataDir, "Templates", "TWRINSP.json")));
-            template["PhotoLogSections"] = new System.Text.Json.Nodes.JsonArray();
+            foreach (var set in template["PhotoLogSections"].AsArray().SelectMany(section => section["PhotoSets"].AsArray()))
+                set["Photos"] = new System.Text.Json.Nodes.JsonArray();
             File.WriteAllText(Path.Combine(AppHost.WebDataDir, "Templates", "EMPTY.json"), template.ToJsonString());
             var activity = AppHost.StartWithJob(AppHost.NewJobOnSite("EMPTY"));
             try
             {
                 var page = AppHost.ShowPhotoLog(activity);
-                Assert.Null(AppHost.OnUi(activity, () => page.ViewModel.SelectedPhoto));
+                var viewModel = page.ViewModel;
+                Assert.Null(AppHost.OnUi(activity, () => viewModel.SelectedPhoto));
+                // A section picked in the pickers picks its first set, which shows no photos.
+                activity.InvokeOnUiThread(() => page.FindByName<CollectionView>("sectionPicker").SelectedItem = viewModel.AllPhotoLogSections.Last());
+                Assert.Equal(viewModel.AllPhotoLogSections.Last().ViewPhotoSets.First(), AppHost.OnUi(activity, () => page.FindByName<CollectionView>("photoSetPicker").SelectedItem));
+                Assert.Empty(AppHost.OnUi(activity, () => viewModel.DisplayPhotos));
             }
             finally
             {

@@ -160,7 +160,7 @@ namespace Dravoto.Tests
                     page.FindByName<AddNoteDialog>("addNoteDialog").Text = "Site down";
                     vm.SaveNoteCommand.Execute(null);
                 });
-                Assert.Equal("Upload Error", AppHost.AnswerAlert(activity, true)?.Message);
+                Assert.Equal("Upload Error", AppHost.AnswerAlert(activity, true)?.Title);
                 Assert.Contains(Directory.GetFiles(Path.Combine(AppHost.FilesDir, "Transfer", "Outbox"), Plain + "[*].xml"), f => File.ReadAllText(f).Contains("Site down"));
             }
             finally

@@ -1297,7 +1297,7 @@ namespace Dravoto.SelteNor.Pages
                 catch (Exception)
                 {
                     TransferCache.MoveFileToOutbox(xmlFilePath);
-                    await DisplayAlert("There was a problem uploading the note.\n\nIt will be sent with the next upload.\n", "Upload Error", "OK");
+                    await DisplayAlert("Upload Error", "There was a problem uploading the note.\n\nIt will be sent with the next upload.\n", "OK");
                 }
             }
             else
@@ -2090,13 +2090,13 @@ namespace Dravoto.SelteNor.Pages
                 {
                     if (count == 1)
                     {
-                        var option = ViewModel.SelectedDisplaySectionFilter.First();
+                        var option = ViewModel.SelectedDisplaySectionFilter.FirstOrDefault();
                         if (option != null)
                         {
-                            IListViewItem value = ViewModel.SelectedDisplaySection.First();
-                            // With a single option the grid is hidden when the selected section
-                            // text is empty or equals the selected filter text.
-                            hideGrid = (string.IsNullOrEmpty(value.Text) || option.Text == value.Text);
+                            IListViewItem value = ViewModel.SelectedDisplaySection.FirstOrDefault();
+                            // With a single option the grid is hidden when no section is selected,
+                            // or its text is empty or equals the selected filter text.
+                            hideGrid = (string.IsNullOrEmpty(value?.Text) || option.Text == value.Text);
                         }
                     }
                     sectionPickerGrid.IsVisible = !hideGrid;
@@ -2105,7 +2105,7 @@ namespace Dravoto.SelteNor.Pages
                 {
                     if (count == 1)
                     {
-                        var ptext = ViewModel.SelectedDisplayPhotoSetFilter.First();
+                        var ptext = ViewModel.SelectedDisplayPhotoSetFilter.FirstOrDefault();
                         if (ptext != null)
                         {
                             // A lone photo set filter whose text is null or empty has nothing to
