@@ -1,9 +1,11 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Dravoto.Models.Lib;
 using Dravoto.Models.PhotoLogModels;
 using Dravoto.SelteNor;
@@ -159,8 +161,10 @@ namespace Dravoto.Tests
 
         /// <summary>
         /// Job 7: the Transfer page shows the outbox's counts and sizes; with no network Upload
-        /// sends nothing and the files stay; online it sends each file to the web site, moves it
-        /// to Transfer/Sent and shows that no file waits.
+        /// (tapped twice quickly) sends nothing, warns once and the files stay; online it sends
+        /// each file to the web site, those in the outbox's subfolders too, moves it to the same
+        /// folder under Transfer/Sent and shows that no file waits; the progress stays within
+        /// 100% and the page's bound values change on the UI thread only.
         /// </summary>
         [Fact]
         public void TheTransferPageUploadsTheOutboxOnlyWhenOnline()
@@ -176,6 +180,12 @@ namespace Dravoto.Tests
             File.Copy(Path.Combine(AppHost.WebDataDir, "Jobs", "NN24A001", "Photos", "LoRes", Plain + ".jpg"), Path.Combine(outbox, files[0]));
             new CaptureMetadata { EventType = CaptureEventType.Image, EventTimestamp = DateTime.Now, EventUtcTimestamp = DateTime.UtcNow, DeviceCode = "appuser" }
                 .WriteToXmlFile(Path.Combine(outbox, files[1]));
+            // Two subfolders of the outbox with a file of the same name.
+            foreach (var folder in new[] { "a", "b" })
+            {
+                Directory.CreateDirectory(Path.Combine(outbox, folder));
+                File.Copy(Path.Combine(outbox, files[1]), Path.Combine(outbox, folder, files[1]));
+            }
             long Bytes(string pattern) => Directory.GetFiles(outbox, pattern).Sum(f => new FileInfo(f).Length);
 
             Environment.SetEnvironmentVariable("DRAVOTO_NETWORK_ACCESS", "None");
@@ -195,24 +205,90 @@ namespace Dravoto.Tests
                 var upload = AppHost.OnUi(activity, () => AppHost.Find<Button>(page, AppHost.Resx("UploadText")));
                 Assert.True(upload.IsEnabled);
 
-                activity.InvokeOnUiThread(() => upload.SendClicked());
+                // Two quick taps on a busy device: the thread pool starts the upload's worker only
+                // after both, and the UI thread shows an alert only after both workers have run.
+                var alerts = 0;
+                activity.AlertShown += alert => alerts++;
+                using (var busy = new ManualResetEventSlim())
+                {
+                    var blockers = Enumerable.Range(0, ThreadPool.ThreadCount + Environment.ProcessorCount).Select(_ => Task.Run(() => busy.Wait())).ToArray();
+                    activity.InvokeOnUiThread(() => { upload.SendClicked(); upload.SendClicked(); busy.Set(); Thread.Sleep(200); });
+                    Task.WaitAll(blockers);
+                }
                 Assert.Equal(AppHost.Resx("NetworkUnavailableTitle"), AppHost.AnswerAlert(activity, true)?.Title);
+                activity.InvokeOnUiThread(() => { });
+                Assert.Equal(1, alerts);
                 Assert.All(files, f => Assert.True(File.Exists(Path.Combine(outbox, f))));
                 Assert.All(files, f => Assert.False(File.Exists(Path.Combine(uploads, f))));
 
                 Environment.SetEnvironmentVariable("DRAVOTO_NETWORK_ACCESS", null);
                 Assert.True(SpinWait.SpinUntil(() => App.IsNetworkAvailable, TimeSpan.FromSeconds(5)));
                 Assert.True(upload.IsEnabled);
+                var offUi = 0;
+                var progress = 0.0;
+                PropertyChangedEventHandler watch = (sender, e) =>
+                {
+                    if (Device.IsInvokeRequired) offUi++;
+                    progress = Math.Max(progress, vm.TransferProgress);
+                };
+                vm.PropertyChanged += watch;
                 activity.InvokeOnUiThread(() => upload.SendClicked());
-                Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => vm.TransferMessage == AppHost.Resx("TransferMessageNoFilesWaiting") && !upload.IsEnabled), TimeSpan.FromSeconds(20)),
+                Assert.True(SpinWait.SpinUntil(() => AppHost.OnUi(activity, () => vm.TransferMessage == AppHost.Resx("TransferMessageNoFilesWaiting") && vm.TransferStatus == "" && !upload.IsEnabled), TimeSpan.FromSeconds(20)),
                     vm.TransferFilesSummary);
                 Assert.Equal("", vm.TransferFilesSummary);
                 Assert.All(files, f => Assert.Equal(File.ReadAllBytes(Path.Combine(sent, f)), File.ReadAllBytes(Path.Combine(uploads, f))));
-                Assert.Empty(Directory.GetFiles(outbox));
+                Assert.All(new[] { "a", "b" }, folder => Assert.True(File.Exists(Path.Combine(sent, folder, files[1]))));
+                Assert.Empty(Directory.GetFiles(outbox, "*", SearchOption.AllDirectories));
+                vm.PropertyChanged -= watch;
+                Assert.InRange(progress, 0.0, 1.0);
+                Assert.Equal(0, offUi);
             }
             finally
             {
                 Environment.SetEnvironmentVariable("DRAVOTO_NETWORK_ACCESS", null);
+                AppHost.Stop(activity);
+            }
+            Assert.Equal("", AppHost.TakeUiErrors());
+        }
+
+        /// <summary>
+        /// Job 7 when a run fails: the web site takes a file whose name Transfer/Sent already
+        /// holds, its move fails, the page says so and the file waits; once the name is free, a
+        /// second Upload moves it to Transfer/Sent.
+        /// </summary>
+        [Fact]
+        public void TheTransferPageUploadsAgainAfterAFailedRun()
+        {
+            var file = $"{AppHost.SampleJob}_{DateTime.UtcNow:yyMMddHHmmss}.xml";
+            var outbox = Path.Combine(AppHost.FilesDir, "Transfer", "Outbox", file);
+            var sent = Path.Combine(AppHost.FilesDir, "Transfer", "Sent", file);
+            Directory.CreateDirectory(Path.GetDirectoryName(outbox));
+            Directory.CreateDirectory(Path.GetDirectoryName(sent));
+            File.WriteAllText(outbox, "<CaptureMetadata />");
+            File.Copy(outbox, sent);
+
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                AppHost.WaitForPage<JobsAdminPage>(activity);
+                AppHost.OnUi(activity, () => ((IShellController)Shell.Current).OnFlyoutItemSelectedAsync(
+                    Shell.Current.CurrentItem.Items.Single(i => i.Title == AppHost.Resx("TransferTabTitle")))).Wait(TimeSpan.FromSeconds(20));
+                var page = AppHost.WaitForPage<TransferPage>(activity);
+                var upload = AppHost.OnUi(activity, () => AppHost.Find<Button>(page, AppHost.Resx("UploadText")));
+                Assert.True(upload.IsEnabled);
+                activity.InvokeOnUiThread(() => upload.SendClicked());
+                Assert.Equal("Upload Error", AppHost.AnswerAlert(activity, true)?.Title);
+                Assert.True(File.Exists(outbox));
+                var running = typeof(TransferPage).GetField("_uploadInProgress", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                Assert.True(SpinWait.SpinUntil(() => !(bool)running.GetValue(page), TimeSpan.FromSeconds(20)));
+
+                File.Delete(sent);
+                Assert.True(upload.IsEnabled);
+                activity.InvokeOnUiThread(() => upload.SendClicked());
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(sent) && !File.Exists(outbox), TimeSpan.FromSeconds(20)), "The file was not uploaded again.");
+            }
+            finally
+            {
                 AppHost.Stop(activity);
             }
             Assert.Equal("", AppHost.TakeUiErrors());

@@ -64,6 +64,7 @@ namespace Dravoto.SelteNor.Lib
         private static DateTime UploadStartTime { get; set; }
         private static long UploadedFileCount { get; set; }
         private static long UploadedFileBytes { get; set; }
+        private static long UploadTotalBytes { get; set; }
         public static double UploadedPercentage { get; set; }
 
         /// <summary>
@@ -132,9 +133,9 @@ namespace Dravoto.SelteNor.Lib
         }
 
         /// <summary>
-        /// A null or empty service result means success, and only then is the file moved to Sent.
-        /// Any other result leaves it in the outbox for a later run. File.Move throws if Sent
-        /// already holds that name.
+        /// A null or empty service result means success, and only then is the file moved to the
+        /// subfolder of Sent, which is created when missing. Any other result leaves it in the
+        /// outbox for a later run. File.Move throws if that folder already holds that name.
         /// </summary>
         public static async Task<string> StartFileUploadAsync(string path, string subfolder = "")
         {
@@ -143,6 +144,7 @@ namespace Dravoto.SelteNor.Lib
             if (string.IsNullOrEmpty(result))
             {
                 var destName = Path.Combine(GetSentPath(subfolder), Path.GetFileName(path));
+                Directory.CreateDirectory(Path.GetDirectoryName(destName));
                 File.Move(path, destName);
             }
             return result;
@@ -174,46 +176,56 @@ namespace Dravoto.SelteNor.Lib
             }    
 
             _uploadInProgress = true;
-
-            // Totals are refreshed before the loop because the progress values below divide by
-            // OutboxTotalBytes.
-            RefreshOutboxFilesLists();
-
-            UploadStartTime = DateTime.Now;
-            UploadedFileCount = 0;
-            UploadedFileBytes = 0;
-            UploadedPercentage = 0.0;
-
-            // Enumerates every file under the outbox, subfolders included, with the given pattern.
-            var files = Directory.EnumerateFiles(OutboxPath, searchPattern, searchOption);
-            foreach (var file in files)
+            try
             {
-                var fileLen = 0L;
-                FileInfo fileInfo = new FileInfo(file);
-                // A file removed after enumeration is skipped and not counted.
-                if (fileInfo.Exists)
+                // The outbox counts are refreshed before the loop. The progress values below divide
+                // by UploadTotalBytes, the bytes of the files this run sends, which rescans of the
+                // outbox during the run do not change.
+                RefreshOutboxFilesLists();
+
+                UploadStartTime = DateTime.Now;
+                UploadedFileCount = 0;
+                UploadedFileBytes = 0;
+                UploadedPercentage = 0.0;
+
+                // Enumerates every file under the outbox, subfolders included, with the given pattern.
+                var files = Directory.GetFiles(OutboxPath, searchPattern, searchOption);
+                UploadTotalBytes = files.Sum(f => new FileInfo(f).Length);
+                foreach (var file in files)
                 {
-                    fileLen = fileInfo.Length;
-                    // The returned result is not checked here, so the file is counted as uploaded
-                    // either way.
-                    await StartFileUploadAsync(file, "");
-
-                    UploadedFileCount++;
-                    UploadedFileBytes += fileLen;
-                    // A fraction from 0 to 1, not a percent: 250 of 1,000 bytes gives 0.25. A zero
-                    // total gives NaN or Infinity instead of an exception.
-                    UploadedPercentage = ((double)UploadedFileBytes) / OutboxTotalBytes;
-
-                    if (_progressReporter != null)
+                    var fileLen = 0L;
+                    FileInfo fileInfo = new FileInfo(file);
+                    // A file removed after enumeration is skipped and not counted.
+                    if (fileInfo.Exists)
                     {
-                        var progress = new UploadBytesProgress(file, UploadedFileBytes, OutboxTotalBytes);
-                        _progressReporter.Report(progress);
-                    }
+                        fileLen = fileInfo.Length;
+                        // The returned result is not checked here, so the file is counted as uploaded
+                        // either way. A file in a subfolder of the outbox goes to the same subfolder
+                        // of Sent.
+                        await StartFileUploadAsync(file, Path.GetDirectoryName(file).Substring(OutboxPath.Length).TrimStart(Path.DirectorySeparatorChar));
 
-                    NotifyFileUploaded(file);
+                        UploadedFileCount++;
+                        UploadedFileBytes += fileLen;
+                        // A fraction from 0 to 1, not a percent: 250 of 1,000 bytes gives 0.25. A zero
+                        // total gives NaN or Infinity instead of an exception.
+                        UploadedPercentage = ((double)UploadedFileBytes) / UploadTotalBytes;
+
+                        if (_progressReporter != null)
+                        {
+                            var progress = new UploadBytesProgress(file, UploadedFileBytes, UploadTotalBytes);
+                            _progressReporter.Report(progress);
+                        }
+
+                        NotifyFileUploaded(file);
+                    }
                 }
             }
-            _uploadInProgress = false;
+            finally
+            {
+                // Cleared when a run fails too, so a later call uploads again; the exception goes on
+                // to the caller.
+                _uploadInProgress = false;
+            }
         }
 
         private static string GetFormattedProgressSummary(long uploadedBytes, long totalBytes, TimeSpan elapsed, int format)
@@ -249,7 +261,7 @@ namespace Dravoto.SelteNor.Lib
         public static string GetFormattedProgressSummary(int format = 0)
         {
             var elapsed = DateTime.Now - UploadStartTime;
-            return GetFormattedProgressSummary(UploadedFileBytes, OutboxTotalBytes, elapsed, format);
+            return GetFormattedProgressSummary(UploadedFileBytes, UploadTotalBytes, elapsed, format);
         }
 
         public static string GetFormattedFilesSummary(string[] photoFiles, string[] hiresFiles, string[] metadataFiles,

@@ -82,7 +82,8 @@ namespace Dravoto.SelteNor.Pages
 
         private void TransferCache_FileUploaded(FileUploadedEventArgs result)
         {
-            RefreshControls();
+            // Raised on the upload loop's thread; the bound properties change on the UI thread.
+            Device.BeginInvokeOnMainThread(RefreshControls);
         }
 
         private void InitializeViewModel()
@@ -132,16 +133,13 @@ namespace Dravoto.SelteNor.Pages
 
         private void DoUpload()
         {
-            // The check and the set below are not one atomic step, so two quick taps can both pass
-            // before the flag is set.
+            // The flag is set on the UI thread before the worker starts, so a second quick tap
+            // finds it set; CanCancel sees it only after the next RefreshControls.
             if (!_uploadInProgress)
             {
+                _uploadInProgress = true;
                 Task.Run(async () =>
                 {
-                    // The flag is set on the worker thread, so CanCancel sees it only after the
-                    // next RefreshControls.
-                    _uploadInProgress = true;
-
                     StartTransferMonitor();
                     await UploadFilesAsync();
                     StopTransferMonitor();
@@ -190,11 +188,20 @@ namespace Dravoto.SelteNor.Pages
                 // warns again.
                 _noNetworkMessageShown = false;
 
-                ViewModel.TransferStatus = AppResources.TransferStatusStarting;
+                // This runs on a pool thread, so the bound properties change on the UI thread.
+                Device.BeginInvokeOnMainThread(() => ViewModel.TransferStatus = AppResources.TransferStatusStarting);
 
-                await TransferCache.StartUploadOutboxFilesAsync(_progressReporter);
+                try
+                {
+                    await TransferCache.StartUploadOutboxFilesAsync(_progressReporter);
+                }
+                catch (Exception)
+                {
+                    // The files that were not sent stay in the outbox for a later upload.
+                    Device.BeginInvokeOnMainThread(async () => await DisplayAlert("Upload Error", "There was a problem uploading files.\n\nPhotos will be saved locally.\n", "OK"));
+                }
 
-                RefreshControls();
+                Device.BeginInvokeOnMainThread(RefreshControls);
             }
             else if (!_noNetworkMessageShown)
             {
