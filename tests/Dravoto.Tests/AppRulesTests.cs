@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Dravoto.Models.Lib;
 using Dravoto.Models.PhotoLogModels;
 using Dravoto.SelteNor;
@@ -209,6 +213,67 @@ namespace Dravoto.Tests
 
                 Assert.Equal(AppHost.WebRoot + "/Content/Jobs/NN24A001/Photos/TileLg/" + code + ".jpg", ImageCache.GetFileUrl(code + ".jpg", ImageCache.Resolution.Tile));
                 Assert.Equal(AppHost.WebRoot + "/Content/Jobs/NN24A001/Photos/LoRes/" + code + ".jpg", ImageCache.GetFileUrl(code + ".jpg", ImageCache.Resolution.LoRes));
+            }
+            finally
+            {
+                AppHost.Stop(activity);
+            }
+        }
+
+        /// <summary>
+        /// An image whose download breaks off partway leaves nothing in the cache, so it is
+        /// fetched again and not taken for the image.
+        /// </summary>
+        [Fact]
+        public void ImageCache_KeepsNothingOfADownloadThatBreaksOff()
+        {
+            // A site that sends the headers and the first half of a 2,048-byte image, then drops.
+            var site = new TcpListener(IPAddress.Loopback, 0);
+            site.Start();
+            var sending = Task.Run(() =>
+            {
+                using (var client = site.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    stream.Read(new byte[8192], 0, 8192);
+                    var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: image/jpeg\r\nContent-Length: 2048\r\n\r\n");
+                    stream.Write(head, 0, head.Length);
+                    stream.Write(new byte[1024], 0, 1024);
+                }
+            });
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                const string code = "NN24A001-A-G1-7_04_98";
+                App.WebRootURL = $"http://127.0.0.1:{((IPEndPoint)site.LocalEndpoint).Port}/";
+                Assert.Null(ImageCache.FetchAsync(code, ImageCache.Resolution.LoRes).Result);
+                Assert.True(sending.Wait(TimeSpan.FromSeconds(20)));
+                Assert.False(ImageCache.HasLocalCopy(code, ImageCache.Resolution.LoRes));
+            }
+            finally
+            {
+                site.Stop();
+                App.WebRootURL = AppHost.WebRoot;
+                AppHost.Stop(activity);
+            }
+        }
+
+        /// <summary>
+        /// Several files uploaded at once, one of a job the web site does not have: the site
+        /// refuses that one, and the result is a failure, not success.
+        /// </summary>
+        [Fact]
+        public void Http_UploadOfSeveralFiles_ReportsAFileTheSiteRefuses()
+        {
+            var folder = Path.Combine(AppHost.Root, "several");
+            Directory.CreateDirectory(folder);
+            var files = new[] { Path.Combine(folder, AppHost.SampleJob + "_1.xml"), Path.Combine(folder, "ZZ99Z999_1.xml") };
+            foreach (var file in files)
+                File.WriteAllText(file, "<CaptureMetadata />");
+            var activity = AppHost.Start(AppHost.WebRoot);
+            try
+            {
+                Assert.StartsWith("file upload failed.", Http.StartUploadFilesAsync(AppHost.WebRoot + "api/Upload", files).Result);
             }
             finally
             {

@@ -184,7 +184,8 @@ namespace Dravoto.SelteNor.Lib
 
         #region Async
         /// <summary>
-        /// Returns an empty string when every upload ends, or "Network unavailable" when offline.
+        /// Returns an empty string when every upload succeeds, the failure when one fails, or
+        /// "Network unavailable" when offline.
         /// </summary>
         public static async Task<string> StartUploadFilesAsync(string targetUrl, IEnumerable<string> filePaths)
         {
@@ -239,8 +240,8 @@ namespace Dravoto.SelteNor.Lib
 
             List<Task<HttpResponseMessage>> uploadTasks = uploadFilesUQ.ToList();
             int tasksTotal = uploadTasks.Count;
-            // Waits for each upload in completion order; a faulted upload is swallowed and the
-            // loop goes on, so this always returns "OK".
+            // Waits for each upload in completion order; a failed, missing or faulted response
+            // replaces "OK" with a failure, and the loop goes on until every upload has ended.
             while (uploadTasks.Count > 0)
             {
                 Task<HttpResponseMessage> retVal;
@@ -249,9 +250,14 @@ namespace Dravoto.SelteNor.Lib
                     retVal = await Task.WhenAny(uploadTasks);
                     uploadTasks.Remove(retVal);
                     HttpResponseMessage filesAdded = await retVal;
+                    if (filesAdded == null || !filesAdded.IsSuccessStatusCode)
+                    {
+                        returnValue = $"file upload failed. Reponse({filesAdded?.StatusCode}) {filesAdded?.ReasonPhrase}";
+                    }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    returnValue = $"file upload failed. {ex.Message}";
                 }
             }
             return returnValue;

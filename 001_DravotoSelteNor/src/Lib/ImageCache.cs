@@ -68,6 +68,7 @@ namespace Dravoto.SelteNor.Lib
             // A response larger than 256000 bytes fails and leaves no cached file.
             httpClient.MaxResponseContentBufferSize = 256000;
 
+            FileStream fileStream = null;
             try
             {
                 using (var imageStream = await httpClient.GetStreamAsync(imageUri))
@@ -80,13 +81,19 @@ namespace Dravoto.SelteNor.Lib
                     }
                     // OpenOrCreate does not truncate, so writing a shorter image over a longer
                     // file leaves trailing bytes.
-                    var fileStream = new FileStream(localPath, FileMode.OpenOrCreate, FileAccess.Write);
+                    fileStream = new FileStream(localPath, FileMode.OpenOrCreate, FileAccess.Write);
                     // ReadWriteStream closes both streams, which releases the file handle.
                     ReadWriteStream(imageStream, fileStream);
                 }
             }
             catch (Exception)
-            { 
+            {
+                // A download that fails partway leaves no partial file to be taken for the image.
+                if (fileStream != null)
+                {
+                    fileStream.Close();
+                    File.Delete(localPath);
+                }
             }
         }
 
