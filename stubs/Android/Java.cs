@@ -40,8 +40,6 @@ namespace Java.Util
         public static Locale Default => new Locale(string.IsNullOrEmpty(System.Globalization.CultureInfo.CurrentCulture.Name)
             ? "en_US" : System.Globalization.CultureInfo.CurrentCulture.Name.Replace('-', '_'));
 
-        public override string ToString() => _name;
-
         public string ToLanguageTag() => _name.Replace('_', '-');
     }
 }
