@@ -31,7 +31,7 @@ namespace Dravoto.SelteNor.Droid
         };
 
         private static volatile bool _isRunning = false;
-        private static string c_pendingCapturePath = "";
+        private static string _pendingCapturePath = "";
         public static MainActivity Instance { get; private set; }
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -136,10 +136,10 @@ namespace Dravoto.SelteNor.Droid
         {
             base.OnResume();
             _isRunning = true;
-            if (!string.IsNullOrEmpty(c_pendingCapturePath))
+            if (!string.IsNullOrEmpty(_pendingCapturePath))
             {
-                App.NotifyImageAvailable(null, c_pendingCapturePath);
-                c_pendingCapturePath = "";
+                App.NotifyImageAvailable(null, _pendingCapturePath);
+                _pendingCapturePath = "";
             }
         }
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
@@ -157,12 +157,12 @@ namespace Dravoto.SelteNor.Droid
                             if (_isRunning)
                             {
                                 App.NotifyImageAvailable(null, AndroidApp._file.Path);
-                                c_pendingCapturePath = "";
+                                _pendingCapturePath = "";
                             } else
                             {
                                 // When the result arrives while paused, only the path is kept
                                 // here; OnResume hands it on.
-                                c_pendingCapturePath = AndroidApp._file.Path;
+                                _pendingCapturePath = AndroidApp._file.Path;
                             }
                         }
                     }
