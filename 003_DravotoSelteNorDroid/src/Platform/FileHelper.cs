@@ -192,9 +192,9 @@ namespace Dravoto.SelteNor.Droid.Platform
             {
                 try
                 {
-                    var output = new System.IO.FileStream(sourcePath, System.IO.FileMode.Open, FileAccess.Read);
-                    var input = new System.IO.FileStream(targetPath, System.IO.FileMode.Create, FileAccess.Write);
-                    ReadWriteStream(output, input);
+                    var input = new System.IO.FileStream(sourcePath, System.IO.FileMode.Open, FileAccess.Read);
+                    var output = new System.IO.FileStream(targetPath, System.IO.FileMode.Create, FileAccess.Write);
+                    ReadWriteStream(input, output);
                 }
                 catch (System.Exception ex)
                 {
