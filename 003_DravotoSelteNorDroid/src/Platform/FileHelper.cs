@@ -74,16 +74,14 @@ namespace Dravoto.SelteNor.Droid.Platform
 
         public IEnumerable<string> GetFiles()
         {
-            var fileNames = Directory.GetFiles(GetDocsPath());
-            return fileNames;
+            return Directory.GetFiles(GetDocsPath());
         }
 
         private string GetFilePath(string filename)
         {
             // Text files are relative to MyDocuments, which differs from the external files
             // directory that GetLocalFilePath uses.
-            var path = Path.Combine(GetDocsPath(), filename);
-            return path;
+            return Path.Combine(GetDocsPath(), filename);
         }
 
         private string GetDocsPath()
@@ -97,8 +95,7 @@ namespace Dravoto.SelteNor.Droid.Platform
             string path = MainActivity.Instance.ApplicationContext.GetExternalFilesDir(null).AbsolutePath;
             // Empty folder arguments are skipped by Path.Combine. For example, ("a.log", "Logs",
             // "") gives <external>/Logs/a.log.
-            string fullpath = Path.Combine(path, specialFolder, subfolder, filename);
-            return fullpath;
+            return Path.Combine(path, specialFolder, subfolder, filename);
         }
 
         public void WriteStream(System.IO.Stream inStream, string outFilename, string specialFolder = "", string subfolder = "")
