@@ -20,21 +20,21 @@ namespace Dravoto.SelteNor.Droid.Platform
         {
             // A throwaway TextView measures the text, so the result matches how Android would lay
             // it out.
-            var textViewSize = new TextView(Application.Context)
+            var textView = new TextView(Application.Context)
             {
                 Typeface = GetTypeface(fontName)
             };
-            textViewSize.SetText(text, TextView.BufferType.Normal);
+            textView.SetText(text, TextView.BufferType.Normal);
             // The font size is taken as raw pixels, not scaled sp.
-            textViewSize.SetTextSize(Android.Util.ComplexUnitType.Px, (float)fontSize);
+            textView.SetTextSize(Android.Util.ComplexUnitType.Px, (float)fontSize);
 
             // AtMost lets the text wrap at the given width. The unspecified height lets it grow to
             // fit every line.
             var widthMeasureSpec = Android.Views.View.MeasureSpec.MakeMeasureSpec((int)width, Android.Views.MeasureSpecMode.AtMost);
             var heightMeasureSpec = Android.Views.View.MeasureSpec.MakeMeasureSpec(0, Android.Views.MeasureSpecMode.Unspecified);
-            textViewSize.Measure(widthMeasureSpec, heightMeasureSpec);
+            textView.Measure(widthMeasureSpec, heightMeasureSpec);
 
-            return new Xamarin.Forms.Size { Width = textViewSize.MeasuredWidth, Height = textViewSize.MeasuredHeight };
+            return new Xamarin.Forms.Size { Width = textView.MeasuredWidth, Height = textView.MeasuredHeight };
         }
 
         static Typeface GetTypeface(string fontName)
