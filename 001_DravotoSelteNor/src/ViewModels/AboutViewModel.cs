@@ -18,15 +18,15 @@ namespace Dravoto.SelteNor.ViewModels
         /// Created once by the static constructor, so every screen binding to Instance shares the
         /// same object.
         /// </summary>
-        private static AboutViewModel c_instance;
+        private static AboutViewModel s_instance;
 
         private ICommand _resetCommand;
         private ICommand _dumpDatabaseCommand;
 
         public static AboutViewModel Instance
         {
-            get { return c_instance; }
-            private set { c_instance = value; }
+            get { return s_instance; }
+            private set { s_instance = value; }
         }
 
         private AboutViewModel() { }

@@ -18,7 +18,7 @@ namespace Dravoto.SelteNor.ViewModels
         /// Single shared instance made by the static constructor; the private constructor stops
         /// other instances.
         /// </summary>
-        private static ConfigViewModel c_instance;
+        private static ConfigViewModel s_instance;
 
         private ICommand _saveCommand;
         private ICommand _editCommand;
@@ -37,8 +37,8 @@ namespace Dravoto.SelteNor.ViewModels
 
         public static ConfigViewModel Instance
         {
-            get { return c_instance; }
-            private set { c_instance = value; }
+            get { return s_instance; }
+            private set { s_instance = value; }
         }
 
         private ConfigViewModel() { }

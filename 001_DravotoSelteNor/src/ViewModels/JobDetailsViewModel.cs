@@ -10,14 +10,14 @@ namespace Dravoto.SelteNor.ViewModels
     /// </summary>
     public class JobDetailsViewModel : BaseViewModel
     {
-        private static JobDetailsViewModel c_instance;
+        private static JobDetailsViewModel s_instance;
 
         private ViewJob _viewJob;
 
         public static JobDetailsViewModel Instance
         {
-            get { return c_instance; }
-            private set { c_instance = value; }
+            get { return s_instance; }
+            private set { s_instance = value; }
         }
 
         private JobDetailsViewModel() { }

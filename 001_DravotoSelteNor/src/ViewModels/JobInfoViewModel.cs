@@ -13,7 +13,7 @@ namespace Dravoto.SelteNor.ViewModels
     /// </summary>
     public class JobInfoViewModel : BaseViewModel
     {
-        private static JobInfoViewModel c_instance;
+        private static JobInfoViewModel s_instance;
 
         private ViewJob _viewJob;
 
@@ -28,8 +28,8 @@ namespace Dravoto.SelteNor.ViewModels
 
         public static JobInfoViewModel Instance
         {
-            get { return c_instance; }
-            private set { c_instance = value; }
+            get { return s_instance; }
+            private set { s_instance = value; }
         }
 
         private JobInfoViewModel() { }

@@ -22,12 +22,12 @@ namespace Dravoto.SelteNor.ViewModels
             Downloading
         };
 
-        private static JobsAdminViewModel c_instance;
+        private static JobsAdminViewModel s_instance;
 
         public static JobsAdminViewModel Instance
         {
-            get { return c_instance; }
-            private set { c_instance = value; }
+            get { return s_instance; }
+            private set { s_instance = value; }
         }
 
         private ICommand _openCommand;

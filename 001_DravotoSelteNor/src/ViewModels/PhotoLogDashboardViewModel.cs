@@ -20,11 +20,11 @@ namespace Dravoto.SelteNor.ViewModels
     {
         #region Singleton access
 
-        private static PhotoLogDashboardViewModel c_instance;
+        private static PhotoLogDashboardViewModel s_instance;
         public static PhotoLogDashboardViewModel Instance
         {
-            get { return c_instance; }
-            private set { c_instance = value; }
+            get { return s_instance; }
+            private set { s_instance = value; }
         }
 
         /// <summary>

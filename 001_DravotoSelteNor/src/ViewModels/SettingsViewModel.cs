@@ -8,11 +8,11 @@ namespace Dravoto.SelteNor.ViewModels
     /// </summary>
     public class SettingsViewModel : BaseViewModel
     {
-        static SettingsViewModel c_instance = null;
+        static SettingsViewModel s_instance = null;
         public static SettingsViewModel Instance
         {
-            get { return c_instance; }
-            private set { c_instance = value; }
+            get { return s_instance; }
+            private set { s_instance = value; }
         }
 
         System.Windows.Input.ICommand _saveCommand = null;

@@ -8,11 +8,11 @@ namespace Dravoto.SelteNor.ViewModels
     /// </summary>
     public class TransferViewModel : BaseViewModel
     {
-        static TransferViewModel c_instance = null;
+        static TransferViewModel s_instance = null;
         public static TransferViewModel Instance
         {
-            get { return c_instance; }
-            private set { c_instance = value; }
+            get { return s_instance; }
+            private set { s_instance = value; }
         }
 
         System.Windows.Input.ICommand _uploadCommand = null;
