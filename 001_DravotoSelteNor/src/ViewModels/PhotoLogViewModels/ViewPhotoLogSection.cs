@@ -7,21 +7,18 @@ using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using NL = System.Environment;
-using E = Dravoto.Models.PhotoLogModels;
-using VM = Dravoto.SelteNor.ViewModels;
-using L = Dravoto.SelteNor.Lib;
+using Dravoto.Models.PhotoLogModels;
 using Dravoto.Models.Lib;
-using static Dravoto.SelteNor.Lib.ViewPhotoExtensions;
+using Dravoto.SelteNor.Lib;
 
 namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 {
     /// <summary>
-    /// View model for one photo log section: wraps an E.PhotoLogSection, builds ViewPhotoSet
+    /// View model for one photo log section: wraps a PhotoLogSection, builds ViewPhotoSet
     /// children from it, and raises change notifications for counts, filters and status so bound
     /// views refresh.
     /// </summary>
-    public class ViewPhotoLogSection : INotifyPropertyChanged, ITreeNode, L.IListViewItem, L.IPhotoLogElement
+    public class ViewPhotoLogSection : INotifyPropertyChanged, ITreeNode, IListViewItem, IPhotoLogElement
     {
         #region Can Filter Properties
         public bool HasCaptureFilter { get => (DisplayCaptureFilter != CaptureFilter.All); }
@@ -173,8 +170,8 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 
         public ViewPhotoLog ViewPhotoLog => (Owner);
 
-        private E.PhotoLogSection _innerEntity;
-        public E.PhotoLogSection InnerEntity { get => _innerEntity; private set => _innerEntity = value; }
+        private PhotoLogSection _innerEntity;
+        public PhotoLogSection InnerEntity { get => _innerEntity; private set => _innerEntity = value; }
 
         public string Name => InnerEntity.Name;
 
@@ -204,7 +201,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         #region Photo Status
 
 
-        public int GetCaptureCount(E.PhotoCaptureStatus status)
+        public int GetCaptureCount(PhotoCaptureStatus status)
         {
             int count = 0;
             foreach (var photoSet in ViewPhotoSets)
@@ -339,7 +336,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         /// Copy ctor from entity
         /// </summary>
         /// <param name="section"></param>
-        public ViewPhotoLogSection(E.PhotoLogSection section, ITreeNode parent = null, ViewPhotoLog owner = null)
+        public ViewPhotoLogSection(PhotoLogSection section, ITreeNode parent = null, ViewPhotoLog owner = null)
         {
             // When no owner is given, the parent is used as owner if it is a ViewPhotoLog;
             // otherwise Owner stays null and Invalidate will throw at ViewPhotoLog.Invalidate.
@@ -357,7 +354,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         /// <param name="parent"></param>
         /// <param name="owner"></param>
         /// <returns></returns>
-        public static ViewPhotoLogSection Create(E.PhotoLogSection section, ITreeNode parent = null, ViewPhotoLog owner = null)
+        public static ViewPhotoLogSection Create(PhotoLogSection section, ITreeNode parent = null, ViewPhotoLog owner = null)
         {
             return new ViewPhotoLogSection(section, parent, owner);
         }
@@ -369,7 +366,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         /// <param name="parent"></param>
         /// <param name="owner"></param>
         /// <returns></returns>
-        public static List<ViewPhotoLogSection> CreateList(IEnumerable<E.PhotoLogSection> sections, ITreeNode parent = null, ViewPhotoLog owner = null)
+        public static List<ViewPhotoLogSection> CreateList(IEnumerable<PhotoLogSection> sections, ITreeNode parent = null, ViewPhotoLog owner = null)
         {
             // Returns null, not an empty list, when sections is null.
             List<ViewPhotoLogSection> viewSections = null;
@@ -509,11 +506,11 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         /// complete and also VerifyChecked; otherwise Info is kept when nothing is incomplete. A
         /// section with no photos is Success.
         /// </summary>
-        public L.ItemStatus Status
+        public ItemStatus Status
         {
             get
             {
-                L.ItemStatus status = L.ItemStatus.Info;
+                ItemStatus status = ItemStatus.Info;
                 bool breakOut = false;
                 bool isAllComplete = true;
                 foreach (var viewPhotoSet in ViewPhotoSets)
@@ -528,11 +525,11 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                             isAllComplete = false;
                             if (!viewPhoto.IsPriority)
                             {
-                                status = L.ItemStatus.Warning;
+                                status = ItemStatus.Warning;
                             }
                             else
                             {
-                                status = L.ItemStatus.Danger;
+                                status = ItemStatus.Danger;
                                 breakOut = true;
                             }
                         }
@@ -541,7 +538,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                             // Complete photos still block Success unless they carry VerifyChecked,
                             // so a fully complete but unverified section stays Info.
                             isAllComplete = isAllComplete
-                                && viewPhoto.PhotoStatus.HasFlag(E.PhotoStatus.VerifyChecked);
+                                && viewPhoto.PhotoStatus.HasFlag(PhotoStatus.VerifyChecked);
                         }
                         // Both loops need the check because break only leaves the inner loop.
                         if (breakOut) break;
@@ -550,13 +547,13 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                 }
                 if (isAllComplete)
                 {
-                    status = L.ItemStatus.Success;
+                    status = ItemStatus.Success;
                 }
                 return status;
             }
         }
 
-        public E.PhotoStatus PhotoStatus
+        public PhotoStatus PhotoStatus
         {
             get
             {
@@ -564,8 +561,8 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                 // OR bits clear; each photo set can only clear Complete or VerifyChecked and only
                 // add InProgress, CriticalPath or Priority. With no photo sets the result stays
                 // Complete | VerifyChecked | 128.
-                E.PhotoStatus photoStatus = E.PhotoStatus.Complete | E.PhotoStatus.VerifyChecked
-                                | (E.PhotoStatus)128
+                PhotoStatus photoStatus = PhotoStatus.Complete | PhotoStatus.VerifyChecked
+                                | (PhotoStatus)128
                                 ;
 
                 foreach (ViewPhotoSet viewPhotoSet in ViewPhotoSets)
@@ -574,63 +571,63 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                     //*******
                     //AND Bits
                     //
-                    if (!photoSetStatus.HasFlag(E.PhotoStatus.Complete))
+                    if (!photoSetStatus.HasFlag(PhotoStatus.Complete))
                     {
-                        photoStatus &= ~E.PhotoStatus.Complete;
+                        photoStatus &= ~PhotoStatus.Complete;
                     }
-                    if (!photoSetStatus.HasFlag(E.PhotoStatus.VerifyChecked))
+                    if (!photoSetStatus.HasFlag(PhotoStatus.VerifyChecked))
                     {
-                        photoStatus &= ~E.PhotoStatus.VerifyChecked;
+                        photoStatus &= ~PhotoStatus.VerifyChecked;
                     }
                     //*******
                     //OR Bits
                     //
-                    if (photoSetStatus.HasFlag(E.PhotoStatus.InProgress))
+                    if (photoSetStatus.HasFlag(PhotoStatus.InProgress))
                     {
-                        photoStatus |= E.PhotoStatus.InProgress;
+                        photoStatus |= PhotoStatus.InProgress;
                     }
-                    if (photoSetStatus.HasFlag(E.PhotoStatus.CriticalPath))
+                    if (photoSetStatus.HasFlag(PhotoStatus.CriticalPath))
                     {
-                        photoStatus |= E.PhotoStatus.CriticalPath;
+                        photoStatus |= PhotoStatus.CriticalPath;
                     }
-                    if (photoSetStatus.HasFlag(E.PhotoStatus.Priority))
+                    if (photoSetStatus.HasFlag(PhotoStatus.Priority))
                     {
-                        photoStatus |= E.PhotoStatus.Priority;
+                        photoStatus |= PhotoStatus.Priority;
                     }
 
                 }
 
                 //FOLLOW-UP
                 //
-                if (photoStatus.HasFlag(E.PhotoStatus.Complete))
+                if (photoStatus.HasFlag(PhotoStatus.Complete))
                 {
                     //Reset exception flags on unqualifierd state
-                    if (photoStatus.HasFlag(E.PhotoStatus.VerifyChecked))
+                    if (photoStatus.HasFlag(PhotoStatus.VerifyChecked))
                     {
-                        photoStatus &= ~(E.PhotoStatus.InProgress);
-                        photoStatus &= ~(E.PhotoStatus.CriticalPath);
+                        photoStatus &= ~(PhotoStatus.InProgress);
+                        photoStatus &= ~(PhotoStatus.CriticalPath);
                     }
-                    else if (photoStatus.HasFlag(E.PhotoStatus.InProgress))
+                    else if (photoStatus.HasFlag(PhotoStatus.InProgress))
                     {
-                        photoStatus &= ~(E.PhotoStatus.CriticalPath);
+                        photoStatus &= ~(PhotoStatus.CriticalPath);
                     }
                 }
-                else if (photoStatus.HasFlag(E.PhotoStatus.InProgress))
+                else if (photoStatus.HasFlag(PhotoStatus.InProgress))
                 {
                     //Invalidate mutually exclusive state
-                    photoStatus &= ~(E.PhotoStatus.CriticalPath);
-                    photoStatus &= ~(E.PhotoStatus.VerifyChecked);
+                    photoStatus &= ~(PhotoStatus.CriticalPath);
+                    photoStatus &= ~(PhotoStatus.VerifyChecked);
                 }
-                else if (photoStatus.HasFlag(E.PhotoStatus.CriticalPath))
+                else if (photoStatus.HasFlag(PhotoStatus.CriticalPath))
                 {
                     //Invalidate mutually exclusive state
-                    photoStatus &= ~(E.PhotoStatus.InProgress);
-                    photoStatus &= ~(E.PhotoStatus.VerifyChecked);
+                    photoStatus &= ~(PhotoStatus.InProgress);
+                    photoStatus &= ~(PhotoStatus.VerifyChecked);
                 }
 
                 // 32768 marks the cache as never filled; only the first read stores the computed
                 // value, so later reads return a fresh result without touching the cache.
-                if (_cachedPhotoStatus == (E.PhotoStatus)32768)
+                if (_cachedPhotoStatus == (PhotoStatus)32768)
                 {
                     _cachedPhotoStatus = photoStatus;
                 }
@@ -650,7 +647,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         /// Sentinel value meaning no status has been computed yet; compared against in the
         /// PhotoStatus getter.
         /// </summary>
-        private E.PhotoStatus _cachedPhotoStatus = (E.PhotoStatus)32768;
+        private PhotoStatus _cachedPhotoStatus = (PhotoStatus)32768;
 
         /// <summary>
         /// Re-announces every derived value after the underlying photos change, refreshes any
@@ -692,7 +689,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             // changed.
             PhotoStatus = PhotoStatus;
 
-            (Parent as L.IListViewItem)?.Invalidate();
+            (Parent as IListViewItem)?.Invalidate();
             ViewPhotoLog.Invalidate();
         }
         #endregion
@@ -766,14 +763,14 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             }
         }
 
-        private L.ObservableCollectionFast<ViewPhotoCapture> _filteredCaptures = null;
-        public L.ObservableCollectionFast<ViewPhotoCapture> FilteredCaptures
+        private ObservableCollectionFast<ViewPhotoCapture> _filteredCaptures = null;
+        public ObservableCollectionFast<ViewPhotoCapture> FilteredCaptures
         {
             get
             {
                 if (_filteredCaptures == null)
                 {
-                    _filteredCaptures = new L.ObservableCollectionFast<ViewPhotoCapture>();
+                    _filteredCaptures = new ObservableCollectionFast<ViewPhotoCapture>();
                 }
                 return _filteredCaptures;
             }
@@ -804,9 +801,9 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 
                         //IMPORTANT: for now avoid Archived
                         //           and SysDeleted captures
-                        if ((viewCapture.ReviewStatus != E.PhotoCaptureStatus.Archived)
-                            && (viewCapture.ReviewStatus != E.PhotoCaptureStatus.NotExist)
-                            && (viewCapture.ReviewStatus != E.PhotoCaptureStatus.IsSysDelete)
+                        if ((viewCapture.ReviewStatus != PhotoCaptureStatus.Archived)
+                            && (viewCapture.ReviewStatus != PhotoCaptureStatus.NotExist)
+                            && (viewCapture.ReviewStatus != PhotoCaptureStatus.IsSysDelete)
                             )
                         {
                             switch (DisplayCaptureFilter)
@@ -818,22 +815,22 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                                     }
                                 case CaptureFilter.New:
                                     {
-                                        filteredIn = (viewCapture.ReviewStatus == E.PhotoCaptureStatus.New);
+                                        filteredIn = (viewCapture.ReviewStatus == PhotoCaptureStatus.New);
                                         break;
                                     }
                                 case CaptureFilter.Approved:
                                     {
-                                        filteredIn = (viewCapture.ReviewStatus == E.PhotoCaptureStatus.Approved);
+                                        filteredIn = (viewCapture.ReviewStatus == PhotoCaptureStatus.Approved);
                                         break;
                                     }
                                 case CaptureFilter.Flagged:
                                     {
-                                        filteredIn = (viewCapture.ReviewStatus == E.PhotoCaptureStatus.Flagged);
+                                        filteredIn = (viewCapture.ReviewStatus == PhotoCaptureStatus.Flagged);
                                         break;
                                     }
                                 case CaptureFilter.Rejected:
                                     {
-                                        filteredIn = (viewCapture.ReviewStatus == E.PhotoCaptureStatus.Rejected);
+                                        filteredIn = (viewCapture.ReviewStatus == PhotoCaptureStatus.Rejected);
                                         break;
                                     }
                                 // Combined flag values match no single status here and yield no
@@ -889,19 +886,19 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                 // the last checked flag (New wins over Flagged, Rejected, Approved) decides.
                 if (filter.HasFlag(CaptureFilter.Approved))
                 {
-                    filteredIn = capture.ReviewStatus == E.PhotoCaptureStatus.Approved;
+                    filteredIn = capture.ReviewStatus == PhotoCaptureStatus.Approved;
                 }
                 if (filter.HasFlag(CaptureFilter.Rejected))
                 {
-                    filteredIn = capture.ReviewStatus == E.PhotoCaptureStatus.Rejected;
+                    filteredIn = capture.ReviewStatus == PhotoCaptureStatus.Rejected;
                 }
                 if (filter.HasFlag(CaptureFilter.Flagged))
                 {
-                    filteredIn = capture.ReviewStatus == E.PhotoCaptureStatus.Flagged;
+                    filteredIn = capture.ReviewStatus == PhotoCaptureStatus.Flagged;
                 }
                 if (filter.HasFlag(CaptureFilter.New))
                 {
-                    filteredIn = capture.ReviewStatus == E.PhotoCaptureStatus.New;
+                    filteredIn = capture.ReviewStatus == PhotoCaptureStatus.New;
                 }
             }
             return filteredIn;
@@ -952,16 +949,16 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             }
         }
 
-        L.ObservableCollectionFast<ViewPhoto> _filteredPhotos = null;
+        ObservableCollectionFast<ViewPhoto> _filteredPhotos = null;
         /// <summary>
         /// Stays null until IsPopulated is true; callers must handle null.
         /// </summary>
-        public L.ObservableCollectionFast<ViewPhoto> FilteredPhotos {
+        public ObservableCollectionFast<ViewPhoto> FilteredPhotos {
             get
             {
                 if (_filteredPhotos == null && IsPopulated)
                 {
-                    _filteredPhotos = new L.ObservableCollectionFast<ViewPhoto>(); ;
+                    _filteredPhotos = new ObservableCollectionFast<ViewPhoto>(); ;
                 }
                 return _filteredPhotos;
             }
