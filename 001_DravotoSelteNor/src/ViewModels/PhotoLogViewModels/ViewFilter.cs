@@ -118,7 +118,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 
                 foreach (IListViewItem item in FilteredItems)
                 {
-                    PhotoStatus itemStatus = (PhotoStatus)0;
+                    PhotoStatus itemStatus = PhotoStatus.None;
 
                     if (item is ViewPhotoSet)
                     {

@@ -101,7 +101,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                PhotoStatus status = 0;
+                PhotoStatus status = PhotoStatus.None;
 
                 if (InnerEntity.IsComplete)
                 {

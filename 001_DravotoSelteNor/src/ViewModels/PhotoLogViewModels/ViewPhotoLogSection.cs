@@ -557,12 +557,12 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                // Start with the AND bits set (plus bit 128, which no later step clears) and the
+                // Start with the AND bits set (plus HasCaptures, which no later step clears) and the
                 // OR bits clear; each photo set can only clear Complete or VerifyChecked and only
                 // add InProgress, CriticalPath or Priority. With no photo sets the result stays
-                // Complete | VerifyChecked | 128.
+                // Complete | VerifyChecked | HasCaptures.
                 PhotoStatus photoStatus = PhotoStatus.Complete | PhotoStatus.VerifyChecked
-                                | (PhotoStatus)128
+                                | PhotoStatus.HasCaptures
                                 ;
 
                 foreach (ViewPhotoSet viewPhotoSet in ViewPhotoSets)
@@ -625,9 +625,9 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                     photoStatus &= ~(PhotoStatus.VerifyChecked);
                 }
 
-                // 32768 marks the cache as never filled; only the first read stores the computed
-                // value, so later reads return a fresh result without touching the cache.
-                if (_cachedPhotoStatus == (PhotoStatus)32768)
+                // Uninitialized marks the cache as never filled; only the first read stores the
+                // computed value, so later reads return a fresh result without touching the cache.
+                if (_cachedPhotoStatus == PhotoStatus.Uninitialized)
                 {
                     _cachedPhotoStatus = photoStatus;
                 }
@@ -647,7 +647,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         /// Sentinel value meaning no status has been computed yet; compared against in the
         /// PhotoStatus getter.
         /// </summary>
-        private PhotoStatus _cachedPhotoStatus = (PhotoStatus)32768;
+        private PhotoStatus _cachedPhotoStatus = PhotoStatus.Uninitialized;
 
         /// <summary>
         /// Re-announces every derived value after the underlying photos change, refreshes any
