@@ -110,11 +110,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                PhotoStatus status = (PhotoStatus)(
-                    (uint)PhotoStatus.IsComplete +
-                    (uint)PhotoStatus.ReviewAccepted +
-                    (uint)PhotoStatus.IsThumbnail
-                );
+                PhotoStatus status = PhotoStatus.IsComplete | PhotoStatus.ReviewAccepted | PhotoStatus.IsThumbnail;
 
                 foreach (IListViewItem item in FilteredItems)
                 {

@@ -355,7 +355,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                if (((int)_reviewStatus == (int)PhotoCaptureStatus.Unknown) && InnerEntity != null)
+                if ((_reviewStatus == PhotoCaptureStatus.Unknown) && InnerEntity != null)
                     _reviewStatus = InnerEntity.ReviewStatus;
                 return _reviewStatus;
             }
@@ -488,7 +488,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                                     if (SB.Length > 0)
                                         SB.Append("\n");
                                     string IS = String.Format(SFormat, SContent, SSourceValue, DT);
-                                    SB.Append((string)IS);
+                                    SB.Append(IS);
                                 }
                             }
                         }
