@@ -207,11 +207,9 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                int ret = 0;
-
                 if (_count != -1)
                 {
-                    ret = _count; return ret;
+                    return _count;
                 }
 
                 int count = 0;
@@ -221,8 +219,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                     count += item.Count;
                 }
 
-                ret = count;
-                return ret;
+                return count;
             }
             set
             {

@@ -67,8 +67,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 
         public static ViewPhoto Create(Photo photo, ITreeNode parent = null, ViewPhotoSet owner = null)
         {
-            ViewPhoto viewPhoto = new ViewPhoto(photo, parent, owner);
-            return viewPhoto;
+            return new ViewPhoto(photo, parent, owner);
         }
 
         public static List<ViewPhoto> CreateList(IEnumerable<Photo> photos, ITreeNode parent = null, ViewPhotoSet owner = null)

@@ -570,9 +570,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                string SResult = NumberOfCount;
-
-                return SResult;
+                return NumberOfCount;
             }
         }
 
