@@ -271,9 +271,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             NotifyPropertyChanged("Count");
             NotifyPropertyChanged("IsSelected");
 
-            {
-                PhotoStatus = PhotoStatus;
-            }
+            PhotoStatus = PhotoStatus;
 
             (Parent as IListViewItem)?.Invalidate();
         }

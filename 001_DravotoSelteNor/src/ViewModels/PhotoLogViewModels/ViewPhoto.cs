@@ -167,21 +167,19 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                         }
                     }
 
+                    if (status.HasFlag(PhotoStatus.IsComplete))
                     {
-                        if (status.HasFlag(PhotoStatus.IsComplete))
-                        {
-                            status &= ~PhotoStatus.InReview;
-                            status &= ~PhotoStatus.ReviewRejected;
-                        }
-                        else if (status.HasFlag(PhotoStatus.InReview))
-                        {
-                            status &= ~PhotoStatus.ReviewRejected;
-                            status &= ~PhotoStatus.ReviewAccepted;
-                        }
-                        else if (status.HasFlag(PhotoStatus.ReviewRejected))
-                        {
-                            status &= ~PhotoStatus.ReviewAccepted;
-                        }
+                        status &= ~PhotoStatus.InReview;
+                        status &= ~PhotoStatus.ReviewRejected;
+                    }
+                    else if (status.HasFlag(PhotoStatus.InReview))
+                    {
+                        status &= ~PhotoStatus.ReviewRejected;
+                        status &= ~PhotoStatus.ReviewAccepted;
+                    }
+                    else if (status.HasFlag(PhotoStatus.ReviewRejected))
+                    {
+                        status &= ~PhotoStatus.ReviewAccepted;
                     }
                 }
 
@@ -451,9 +449,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             NotifyPropertyChanged("HasMultipleCaptures");
             NotifyPropertyChanged("NextCaptureNumber");
 
-            {
-                PhotoStatus = PhotoStatus;
-            }
+            PhotoStatus = PhotoStatus;
 
             (Parent as IListViewItem)?.Invalidate();
         }

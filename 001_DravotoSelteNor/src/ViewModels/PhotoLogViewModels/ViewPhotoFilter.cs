@@ -41,7 +41,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                 {
                     _count = value;
                     NotifyPropertyChanged("Count");
-                };
+                }
             }
         }
 

@@ -958,7 +958,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             {
                 if (_filteredPhotos == null && IsPopulated)
                 {
-                    _filteredPhotos = new ObservableCollectionFast<ViewPhoto>(); ;
+                    _filteredPhotos = new ObservableCollectionFast<ViewPhoto>();
                 }
                 return _filteredPhotos;
             }
