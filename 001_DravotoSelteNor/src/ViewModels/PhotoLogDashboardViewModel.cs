@@ -1330,11 +1330,11 @@ namespace Dravoto.SelteNor.ViewModels
             else 
             {
                 RefreshBrowsePhotos();
-                foreach (var vS in ExpandedSections)
+                foreach (var section in ExpandedSections)
                 {
-                    if (vS.IsFilteredIn && vS.IsPopulated)
+                    if (section.IsFilteredIn && section.IsPopulated)
                     {
-                        _reviewCaptures.AddRange(vS.FilteredCaptures);
+                        _reviewCaptures.AddRange(section.FilteredCaptures);
                     }
                 }
             }
@@ -1346,11 +1346,11 @@ namespace Dravoto.SelteNor.ViewModels
         /// </summary>
         public void RefreshBrowsePhotos()
         {
-            foreach (var s in ExpandedSections)
+            foreach (var section in ExpandedSections)
             {
-                if (s.IsFilteredIn && s.IsPopulated)
+                if (section.IsFilteredIn && section.IsPopulated)
                 {
-                    s.RefreshFilteredPhotos();
+                    section.RefreshFilteredPhotos();
                 }
             }
         }

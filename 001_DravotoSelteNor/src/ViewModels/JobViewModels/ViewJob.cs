@@ -64,9 +64,9 @@ namespace Dravoto.SelteNor.ViewModels.JobViewModels
             if (jobs != null)
             {
                 list = new List<ViewJob>();
-                foreach (var s in jobs)
+                foreach (var job in jobs)
                 {
-                    list.Add(Create(s, openCommand));
+                    list.Add(Create(job, openCommand));
                 }
             }
             return list;

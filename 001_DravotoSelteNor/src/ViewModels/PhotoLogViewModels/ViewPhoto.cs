@@ -538,13 +538,13 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             get
             {
                 int rotate = 0;
-                var capture = App.CurrentPhotoLog.AllPhotoCaptures.
+                var captures = App.CurrentPhotoLog.AllPhotoCaptures.
                     FindAll(e => e.ParentId == InnerEntity.Id).
                     OrderByDescending(e => e.CapturedDate);
 
-                if (capture.Count() > 0)
+                if (captures.Count() > 0)
                 {
-                    rotate = capture.First().ExportRotate;
+                    rotate = captures.First().ExportRotate;
                 }
 
                 return rotate;

@@ -487,8 +487,8 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                                         Convert.ToInt32(STimestamp.Substring(6, 2)), Convert.ToInt32(STimestamp.Substring(8, 2)), Convert.ToInt32(STimestamp.Substring(10, 2)));
                                     if (SB.Length > 0)
                                         SB.Append("\n");
-                                    string IS = String.Format(SFormat, SContent, SSourceValue, DT);
-                                    SB.Append(IS);
+                                    string SEntry = String.Format(SFormat, SContent, SSourceValue, DT);
+                                    SB.Append(SEntry);
                                 }
                             }
                         }
@@ -590,10 +590,10 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                             var setCount = Owner.ViewCaptures.Count();
 
                             int iOrder = 0;
-                            foreach (ViewPhotoCapture VPCI in Owner.ViewCaptures)
+                            foreach (ViewPhotoCapture viewCapture in Owner.ViewCaptures)
                             {
                                 iOrder++;
-                                if (VPCI == this)
+                                if (viewCapture == this)
                                     break;
                             }
                             SResult = string.Format("{0}/{1}", iOrder, setCount);

@@ -63,17 +63,17 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                 var vp = AllPhotos.Find(e => e.Code == capture.PhotoCode);
                 if (vp != null)
                 {
-                    var isUpdate =
-                        (from wc in vp.InnerEntity.PhotoCaptures
-                         where wc.Code == capture.Code
-                         select wc).FirstOrDefault();
+                    var existingCapture =
+                        (from pc in vp.InnerEntity.PhotoCaptures
+                         where pc.Code == capture.Code
+                         select pc).FirstOrDefault();
 
                     // If the photo entity already holds a capture with this Code, that instance is
                     // reused and the photo's CaptureCount is left unchanged. Only a new capture is
                     // added to the entity and counted.
-                    if (isUpdate != null)
+                    if (existingCapture != null)
                     {
-                        capture = isUpdate;
+                        capture = existingCapture;
                     }
                     else
                     {
@@ -271,9 +271,9 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                 if (_allPhotoSets == null)
                 {
                     _allPhotoSets = new List<ViewPhotoSet>();
-                    foreach (var up in ViewPhotoLogSections)
+                    foreach (var section in ViewPhotoLogSections)
                     {
-                        _allPhotoSets.AddRange(up.ViewPhotoSets);
+                        _allPhotoSets.AddRange(section.ViewPhotoSets);
                     }
                 }
                 return _allPhotoSets;
@@ -292,9 +292,9 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                 if (_allPhotos == null)
                 {
                     _allPhotos = new List<ViewPhoto>();
-                    foreach (var up in AllPhotoSets)
+                    foreach (var photoSet in AllPhotoSets)
                     {
-                        _allPhotos.AddRange(up.ViewPhotos);
+                        _allPhotos.AddRange(photoSet.ViewPhotos);
                     }
                 }
                 return _allPhotos;
@@ -317,9 +317,9 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                 if (_allPhotoCaptures.Count() == 0)
                 {
                     // First load
-                    foreach (var up in AllPhotos)
+                    foreach (var photo in AllPhotos)
                     {
-                        _allPhotoCaptures.AddRange(up.ViewCaptures);
+                        _allPhotoCaptures.AddRange(photo.ViewCaptures);
                     }
                 }
                 return _allPhotoCaptures;
@@ -416,9 +416,9 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             var count = 0;
             // Capture status counts are summed per section. TotalCapturesCount comes from the flat
             // cached list instead, so the two can differ if that cache is stale.
-            foreach (var up in ViewPhotoLogSections)
+            foreach (var section in ViewPhotoLogSections)
             {
-                count += up.GetCaptureCount(status);
+                count += section.GetCaptureCount(status);
             }
             return count;
         }
@@ -458,9 +458,9 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         public int GetFilteredPhotoCount(PhotoFilter filter)
         {
             var count = 0;
-            foreach (var up in AllPhotoLogSections)
+            foreach (var section in AllPhotoLogSections)
             {
-                count += up.GetFilteredPhotoCount(filter);
+                count += section.GetFilteredPhotoCount(filter);
             }
             return count;
         }

@@ -87,11 +87,11 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 		public static Dictionary<string, string> GetDistinctFilters(IEnumerable<ViewPhotoSet> photoSets)
         {
             Dictionary<string, string> distinctFilters = new Dictionary<string, string>();
-            foreach (var entity in photoSets)
+            foreach (var photoSet in photoSets)
             {
-                if (distinctFilters.ContainsKey(entity.FilterCode) == false)
+                if (distinctFilters.ContainsKey(photoSet.FilterCode) == false)
                 {
-                    distinctFilters.Add(entity.FilterCode, entity.FilterName);
+                    distinctFilters.Add(photoSet.FilterCode, photoSet.FilterName);
                 }
             }
             return distinctFilters;
@@ -188,12 +188,12 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 
                 bool dangerFound = false;
                 bool allComplete = true;
-                foreach (var phot in ViewPhotos)
+                foreach (var viewPhoto in ViewPhotos)
                 {
-                    if (!phot.IsComplete)
+                    if (!viewPhoto.IsComplete)
                     {
                         allComplete = false;
-                        if (!phot.IsPriority)
+                        if (!viewPhoto.IsPriority)
                         {
                             itemStatus = ItemStatus.Warning;
                         }
@@ -206,7 +206,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                     else
                     {
                         // A complete photo counts toward Success only if it is also Accepted.
-                        allComplete &= phot.PhotoStatus.HasFlag(PhotoStatus.Accepted);
+                        allComplete &= viewPhoto.PhotoStatus.HasFlag(PhotoStatus.Accepted);
                     }
                     if (dangerFound) break;
                 }
@@ -227,9 +227,9 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                 // Accepted, and can only add Flagged, Rejected or IsPriority.
                 PhotoStatus photoStatus = PhotoStatus.IsComplete | PhotoStatus.Accepted | PhotoStatus.HasCaptures;
 
-                foreach (var phot in ViewPhotos)
+                foreach (var viewPhoto in ViewPhotos)
                 {
-                    var status = phot.PhotoStatus;
+                    var status = viewPhoto.PhotoStatus;
                     if (!status.HasFlag(PhotoStatus.IsComplete))
                     {
                         photoStatus &= ~PhotoStatus.IsComplete;
