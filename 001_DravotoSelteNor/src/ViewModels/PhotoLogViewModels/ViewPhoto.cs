@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Dravoto.Models.PhotoLogModels;
 using Dravoto.Models.Lib;
 using Dravoto.SelteNor.Lib;
-using ReviewStatus = Dravoto.Models.PhotoLogModels.PhotoCaptureStatus;
 
 namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 {
@@ -137,13 +136,13 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                         
                         switch (lastCapture?.ReviewStatus)
                         {
-                            case ReviewStatus.AwaitingReview:
+                            case PhotoCaptureStatus.AwaitingReview:
                                 status |= PhotoStatus.InReview;
                                 break;
-                            case ReviewStatus.Rejected:
+                            case PhotoCaptureStatus.Rejected:
                                 status |= PhotoStatus.ReviewRejected;
                                 break;
-                            case ReviewStatus.Accepted:
+                            case PhotoCaptureStatus.Accepted:
                                 status |= PhotoStatus.ReviewAccepted;
                                 break;
                         }
@@ -154,13 +153,13 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                         {
                             switch (viewCapture.ReviewStatus)
                             {
-                                case ReviewStatus.AwaitingReview:
+                                case PhotoCaptureStatus.AwaitingReview:
                                     status |= PhotoStatus.InReview;
                                     break;
-                                case ReviewStatus.Rejected:
+                                case PhotoCaptureStatus.Rejected:
                                     status |= PhotoStatus.ReviewRejected;
                                     break;
-                                case ReviewStatus.Accepted:
+                                case PhotoCaptureStatus.Accepted:
                                     status |= PhotoStatus.ReviewAccepted;
                                     break;
                             }
