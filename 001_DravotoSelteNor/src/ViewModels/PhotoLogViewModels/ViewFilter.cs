@@ -110,15 +110,11 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                PhotoStatus status = (PhotoStatus)(
-                    (uint)PhotoStatus.IsComplete +
-                    (uint)PhotoStatus.ReviewAccepted +
-                    (uint)PhotoStatus.IsThumbnail
-                );
+                PhotoStatus status = PhotoStatus.IsComplete | PhotoStatus.ReviewAccepted | PhotoStatus.IsThumbnail;
 
                 foreach (IListViewItem item in FilteredItems)
                 {
-                    PhotoStatus itemStatus = (PhotoStatus)0;
+                    PhotoStatus itemStatus = PhotoStatus.None;
 
                     if (item is ViewPhotoSet)
                     {
@@ -211,11 +207,9 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                int ret = 0;
-
                 if (_count != -1)
                 {
-                    ret = _count; return ret;
+                    return _count;
                 }
 
                 int count = 0;
@@ -225,8 +219,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                     count += item.Count;
                 }
 
-                ret = count;
-                return ret;
+                return count;
             }
             set
             {
@@ -278,9 +271,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             NotifyPropertyChanged("Count");
             NotifyPropertyChanged("IsSelected");
 
-            {
-                PhotoStatus = PhotoStatus;
-            }
+            PhotoStatus = PhotoStatus;
 
             (Parent as IListViewItem)?.Invalidate();
         }

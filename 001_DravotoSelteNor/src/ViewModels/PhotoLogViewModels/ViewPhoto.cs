@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Dravoto.Models.PhotoLogModels;
 using Dravoto.Models.Lib;
 using Dravoto.SelteNor.Lib;
-using ReviewStatus = Dravoto.Models.PhotoLogModels.PhotoCaptureStatus;
 
 namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 {
@@ -67,8 +66,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
 
         public static ViewPhoto Create(Photo photo, ITreeNode parent = null, ViewPhotoSet owner = null)
         {
-            ViewPhoto viewPhoto = new ViewPhoto(photo, parent, owner);
-            return viewPhoto;
+            return new ViewPhoto(photo, parent, owner);
         }
 
         public static List<ViewPhoto> CreateList(IEnumerable<Photo> photos, ITreeNode parent = null, ViewPhotoSet owner = null)
@@ -101,7 +99,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                PhotoStatus status = 0;
+                PhotoStatus status = PhotoStatus.None;
 
                 if (InnerEntity.IsComplete)
                 {
@@ -138,13 +136,13 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                         
                         switch (lastCapture?.ReviewStatus)
                         {
-                            case ReviewStatus.AwaitingReview:
+                            case PhotoCaptureStatus.AwaitingReview:
                                 status |= PhotoStatus.InReview;
                                 break;
-                            case ReviewStatus.Rejected:
+                            case PhotoCaptureStatus.Rejected:
                                 status |= PhotoStatus.ReviewRejected;
                                 break;
-                            case ReviewStatus.Accepted:
+                            case PhotoCaptureStatus.Accepted:
                                 status |= PhotoStatus.ReviewAccepted;
                                 break;
                         }
@@ -155,34 +153,32 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                         {
                             switch (viewCapture.ReviewStatus)
                             {
-                                case ReviewStatus.AwaitingReview:
+                                case PhotoCaptureStatus.AwaitingReview:
                                     status |= PhotoStatus.InReview;
                                     break;
-                                case ReviewStatus.Rejected:
+                                case PhotoCaptureStatus.Rejected:
                                     status |= PhotoStatus.ReviewRejected;
                                     break;
-                                case ReviewStatus.Accepted:
+                                case PhotoCaptureStatus.Accepted:
                                     status |= PhotoStatus.ReviewAccepted;
                                     break;
                             }
                         }
                     }
 
+                    if (status.HasFlag(PhotoStatus.IsComplete))
                     {
-                        if (status.HasFlag(PhotoStatus.IsComplete))
-                        {
-                            status &= ~PhotoStatus.InReview;
-                            status &= ~PhotoStatus.ReviewRejected;
-                        }
-                        else if (status.HasFlag(PhotoStatus.InReview))
-                        {
-                            status &= ~PhotoStatus.ReviewRejected;
-                            status &= ~PhotoStatus.ReviewAccepted;
-                        }
-                        else if (status.HasFlag(PhotoStatus.ReviewRejected))
-                        {
-                            status &= ~PhotoStatus.ReviewAccepted;
-                        }
+                        status &= ~PhotoStatus.InReview;
+                        status &= ~PhotoStatus.ReviewRejected;
+                    }
+                    else if (status.HasFlag(PhotoStatus.InReview))
+                    {
+                        status &= ~PhotoStatus.ReviewRejected;
+                        status &= ~PhotoStatus.ReviewAccepted;
+                    }
+                    else if (status.HasFlag(PhotoStatus.ReviewRejected))
+                    {
+                        status &= ~PhotoStatus.ReviewAccepted;
                     }
                 }
 
@@ -452,9 +448,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             NotifyPropertyChanged("HasMultipleCaptures");
             NotifyPropertyChanged("NextCaptureNumber");
 
-            {
-                PhotoStatus = PhotoStatus;
-            }
+            PhotoStatus = PhotoStatus;
 
             (Parent as IListViewItem)?.Invalidate();
         }
@@ -543,13 +537,13 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
             get
             {
                 int rotate = 0;
-                var capture = App.CurrentPhotoLog.AllPhotoCaptures.
+                var captures = App.CurrentPhotoLog.AllPhotoCaptures.
                     FindAll(e => e.ParentId == InnerEntity.Id).
                     OrderByDescending(e => e.CapturedDate);
 
-                if (capture.Count() > 0)
+                if (captures.Count() > 0)
                 {
-                    rotate = capture.First().ExportRotate;
+                    rotate = captures.First().ExportRotate;
                 }
 
                 return rotate;

@@ -355,7 +355,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                if (((int)_reviewStatus == (int)PhotoCaptureStatus.Unknown) && InnerEntity != null)
+                if ((_reviewStatus == PhotoCaptureStatus.Unknown) && InnerEntity != null)
                     _reviewStatus = InnerEntity.ReviewStatus;
                 return _reviewStatus;
             }
@@ -487,8 +487,8 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                                         Convert.ToInt32(STimestamp.Substring(6, 2)), Convert.ToInt32(STimestamp.Substring(8, 2)), Convert.ToInt32(STimestamp.Substring(10, 2)));
                                     if (SB.Length > 0)
                                         SB.Append("\n");
-                                    string IS = String.Format(SFormat, SContent, SSourceValue, DT);
-                                    SB.Append((string)IS);
+                                    string SEntry = String.Format(SFormat, SContent, SSourceValue, DT);
+                                    SB.Append(SEntry);
                                 }
                             }
                         }
@@ -570,9 +570,7 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
         {
             get
             {
-                string SResult = NumberOfCount;
-
-                return SResult;
+                return NumberOfCount;
             }
         }
 
@@ -592,10 +590,10 @@ namespace Dravoto.SelteNor.ViewModels.PhotoLogViewModels
                             var setCount = Owner.ViewCaptures.Count();
 
                             int iOrder = 0;
-                            foreach (ViewPhotoCapture VPCI in Owner.ViewCaptures)
+                            foreach (ViewPhotoCapture viewCapture in Owner.ViewCaptures)
                             {
                                 iOrder++;
-                                if (VPCI == this)
+                                if (viewCapture == this)
                                     break;
                             }
                             SResult = string.Format("{0}/{1}", iOrder, setCount);
