@@ -68,26 +68,26 @@ namespace Dravoto.SelteNor.Pages
         /// any one of them. ResetPage clears it so the next read fetches the singleton again and
         /// rebinds the commands.
         /// </summary>
-        private static PhotoLogDashboardViewModel c_viewModel;
+        private static PhotoLogDashboardViewModel _viewModel;
         public PhotoLogDashboardViewModel ViewModel
         {
             get
             {
-                if (c_viewModel == null)
+                if (_viewModel == null)
                 {
-                    c_viewModel = PhotoLogDashboardViewModel.Instance;
+                    _viewModel = PhotoLogDashboardViewModel.Instance;
                     // Commands are set up only on the first read after a reset. Later pages reuse
                     // the same bound commands.
                     SetupCommands();
                 }
-                return c_viewModel;
+                return _viewModel;
             }
-            private set => c_viewModel = value;
+            private set => _viewModel = value;
         }
 
         public static void ResetPage()
         {
-            c_viewModel = null;
+            _viewModel = null;
         }
 
         public App App

@@ -20,15 +20,15 @@ namespace Dravoto.SelteNor.Pages.PageSettings
         {
             get
             {
-                if (c_instance == null)
+                if (_instance == null)
                 {
-                    c_instance = new TilesViewSettings();
+                    _instance = new TilesViewSettings();
                 }
-                return c_instance;
+                return _instance;
             }
             private set
             {
-                c_instance = value;
+                _instance = value;
             }
         }
 
@@ -105,7 +105,7 @@ namespace Dravoto.SelteNor.Pages.PageSettings
         double  _maximumHeight  = 270;
         double  _spacing        = 4;
 
-        static TilesViewSettings    c_instance = null;
+        static TilesViewSettings    _instance = null;
         static int                  _span = 1;
 
         public event PropertyChangedEventHandler PropertyChanged;
