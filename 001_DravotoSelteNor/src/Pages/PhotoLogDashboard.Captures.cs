@@ -302,7 +302,7 @@ namespace Dravoto.SelteNor.Pages
         {
          
             ViewModel.CanSavePhoto = true;
-            var s = ViewModel.SelectedPhoto;
+            var selectedPhoto = ViewModel.SelectedPhoto;
 
             ViewModel.IsCapturePending = true;
             ViewModel.CaptureCommand.ChangeCanExecute();
@@ -314,11 +314,11 @@ namespace Dravoto.SelteNor.Pages
             // The "#00" format pads the capture count to at least two digits, so 7 becomes "07"
             // and 123 stays "123". The timestamp is written in UTC, while CaptureTimestamp keeps
             // local time.
-            ViewModel.CaptureCode = string.Format("{0}_{1:#00}_{2:yyMMddHHmmss}", s.Code, s.CaptureCount, ViewModel.CaptureTimestamp.ToUniversalTime());
+            ViewModel.CaptureCode = string.Format("{0}_{1:#00}_{2:yyMMddHHmmss}", selectedPhoto.Code, selectedPhoto.CaptureCount, ViewModel.CaptureTimestamp.ToUniversalTime());
             
             Device.BeginInvokeOnMainThread(() =>
             {
-                ViewModel.PendingCaptureCaption = s.Caption;
+                ViewModel.PendingCaptureCaption = selectedPhoto.Caption;
                 ViewModel.CurrentMode = PageMode.Confirming;
             });
         }
@@ -491,10 +491,10 @@ namespace Dravoto.SelteNor.Pages
             if (ViewModel.SelectedPhoto.ViewCaptures.Count() > 0)
             {
                 ViewModel.RefreshReviewCaptures();
-                var fmst = ViewModel.ReviewCaptures.FirstOrDefault();
-                if (fmst != null)
+                var firstCapture = ViewModel.ReviewCaptures.FirstOrDefault();
+                if (firstCapture != null)
                 {
-                    DoReviewCapture(fmst);
+                    DoReviewCapture(firstCapture);
                 }
                 ViewModel.CurrentMode = PageMode.Reviewing;
             }

@@ -99,18 +99,18 @@ public partial class PhotoLogDashboard : BasePage
     }
     void DoToggleFlashState()
     {
-        var fs = ViewModel.FlashState;
+        var flashState = ViewModel.FlashState;
         // A flash state not in desiredFlashStateOrder gives index -1, which steps to 0, the first
         // state in the order.
-        var cidx = desiredFlashStateOrder.IndexOf(fs);
-        var nidx = ++cidx;
+        var currentIndex = desiredFlashStateOrder.IndexOf(flashState);
+        var nextIndex = ++currentIndex;
         // Wraps around; with three states the index goes 0, 1, 2, 0.
-        if (nidx >= desiredFlashStateOrder.Count)
+        if (nextIndex >= desiredFlashStateOrder.Count)
         {
-            nidx = 0;
+            nextIndex = 0;
         }
-        var fsx = desiredFlashStateOrder[nidx];
-        ViewModel.FlashState = fsx;
+        var nextFlashState = desiredFlashStateOrder[nextIndex];
+        ViewModel.FlashState = nextFlashState;
         SetDeviceFlashState(ViewModel.FlashState);
     }
 
@@ -261,23 +261,23 @@ public partial class PhotoLogDashboard : BasePage
     }
     bool CanReviewCaptures()
     {
-        var anycaps = false;
+        var anyCaptures = false;
         if (ViewModel.CurrentMode == PageMode.Browsing)
         {
             foreach (var section in ViewModel.ExpandedSections)
             {
                 if (section.FilteredCaptures.Count > 0)
                 {
-                    anycaps = true;
+                    anyCaptures = true;
                     break;
                 }
             }
         }
         else if (ViewModel.CurrentMode == PageMode.Previewing)
         {
-            anycaps = ViewModel.SelectedPhoto != null && ViewModel.SelectedPhoto.ViewCaptures.Count() > 0;
+            anyCaptures = ViewModel.SelectedPhoto != null && ViewModel.SelectedPhoto.ViewCaptures.Count() > 0;
         }
-        return anycaps;
+        return anyCaptures;
     }
     void DoReviewCaptures()
     {
@@ -298,8 +298,8 @@ public partial class PhotoLogDashboard : BasePage
             var idx = ViewModel.ReviewCaptures.IndexOf(ViewModel.SelectedCapture) + 1;
             if (idx < ViewModel.ReviewCaptures.Count)
             {
-                var capx = ViewModel.ReviewCaptures[idx];
-                SelectCapture(capx);
+                var capture = ViewModel.ReviewCaptures[idx];
+                SelectCapture(capture);
             }
         }
     }
@@ -316,8 +316,8 @@ public partial class PhotoLogDashboard : BasePage
             var idx = ViewModel.ReviewCaptures.IndexOf(ViewModel.SelectedCapture) - 1;
             if (idx >= 0)
             {
-                var capx = ViewModel.ReviewCaptures[idx];
-                SelectCapture(capx);
+                var capture = ViewModel.ReviewCaptures[idx];
+                SelectCapture(capture);
             }
         }
     }
@@ -425,8 +425,8 @@ public partial class PhotoLogDashboard : BasePage
                         // A photo with no captures is completed only after the crew writes a note;
                         // DoSaveNote reads this flag and calls SaveZeroCapture.
                         _zeroCaptureApprovalPending = true;
-                        var photocap = photo.InnerEntity.ReviewImageCaption;
-                        ShowNoteDialog(AppResources.ZeroCaptureDialogMessage, AppResources.ZeroCaptureDialogTitle, photocap);
+                        var photoCaption = photo.InnerEntity.ReviewImageCaption;
+                        ShowNoteDialog(AppResources.ZeroCaptureDialogMessage, AppResources.ZeroCaptureDialogTitle, photoCaption);
                     }
                     else
                     {
@@ -521,8 +521,8 @@ public partial class PhotoLogDashboard : BasePage
     {
         // The code is the index of the first picker to show: 0 shows all four, 3 only the photo
         // set picker. A non-numeric code throws.
-        var scode = int.Parse(code);
-        SetPickersExpanded(true, scode);
+        var startIndex = int.Parse(code);
+        SetPickersExpanded(true, startIndex);
     }
 
     void DoHidePickers()
@@ -559,14 +559,14 @@ public partial class PhotoLogDashboard : BasePage
             }
             else if (e.CurrentSelection.Count() == 1)
             {
-                if (e.CurrentSelection[0] is IListViewItem selx)
+                if (e.CurrentSelection[0] is IListViewItem selectedItem)
                 {
-                    ViewModel.SetSelectedDisplaySectionFilter(selx);
+                    ViewModel.SetSelectedDisplaySectionFilter(selectedItem);
                     // An empty filtered section list gives null, and no section is picked.
-                    var x = ViewModel.DisplaySections.FirstOrDefault();
-                    if (x != null && !_selectionInProgress)
+                    var firstSection = ViewModel.DisplaySections.FirstOrDefault();
+                    if (firstSection != null && !_selectionInProgress)
                     {
-                        sectionPicker.SelectedItem = x;
+                        sectionPicker.SelectedItem = firstSection;
                     }
                 }
             }
@@ -579,21 +579,21 @@ public partial class PhotoLogDashboard : BasePage
             }
             else if (e.CurrentSelection.Count() == 1)
             {
-                if (e.CurrentSelection[0] is IListViewItem selx)
+                if (e.CurrentSelection[0] is IListViewItem selectedItem)
                 {
-                    ViewModel.SetSelectedDisplaySection(selx);
+                    ViewModel.SetSelectedDisplaySection(selectedItem);
                     // The photo set pickers must be refilled for the new section before the first
                     // photo set filter is read from them.
-                    PopulatePhotoSetPickers(selx as ViewPhotoLogSection);
+                    PopulatePhotoSetPickers(selectedItem as ViewPhotoLogSection);
                     if (ViewModel.DisplayPhotoSetFilters.Count() > 0)
                     {
-                        var x = ViewModel.DisplayPhotoSetFilters.First();
-                        if (x != null)
+                        var firstFilter = ViewModel.DisplayPhotoSetFilters.First();
+                        if (firstFilter != null)
                         {
-                            ViewModel.SetSelectedDisplayPhotoSetFilter(x);
+                            ViewModel.SetSelectedDisplayPhotoSetFilter(firstFilter);
                             if (!_selectionInProgress)
                             {
-                                photoSetFilterPicker.SelectedItem = x;
+                                photoSetFilterPicker.SelectedItem = firstFilter;
                             }
                         }
                     }
@@ -609,17 +609,17 @@ public partial class PhotoLogDashboard : BasePage
             }
             else if (e.CurrentSelection.Count() == 1)
             {
-                if (e.CurrentSelection[0] is IListViewItem selx)
+                if (e.CurrentSelection[0] is IListViewItem selectedItem)
                 {
-                    ViewModel.SetSelectedDisplayPhotoSetFilter(selx);
+                    ViewModel.SetSelectedDisplayPhotoSetFilter(selectedItem);
                     // A filter that leaves no photo sets gives null, and no set is picked.
-                    var x = ViewModel.DisplayPhotoSets.FirstOrDefault();
-                    if (x != null)
+                    var firstPhotoSet = ViewModel.DisplayPhotoSets.FirstOrDefault();
+                    if (firstPhotoSet != null)
                     {
-                        ViewModel.SetSelectedDisplayPhotoSet(x);
+                        ViewModel.SetSelectedDisplayPhotoSet(firstPhotoSet);
                         if (!_selectionInProgress)
                         {
-                            photoSetPicker.SelectedItem = x;
+                            photoSetPicker.SelectedItem = firstPhotoSet;
                         }
                     }
                 }
@@ -633,10 +633,10 @@ public partial class PhotoLogDashboard : BasePage
             }
             else if (e.CurrentSelection.Count() == 1)
             {
-                if (e.CurrentSelection[0] is IListViewItem selx)
+                if (e.CurrentSelection[0] is IListViewItem selectedItem)
                 {
-                    ViewModel.SetSelectedDisplayPhotoSet(selx);
-                    ViewModel.SetDisplayPhotos(selx as ViewPhotoSet);
+                    ViewModel.SetSelectedDisplayPhotoSet(selectedItem);
+                    ViewModel.SetDisplayPhotos(selectedItem as ViewPhotoSet);
 
                     // While SetPickerSelections is pushing a photo's own section and set into the
                     // pickers, the selected photo must not be replaced by the first photo of the
@@ -644,10 +644,10 @@ public partial class PhotoLogDashboard : BasePage
                     if (!_selectionInProgress)
                     {
                         // An empty DisplayPhotos gives null, and the selected photo stays.
-                        var x = ViewModel.DisplayPhotos.FirstOrDefault();
-                        if (x != null)
+                        var firstPhoto = ViewModel.DisplayPhotos.FirstOrDefault();
+                        if (firstPhoto != null)
                         {
-                            ViewModel.SelectedPhoto = x;
+                            ViewModel.SelectedPhoto = firstPhoto;
                         }
                         // _callLevel is 1 only when the user changed the photo set picker
                         // directly; when the change cascades from a section or filter picker, the
@@ -705,14 +705,14 @@ public partial class PhotoLogDashboard : BasePage
 
         // First() throws if the photo's section filter code has no match in the display filters,
         // so the filter lists must already contain the photo's codes.
-        var df = ViewModel.DisplaySectionFilters.Where(e => e.Code == photo.PhotoLogSection.FilterCode).First();
+        var sectionFilter = ViewModel.DisplaySectionFilters.Where(e => e.Code == photo.PhotoLogSection.FilterCode).First();
         // Order matters: each picker's handler repopulates the lists the next picker binds to, so
         // section filter, section, photo set filter and photo set are set top-down, and the photo
         // set filter is looked up once the section's own filters are in place.
-        sectionFilterPicker.SelectedItem = df;
+        sectionFilterPicker.SelectedItem = sectionFilter;
         sectionPicker.SelectedItem = photo.PhotoLogSection;
-        var dp = ViewModel.DisplayPhotoSetFilters.Where(e => e.Code == photo.PhotoSet.FilterCode).First();
-        photoSetFilterPicker.SelectedItem = dp;
+        var photoSetFilter = ViewModel.DisplayPhotoSetFilters.Where(e => e.Code == photo.PhotoSet.FilterCode).First();
+        photoSetFilterPicker.SelectedItem = photoSetFilter;
         photoSetPicker.SelectedItem = photo.PhotoSet;
 
         _selectionInProgress = false;

@@ -53,12 +53,12 @@ namespace Dravoto.SelteNor.Pages
                 {
                     if (count == 1)
                     {
-                        var ptext = ViewModel.SelectedDisplayPhotoSetFilter.FirstOrDefault();
-                        if (ptext != null)
+                        var photoSetFilter = ViewModel.SelectedDisplayPhotoSetFilter.FirstOrDefault();
+                        if (photoSetFilter != null)
                         {
                             // A lone photo set filter whose text is null or empty has nothing to
                             // choose, so its grid is hidden.
-                            hideGrid = string.IsNullOrEmpty(ptext.Text);
+                            hideGrid = string.IsNullOrEmpty(photoSetFilter.Text);
                         }
                     }
                     photoSetFilterPickerGrid.IsVisible = !hideGrid;
@@ -282,9 +282,9 @@ namespace Dravoto.SelteNor.Pages
             {
                 if (ViewModel.IsAccordianMode)
                 {
-                    foreach (var sectionx in ViewModel.ExpandedSections)
+                    foreach (var expandedSection in ViewModel.ExpandedSections)
                     {
-                        sectionx.IsExpanded = false;
+                        expandedSection.IsExpanded = false;
                     }
                     ViewModel.ExpandedSections.Clear();
                 }

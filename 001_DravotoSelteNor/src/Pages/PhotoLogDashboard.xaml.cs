@@ -162,15 +162,15 @@ namespace Dravoto.SelteNor.Pages
                         // First throws if a section's filter code has no matching display filter.
                         // The section must be selected before the photo set pickers are filled for
                         // it.
-                        var clickedItem = ViewModel.DisplaySectionFilters.First(e => e.Code == photo.PhotoLogSection.FilterCode);
-                        ViewModel.SetSelectedDisplaySectionFilter(clickedItem);
+                        var sectionFilter = ViewModel.DisplaySectionFilters.First(e => e.Code == photo.PhotoLogSection.FilterCode);
+                        ViewModel.SetSelectedDisplaySectionFilter(sectionFilter);
                     }
                     ViewModel.SetSelectedDisplaySection(photo.PhotoLogSection);
                     PopulatePhotoSetPickers(photo.PhotoLogSection);
                     if (!string.IsNullOrEmpty(photo.PhotoSet.FilterCode))
                     {
-                        var aFilter = ViewModel.DisplayPhotoSetFilters.First(e => e.Code == photo.PhotoSet.FilterCode);
-                        ViewModel.SetSelectedDisplayPhotoSetFilter(aFilter);
+                        var photoSetFilter = ViewModel.DisplayPhotoSetFilters.First(e => e.Code == photo.PhotoSet.FilterCode);
+                        ViewModel.SetSelectedDisplayPhotoSetFilter(photoSetFilter);
                     }
                     ViewModel.SetSelectedDisplayPhotoSet(photo.PhotoSet);
                     ViewModel.SetDisplayPhotos(photo.PhotoSet);
