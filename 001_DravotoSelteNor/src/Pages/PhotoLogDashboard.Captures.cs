@@ -136,8 +136,8 @@ namespace Dravoto.SelteNor.Pages
                
                 // These resources let the review image layouts use the same size as the live
                 // preview.
-                Resources["reviewImageLayoutWidthRequest"] = cameraPreviewWidth;
-                Resources["reviewImageLayoutHeightRequest"] = cameraPreviewHeight;
+                Resources[ResourceKeys.ReviewImageLayoutWidthRequest] = cameraPreviewWidth;
+                Resources[ResourceKeys.ReviewImageLayoutHeightRequest] = cameraPreviewHeight;
 
                 _cameraPreview = new LiveCamera2Preview
                 {

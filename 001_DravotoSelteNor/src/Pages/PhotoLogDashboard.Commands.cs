@@ -164,11 +164,11 @@ public partial class PhotoLogDashboard : BasePage
             // portrait or landscape size for AspectFit to fill.
             if (App.ScreenRotation == DisplayRotation.Rotation0 || App.ScreenRotation == DisplayRotation.Rotation180)
             {
-                onscreen.Source = ImageSource.FromResource($"Dravoto.SelteNor.Images.Blank_2160x2880.jpg");
+                onscreen.Source = ImageSource.FromResource(ResourceIds.Blank2160x2880);
             }
             else
             {
-                onscreen.Source = ImageSource.FromResource($"Dravoto.SelteNor.Images.Blank_2880x2160.jpg");
+                onscreen.Source = ImageSource.FromResource(ResourceIds.Blank2880x2160);
             }
             var image = new Image()
             {

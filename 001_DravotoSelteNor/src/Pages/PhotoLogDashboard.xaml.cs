@@ -482,7 +482,7 @@ namespace Dravoto.SelteNor.Pages
             // real width arrives.
             if (w > 10)
             {
-                Resources["reviewImageLayoutWidthRequest"] = w;
+                Resources[ResourceKeys.ReviewImageLayoutWidthRequest] = w;
                 if (_cameraPreview != null)
                 {
                     _cameraPreview.WidthRequest = w;
