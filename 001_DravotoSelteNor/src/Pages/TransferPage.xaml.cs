@@ -219,20 +219,16 @@ namespace Dravoto.SelteNor.Pages
         
         private void UpdateCommands()
         {
-            var uploadCmd = (Command)ViewModel.UploadCommand;
-            uploadCmd.ChangeCanExecute();
+            ((Command)ViewModel.UploadCommand).ChangeCanExecute();
 
-            var cancelCmd = (Command)ViewModel.CancelCommand;
-            cancelCmd.ChangeCanExecute();
+            ((Command)ViewModel.CancelCommand).ChangeCanExecute();
         }
 
         private bool CanUpload()
         {
             // Enabled whenever files wait, even during an upload; DoUpload's flag check guards
             // repeats.
-            bool canUpload = (TransferCache.OutboxFileCount > 0);
-
-            return canUpload;
+            return TransferCache.OutboxFileCount > 0;
         }
 
         private void DoCancel()
@@ -241,9 +237,7 @@ namespace Dravoto.SelteNor.Pages
 
         private bool CanCancel()
         {
-            bool canCancel = _uploadInProgress;
-         
-            return canCancel;
+            return _uploadInProgress;
         }
     }
 }
