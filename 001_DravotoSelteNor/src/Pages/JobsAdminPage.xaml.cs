@@ -736,12 +736,12 @@ namespace Dravoto.SelteNor.Pages
 
         private async void ViewJobButton_Clicked (object sender, EventArgs e)
         {
-            ImageButton ViewButton = (Xamarin.Forms.ImageButton)sender;
-            if (ViewButton != null)
+            ImageButton viewButton = (Xamarin.Forms.ImageButton)sender;
+            if (viewButton != null)
             {
                 // CommandParameter is expected to hold the tapped Job; anything else throws here,
                 // and a null parameter leaves the page unchanged.
-                var job = (Job)ViewButton.CommandParameter;
+                var job = (Job)viewButton.CommandParameter;
 
                 // Load the job
                 if (job != null)

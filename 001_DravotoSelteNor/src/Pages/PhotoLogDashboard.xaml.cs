@@ -397,7 +397,7 @@ namespace Dravoto.SelteNor.Pages
             Accelerometer.ReadingChanged += Accelerometer_ReadingChanged;
 
             App.OnPhotoReviewUpdateReceived += App_OnPhotoReviewUpdateReceived;
-            LayoutChanged += ReviewDashboard_LayoutChanged;
+            LayoutChanged += PhotoLogDashboard_LayoutChanged;
 
             ViewModel.AddEventHandlers();
         }
@@ -441,13 +441,13 @@ namespace Dravoto.SelteNor.Pages
             ViewModel.ImageAvailable -= ViewModel_ImageAvailable;
             Accelerometer.ReadingChanged -= Accelerometer_ReadingChanged;
             App.OnPhotoReviewUpdateReceived -= App_OnPhotoReviewUpdateReceived;
-            LayoutChanged -= ReviewDashboard_LayoutChanged;
+            LayoutChanged -= PhotoLogDashboard_LayoutChanged;
         }
 
         /// <summary>
         /// OnDisplayInfoChanged variation
         /// </summary>
-        private void ReviewDashboard_LayoutChanged(object sender, EventArgs e)
+        private void PhotoLogDashboard_LayoutChanged(object sender, EventArgs e)
         {
             App.RefreshScreenMetrics();
             // The value is read and discarded, so only the side effects of the getter matter here.
