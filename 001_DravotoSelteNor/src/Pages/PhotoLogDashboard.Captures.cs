@@ -174,8 +174,8 @@ namespace Dravoto.SelteNor.Pages
             // width, so the rotated preview covers the area it filled before.
             if (degrees == 90 || degrees == 270)
             {
-                _cameraPreview.ScaleX = 1.3333333333333333;
-                _cameraPreview.ScaleY = 1.3333333333333333;
+                _cameraPreview.ScaleX = 4.0 / 3;
+                _cameraPreview.ScaleY = 4.0 / 3;
             }
             else
             {
