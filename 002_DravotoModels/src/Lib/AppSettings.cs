@@ -81,16 +81,16 @@ namespace Dravoto.Models.Lib
         {
             get
             {
-                string s2Value = "";
+                string value = "";
                 // Looks up a public property whose name matches index exactly. A name that matches
                 // no property yields an empty string, and so does a property whose value is null.
                 var prop = this.GetType().GetRuntimeProperty(index);
 
                 if (prop != null)
                 {
-                    s2Value = prop.GetValue(this)?.ToString() ?? "";
+                    value = prop.GetValue(this)?.ToString() ?? "";
                 }
-                return s2Value;
+                return value;
 
             }
         }
