@@ -304,10 +304,10 @@ namespace Dravoto.Models.PhotoLogModels
             {
                 var result = new HashSet<PhotoSet>();
                 
-                foreach (var log in this.PhotoLogSections)
+                foreach (var section in this.PhotoLogSections)
                 {
                     // Sets are de-duplicated by reference across sections.
-                    result.AddRange(log.PhotoSets);
+                    result.AddRange(section.PhotoSets);
                 }
 
                 return result;

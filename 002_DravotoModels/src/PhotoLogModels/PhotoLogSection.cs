@@ -354,14 +354,14 @@ namespace Dravoto.Models.PhotoLogModels
         {
             get
             {
-                var tempInt = 0;
+                var count = 0;
 
                 if( _photoSets != null )
                 {
-                    tempInt = _photoSets.Count;
+                    count = _photoSets.Count;
                 }
 
-                return tempInt;
+                return count;
             }
         }
 
@@ -370,17 +370,17 @@ namespace Dravoto.Models.PhotoLogModels
         {
             get
             {
-                var tempInt = 0;
+                var completeCount = 0;
 
                 if (_photoSets != null)
                 {
                     foreach (var item in _photoSets)
                     {
-                        tempInt += item.IsComplete ? 1 : 0;
+                        completeCount += item.IsComplete ? 1 : 0;
                     }
                 }
 
-                return tempInt;
+                return completeCount;
             }
         }
 
@@ -408,17 +408,17 @@ namespace Dravoto.Models.PhotoLogModels
         {
             get
             {
-                int tempInt = 0;
+                int count = 0;
                 
                 if (_photoSets != null)
                 {
                     foreach (var item in _photoSets)
                     {
-                        tempInt += item.TotalCapturesCount;
+                        count += item.TotalCapturesCount;
                     }
                 }
 
-                return tempInt;
+                return count;
             }
         }
 
@@ -427,17 +427,17 @@ namespace Dravoto.Models.PhotoLogModels
         {
             get
             {
-                int tempInt = 0;
+                int count = 0;
 
                 if (_photoSets != null)
                 {
                     foreach (var item in _photoSets)
                     {
-                        tempInt += item.TotalPhotosCount;
+                        count += item.TotalPhotosCount;
                     }
                 }
 
-                return tempInt;
+                return count;
             }
         }
 
@@ -471,14 +471,14 @@ namespace Dravoto.Models.PhotoLogModels
         {
             get
             {
-                int tempInt = 0;
+                int incompleteCount = 0;
                 
                 foreach (var item in this.AllPhotos)
                 {
-                    tempInt += item.IsComplete ? 0 : 1;
+                    incompleteCount += item.IsComplete ? 0 : 1;
                 }
 
-                return tempInt;
+                return incompleteCount;
             }
         }
 
@@ -487,13 +487,13 @@ namespace Dravoto.Models.PhotoLogModels
         {
             get
             {
-                int tempInt = 0;
+                int completeCount = 0;
 
                 foreach (var item in this.AllPhotos)
                 {
-                    tempInt += item.IsComplete ? 1 : 0;
+                    completeCount += item.IsComplete ? 1 : 0;
                 }
-                return tempInt;
+                return completeCount;
             }
         }
 
@@ -571,15 +571,15 @@ namespace Dravoto.Models.PhotoLogModels
                     var displayText = this.FolderTreeNodeText;
                     // When there is no dedicated template, the text becomes "[filter] folder
                     // text", or just the folder text when the filter name is empty.
-                    var FilterName = EvaluateNameTemplate("PhotoLogSection.FilterName");
+                    var filterName = EvaluateNameTemplate("PhotoLogSection.FilterName");
 
-                    if (String.IsNullOrEmpty(FilterName))
+                    if (String.IsNullOrEmpty(filterName))
                     {
                         name = displayText;
                     }
                     else
                     {
-                        name = String.Format("[{0}] {1}", FilterName, displayText);
+                        name = String.Format("[{0}] {1}", filterName, displayText);
                     }
                 }
 

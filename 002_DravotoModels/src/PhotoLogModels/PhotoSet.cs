@@ -123,15 +123,15 @@ namespace Dravoto.Models.PhotoLogModels
                 {
                     Dictionary<string, Specifier> compositeSpecifierDictionary = new Dictionary<string, Specifier>();
 
-                    ICollection<Specifier> visitSet = this.SpecifierSet.Specifiers;
-                    ICollection<Specifier> groupSet = this.PhotoLogSection.SpecifierSet.Specifiers;
+                    ICollection<Specifier> photoSetSpecs = this.SpecifierSet.Specifiers;
+                    ICollection<Specifier> photoLogSectionSpecs = this.PhotoLogSection.SpecifierSet.Specifiers;
 
                     foreach (Specifier sp in this.PhotoLogSection.PhotoLog.SpecifierSet.Specifiers)
                     {
                         compositeSpecifierDictionary.Add(sp.Key, sp);
                     }
 
-                    foreach (Specifier sp in groupSet)
+                    foreach (Specifier sp in photoLogSectionSpecs)
                     {
                         if (compositeSpecifierDictionary.ContainsKey(sp.Key))
                         {
@@ -140,7 +140,7 @@ namespace Dravoto.Models.PhotoLogModels
                         compositeSpecifierDictionary.Add(sp.Key, sp);
                     }
 
-                    foreach (Specifier sp in visitSet)
+                    foreach (Specifier sp in photoSetSpecs)
                     {
                         if (compositeSpecifierDictionary.ContainsKey(sp.Key))
                         {
@@ -462,12 +462,12 @@ namespace Dravoto.Models.PhotoLogModels
             int count = pairs.Count;
 
             List<int> splitCounts = new List<int>(pairs.Count);
-            List<int> pair_indices = new List<int>(pairs.Count);
+            List<int> pairIndices = new List<int>(pairs.Count);
             for (int i = 0; i < count; i++)
             {
                 var pair = pairs.ElementAt(i);
                 splitCounts.Insert(i, pair.Value.Length);
-                pair_indices.Insert(i, 0);
+                pairIndices.Insert(i, 0);
             }
 
 
@@ -481,7 +481,7 @@ namespace Dravoto.Models.PhotoLogModels
                 {
                     var pair = pairs.ElementAt(i);
                     string key = pair.Key;
-                    string value = pair.Value[pair_indices[i]];
+                    string value = pair.Value[pairIndices[i]];
 
                     queryString += String.Format("{0}={1}&", key, value);
                 }
@@ -507,14 +507,14 @@ namespace Dravoto.Models.PhotoLogModels
                 // every combination has been produced.
                 for (int i = count - 1; i >= 0; i--)
                 {
-                    pair_indices[i]++;
+                    pairIndices[i]++;
 
-                    if (pair_indices[i] < splitCounts[i])
+                    if (pairIndices[i] < splitCounts[i])
                     {
                         break;
                     }
 
-                    pair_indices[i] = 0;
+                    pairIndices[i] = 0;
 
                     if (i == 0)
                     {
@@ -638,17 +638,17 @@ namespace Dravoto.Models.PhotoLogModels
                 // "B" and folder text "A-01" give "[B] A-01".
                 if (String.IsNullOrEmpty(name))
                 {
-                    string phraseByText = FolderTreeNodeText;
+                    string displayText = FolderTreeNodeText;
 
-                    string secondaryGroupByKey = EvaluateNameTemplate("PhotoSet.FilterName");
+                    string filterName = EvaluateNameTemplate("PhotoSet.FilterName");
 
-                    if (String.IsNullOrEmpty(secondaryGroupByKey))
+                    if (String.IsNullOrEmpty(filterName))
                     {
-                        name = phraseByText;
+                        name = displayText;
                     }
                     else
                     {
-                        name = $"[{secondaryGroupByKey}] {phraseByText}";
+                        name = $"[{filterName}] {displayText}";
                     }
                 }
 
