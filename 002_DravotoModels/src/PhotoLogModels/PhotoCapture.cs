@@ -519,7 +519,7 @@ namespace Dravoto.Models.PhotoLogModels
                 var rgx = new Regex("({[^}]*})", RegexOptions.IgnoreCase);
                 // Distinct keeps each token once, because Replace already swaps every occurrence
                 // of a token in a single call.
-                string[] tokens = rgx.Matches(exportFileName).Cast<Match>().Select((System.Func<Match, string>)(m => m.Value)).Distinct().ToArray<string>();
+                string[] tokens = rgx.Matches(exportFileName).Cast<Match>().Select(m => m.Value).Distinct().ToArray<string>();
 
                 // Remove the tokens with known values {#}, {datetaken}, {site.code} and {job.sitecompleteddate}
                 if (tokens.Count() > 0)

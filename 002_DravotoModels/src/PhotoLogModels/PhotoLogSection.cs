@@ -719,7 +719,7 @@ namespace Dravoto.Models.PhotoLogModels
             // enumeration order, which is not guaranteed to match the order of insertion.
             if (this.PhotoSets.Count > i)
             {
-                entity = (IEntity)this.PhotoSets.ElementAt(i);
+                entity = this.PhotoSets.ElementAt(i);
             }
             return entity;
         }

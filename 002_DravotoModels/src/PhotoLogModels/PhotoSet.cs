@@ -717,7 +717,7 @@ namespace Dravoto.Models.PhotoLogModels
             get
             {
                 var children = new List<IEntity>();
-                children.AddRange((IEnumerable<IEntity>)this.Photos);
+                children.AddRange(this.Photos);
                 return children;
             }
         }
@@ -735,7 +735,7 @@ namespace Dravoto.Models.PhotoLogModels
 
             if (child is IChildEntity)
             {
-                ((IChildEntity)child).Parent = (IEntity)this;
+                ((IChildEntity)child).Parent = this;
             }
         }
         public void AddChildren(IEnumerable<IEntity> children)

@@ -87,7 +87,7 @@ namespace Dravoto.Models.VocabularyModels
                 MatchCollection matches = Regex.Matches(template, TemplateTokenMatchPattern, RegexOptions.IgnoreCase);
                 foreach (Match match in matches)
                 {
-                    var token = new TemplateToken((String)match.Value);
+                    var token = new TemplateToken(match.Value);
                     templateTokens.Add(token);
                 }
                 return templateTokens;
