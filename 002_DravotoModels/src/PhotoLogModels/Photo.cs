@@ -495,8 +495,7 @@ namespace Dravoto.Models.PhotoLogModels
       // as it is.
       if (!string.IsNullOrEmpty(Code) && Code.Contains("{"))
       {
-        var code = EvaluateCodeTemplateString(Code);
-        Code = code;
+        Code = EvaluateCodeTemplateString(Code);
       }
     }
 

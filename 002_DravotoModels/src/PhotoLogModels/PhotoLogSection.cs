@@ -687,8 +687,7 @@ namespace Dravoto.Models.PhotoLogModels
             {
                 if (this.Code.Contains("{"))
                 {
-                    var code = EvaluateCodeTemplateString(this.Code);
-                    this.Code = code;
+                    this.Code = EvaluateCodeTemplateString(this.Code);
                 }
             }
         }

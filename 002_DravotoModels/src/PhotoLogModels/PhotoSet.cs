@@ -367,8 +367,7 @@ namespace Dravoto.Models.PhotoLogModels
             {
                 if (Code.Contains("{")) //If the code contains "{", it should be reevaluated as a template; otherwise leave it alone
                 {
-                    string code = EvaluateCodeTemplateString(Code);
-                    Code = code;
+                    Code = EvaluateCodeTemplateString(Code);
                 }
             }
         }
