@@ -303,7 +303,7 @@ namespace Dravoto.Models.PhotoLogModels
           }
           else
           {
-            this._specifierSet = new VocabularyModels.SpecifierSet();
+            this._specifierSet = new SpecifierSet();
           }
         }
         return this._specifierSet;

@@ -568,7 +568,7 @@ namespace Dravoto.Models.PhotoLogModels
                                 {
                                     // EXIF metadata, when present, takes precedence over the time
                                     // stamp embedded in the code.
-                                    dateTaken = Dravoto.Models.Lib.CaptureMetadata.CreateFromXmlString(this.MetadataXml).ExifProperties.DateTaken.ToString(tFormat);
+                                    dateTaken = CaptureMetadata.CreateFromXmlString(this.MetadataXml).ExifProperties.DateTaken.ToString(tFormat);
                                 }
                                 else
                                 {
