@@ -49,7 +49,7 @@ namespace Dravoto.Models.PhotoLogModels
             {
                 // Returns the raw stored code; it is never derived from Name or parent codes here,
                 // so a capture keeps whatever code it was saved with.
-                return _code; ;
+                return _code;
             }
             set
             {
