@@ -461,8 +461,8 @@ namespace Dravoto.Models.Lib
     }
 
     /// <summary>
-    /// Has only a parameterless constructor, so its readers are never called from the shown code
-    /// and its properties stay at their defaults unless set directly.
+    /// Has only a parameterless constructor, so its readers are never called and its properties
+    /// stay at their defaults unless set directly.
     /// </summary>
     public class ExifProperties_Old
     {

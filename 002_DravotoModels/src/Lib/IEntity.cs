@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Dravoto.Models.Lib
 {
     /// <summary>
-    /// In the tables shown, Id is the SQLite-net AutoIncrement key, so it stays 0 until the row is
+    /// In the model tables, Id is the SQLite-net AutoIncrement key, so it stays 0 until the row is
     /// inserted.
     /// </summary>
     public interface IEntity

@@ -598,8 +598,8 @@ namespace Dravoto.Models.VocabularyModels
 
         public IEntity GetChild(int i)
         {
-            // Index 0 is the subject book and the tag sets follow from index 1. ElementAt assumes
-            // a System.Linq import, which this file does not show.
+            // Index 0 is the subject book and the tag sets follow from index 1. ElementAt is the
+            // CollectionExtensions one, so an index past the end gives null.
             if (i == 0)
             {
                 return SubjectBook;
