@@ -21,8 +21,8 @@ namespace Dravoto.Models.JobModels
             string[] items = serializedValue.Split(new[] { '|' });
             foreach (var item in items)
             {
-                var splt = item.Split(new[] { '=' });
-                result.Add(new JobTemplateLookup { Key = splt[0], Value = splt[1] });
+                var parts = item.Split(new[] { '=' });
+                result.Add(new JobTemplateLookup { Key = parts[0], Value = parts[1] });
             }
 
             return result;

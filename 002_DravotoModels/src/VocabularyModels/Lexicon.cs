@@ -62,10 +62,10 @@ namespace Dravoto.Models.VocabularyModels
                         }
                         else
                         {
-                            String poz = fmt.Substring(i + 1, (j - i) - 1);
+                            String formatSpec = fmt.Substring(i + 1, (j - i) - 1);
                             // The pattern ".*" is greedy and reaches the last "^", so everything
                             // between the first and last caret becomes one placeholder.
-                            fmt = Regex.Replace(fmt, @"\^.*\^", "{0:" + poz + "}");
+                            fmt = Regex.Replace(fmt, @"\^.*\^", "{0:" + formatSpec + "}");
                         }
                     }
                     else

@@ -41,9 +41,9 @@ namespace Dravoto.Models.Lib.Extensions
         /// </summary>
         public static List<TSource> ToList<TSource>(this IEnumerable<TSource> source)
         {
-            List<TSource> ilist = new List<TSource>();
-            ilist.AddRange(source);
-            return ilist;
+            List<TSource> list = new List<TSource>();
+            list.AddRange(source);
+            return list;
         }
 
         /// <summary>
