@@ -353,10 +353,10 @@ namespace Dravoto.Models.Lib
             public int _denom;
             public byte[] bytes;
 
-            public Rational(int _Num, int _Denom)
+            public Rational(int numerator, int denominator)
             {
-                _num = _Num;
-                _denom = _Denom;
+                _num = numerator;
+                _denom = denominator;
                 bytes = new byte[8];
                 BitConverter.GetBytes(_num).CopyTo(bytes, 0);
                 BitConverter.GetBytes(_denom).CopyTo(bytes, 4);
@@ -748,10 +748,10 @@ namespace Dravoto.Models.Lib
             public int _denom;
             public byte[] bytes;
 
-            public Rational(int _Num, int _Denom)
+            public Rational(int numerator, int denominator)
             {
-                _num = _Num;
-                _denom = _Denom;
+                _num = numerator;
+                _denom = denominator;
                 bytes = new byte[8];
                 BitConverter.GetBytes(_num).CopyTo(bytes, 0);
                 BitConverter.GetBytes(_denom).CopyTo(bytes, 4);
