@@ -297,26 +297,26 @@ namespace Dravoto.Models.VocabularyModels
             }
 
             /// <summary>
-            /// Vraća vrednost atributa oContext klase koji se izračunava kao a.b ili a.b().c.d() itd.
+            /// Vraća vrednost atributa context klase koji se izračunava kao a.b ili a.b().c.d() itd.
             /// </summary>
             /// <param name="memberKey"></param>
             /// <returns></returns>
-            public object EvaluateMember(object oContext, string memberKey = "")
+            public object EvaluateMember(object context, string memberKey = "")
             {
                 // An empty memberKey falls back to the token's own expression.
                 if (String.IsNullOrEmpty(memberKey))
                 {
                     memberKey = Expression;
                 }
-                return oContext.MemberValue(memberKey);
+                return context.MemberValue(memberKey);
             }
 
             /// <summary>
-            /// Vraća vrednost atributa oContext klase koji se izračunava kao a.b ili a.b().c.d() koja je dodatno formatirana.
+            /// Vraća vrednost atributa context klase koji se izračunava kao a.b ili a.b().c.d() koja je dodatno formatirana.
             /// </summary>
             /// <param name="memberKey"></param>
             /// <returns></returns>
-            public string EvaluateFormattedMember(object oContext, string memberKey = "", string format = "")
+            public string EvaluateFormattedMember(object context, string memberKey = "", string format = "")
             {
                 if (String.IsNullOrEmpty(memberKey))
                 {
@@ -326,7 +326,7 @@ namespace Dravoto.Models.VocabularyModels
                 {
                     format = Format;
                 }
-                return oContext.FormattedMemberValue(memberKey, format);
+                return context.FormattedMemberValue(memberKey, format);
             }
         }
         #endregion
@@ -494,13 +494,13 @@ namespace Dravoto.Models.VocabularyModels
             }
             return text;
         }
-        public String EvaluateNameTemplate(object oContext, string templateKey, Dictionary<string, Specifier> dict)
+        public String EvaluateNameTemplate(object context, string templateKey, Dictionary<string, Specifier> dict)
         {
             string r = "";
             var tag = Find("TEMPLATE", templateKey);
             if (tag != null)
             {
-                r = EvaluateNameTemplateString(oContext, tag.Name, dict);
+                r = EvaluateNameTemplateString(context, tag.Name, dict);
             }
             return r;
         }
@@ -508,7 +508,7 @@ namespace Dravoto.Models.VocabularyModels
         /// Names, object members and nested TEMPLATE tags are resolved repeatedly until a pass
         /// changes nothing, because each pass can bring in new tokens.
         /// </summary>
-        public String EvaluateNameTemplateString(object oContext, string template, Dictionary<string, Specifier> dict, bool replaceUnderscores = true)
+        public String EvaluateNameTemplateString(object context, string template, Dictionary<string, Specifier> dict, bool replaceUnderscores = true)
         {
             string r = "";
             var originalTemplate = template;
@@ -520,7 +520,7 @@ namespace Dravoto.Models.VocabularyModels
                 template = NameFromTemplate(template, dict);
                 foreach (var token in TemplateToken.ParseTemplate(template))
                 {
-                    var newVal = token.EvaluateFormattedMember(oContext);
+                    var newVal = token.EvaluateFormattedMember(context);
                     // A member that resolves to empty is treated as a reference to another
                     // template with that code. If neither exists, the token stays for the next
                     // pass.
@@ -562,13 +562,13 @@ namespace Dravoto.Models.VocabularyModels
             }
             return r;
         }
-        public String EvaluateCodeTemplate(object oContext, string templateKey, Dictionary<string, Specifier> dict)
+        public String EvaluateCodeTemplate(object context, string templateKey, Dictionary<string, Specifier> dict)
         {
             string r = "";
             var tag = Find("TEMPLATE", templateKey);
             if (tag != null)
             {
-                r = EvaluateCodeTemplateString(oContext, tag.Name, dict);
+                r = EvaluateCodeTemplateString(context, tag.Name, dict);
             }
             return r;
         }
@@ -576,13 +576,13 @@ namespace Dravoto.Models.VocabularyModels
         /// Unlike the name version, this does one pass only, so tokens brought in by member values
         /// are not expanded and unresolved tokens stay in the output.
         /// </summary>
-        public String EvaluateCodeTemplateString(object oContext, string template, Dictionary<string, Specifier> dict)
+        public String EvaluateCodeTemplateString(object context, string template, Dictionary<string, Specifier> dict)
         {
             string r = "";
             template = CodeFromTemplate(template, dict);
             foreach (var token in TemplateToken.ParseTemplate(template))
             {
-                var newVal = token.EvaluateFormattedMember(oContext);
+                var newVal = token.EvaluateFormattedMember(context);
                 if (!string.IsNullOrEmpty(newVal))
                 {
                     template = template.Replace(token.RawText, newVal);
