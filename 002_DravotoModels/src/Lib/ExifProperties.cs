@@ -353,10 +353,10 @@ namespace Dravoto.Models.Lib
             public int _denom;
             public byte[] bytes;
 
-            public Rational(int _Num, int _Denom)
+            public Rational(int numerator, int denominator)
             {
-                _num = _Num;
-                _denom = _Denom;
+                _num = numerator;
+                _denom = denominator;
                 bytes = new byte[8];
                 BitConverter.GetBytes(_num).CopyTo(bytes, 0);
                 BitConverter.GetBytes(_denom).CopyTo(bytes, 4);
@@ -461,8 +461,8 @@ namespace Dravoto.Models.Lib
     }
 
     /// <summary>
-    /// Has only a parameterless constructor, so its readers are never called from the shown code
-    /// and its properties stay at their defaults unless set directly.
+    /// Has only a parameterless constructor, so its readers are never called and its properties
+    /// stay at their defaults unless set directly.
     /// </summary>
     public class ExifProperties_Old
     {
@@ -748,10 +748,10 @@ namespace Dravoto.Models.Lib
             public int _denom;
             public byte[] bytes;
 
-            public Rational(int _Num, int _Denom)
+            public Rational(int numerator, int denominator)
             {
-                _num = _Num;
-                _denom = _Denom;
+                _num = numerator;
+                _denom = denominator;
                 bytes = new byte[8];
                 BitConverter.GetBytes(_num).CopyTo(bytes, 0);
                 BitConverter.GetBytes(_denom).CopyTo(bytes, 4);

@@ -303,7 +303,7 @@ namespace Dravoto.Models.PhotoLogModels
           }
           else
           {
-            this._specifierSet = new VocabularyModels.SpecifierSet();
+            this._specifierSet = new SpecifierSet();
           }
         }
         return this._specifierSet;
@@ -495,8 +495,7 @@ namespace Dravoto.Models.PhotoLogModels
       // as it is.
       if (!string.IsNullOrEmpty(Code) && Code.Contains("{"))
       {
-        var code = EvaluateCodeTemplateString(Code);
-        Code = code;
+        Code = EvaluateCodeTemplateString(Code);
       }
     }
 

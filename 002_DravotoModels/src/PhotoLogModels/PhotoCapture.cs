@@ -49,7 +49,7 @@ namespace Dravoto.Models.PhotoLogModels
             {
                 // Returns the raw stored code; it is never derived from Name or parent codes here,
                 // so a capture keeps whatever code it was saved with.
-                return _code; ;
+                return _code;
             }
             set
             {
@@ -519,7 +519,7 @@ namespace Dravoto.Models.PhotoLogModels
                 var rgx = new Regex("({[^}]*})", RegexOptions.IgnoreCase);
                 // Distinct keeps each token once, because Replace already swaps every occurrence
                 // of a token in a single call.
-                string[] tokens = rgx.Matches(exportFileName).Cast<Match>().Select((System.Func<Match, string>)(m => m.Value)).Distinct().ToArray<string>();
+                string[] tokens = rgx.Matches(exportFileName).Cast<Match>().Select(m => m.Value).Distinct().ToArray<string>();
 
                 // Remove the tokens with known values {#}, {datetaken}, {site.code} and {job.sitecompleteddate}
                 if (tokens.Count() > 0)
@@ -568,7 +568,7 @@ namespace Dravoto.Models.PhotoLogModels
                                 {
                                     // EXIF metadata, when present, takes precedence over the time
                                     // stamp embedded in the code.
-                                    dateTaken = Dravoto.Models.Lib.CaptureMetadata.CreateFromXmlString(this.MetadataXml).ExifProperties.DateTaken.ToString(tFormat);
+                                    dateTaken = CaptureMetadata.CreateFromXmlString(this.MetadataXml).ExifProperties.DateTaken.ToString(tFormat);
                                 }
                                 else
                                 {
