@@ -450,12 +450,12 @@ namespace Dravoto.SelteNor
                                     // open screens update without rebuilding the log.
                                     if (ViewPhotoLog != null)
                                     {
-                                        var vpc1 = ViewPhotoLog.AllPhotoCaptures.Find(e => e.Code == summary.Code);
-                                        if (vpc1 != null)
+                                        var viewCapture = ViewPhotoLog.AllPhotoCaptures.Find(e => e.Code == summary.Code);
+                                        if (viewCapture != null)
                                         {
                                             //copy over any current values....
-                                            vpc1.Notes = dbCapture.Notes;
-                                            vpc1.ReviewStatus = dbCapture.ReviewStatus;
+                                            viewCapture.Notes = dbCapture.Notes;
+                                            viewCapture.ReviewStatus = dbCapture.ReviewStatus;
                                         }
                                     }
                                 }
@@ -1251,13 +1251,13 @@ namespace Dravoto.SelteNor
                         // The view model copy is refreshed only after a successful save.
                         if (ViewPhotoLog != null)
                         {
-                            var vpc1 = ViewPhotoLog.AllPhotoCaptures.Find(e => e.Code == code);
-                            if (vpc1 != null)
+                            var viewCapture = ViewPhotoLog.AllPhotoCaptures.Find(e => e.Code == code);
+                            if (viewCapture != null)
                             {
                                 //copy over any current values....
-                                vpc1.Notes = dbCapture.Notes;
-                                vpc1.MarkupData = dbCapture.MarkupData;
-                                vpc1.ReviewStatus = dbCapture.ReviewStatus;
+                                viewCapture.Notes = dbCapture.Notes;
+                                viewCapture.MarkupData = dbCapture.MarkupData;
+                                viewCapture.ReviewStatus = dbCapture.ReviewStatus;
                             }
                         }
 
@@ -1269,10 +1269,10 @@ namespace Dravoto.SelteNor
 
                         if (ViewPhotoLog != null)
                         {
-                            var vp1 = ViewPhotoLog.AllPhotos.Find(e => e.Code == photoCode);
-                            if (vp1 != null)
+                            var viewPhoto = ViewPhotoLog.AllPhotos.Find(e => e.Code == photoCode);
+                            if (viewPhoto != null)
                             {
-                                vp1.IsComplete = dbPhoto.IsComplete;
+                                viewPhoto.IsComplete = dbPhoto.IsComplete;
                             }
                         }
                     }
