@@ -785,18 +785,18 @@ namespace Dravoto.SelteNor
             }
         }
 
-        static ViewPhotoCapture c_selectedCapture = null;
+        static ViewPhotoCapture _selectedCapture = null;
         public static ViewPhotoCapture SelectedCapture
         {
             get
             {
-                return c_selectedCapture;
+                return _selectedCapture;
             }
             set
             {
-                if (c_selectedCapture != value)
+                if (_selectedCapture != value)
                 {
-                    c_selectedCapture = value;
+                    _selectedCapture = value;
                 }
             }
         }
