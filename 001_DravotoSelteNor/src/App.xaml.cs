@@ -1466,7 +1466,7 @@ namespace Dravoto.SelteNor
         /// Alert the user - call this method with one of the enum values for Display Alert.  Optionally pass a page.
         /// Alert:  connectionText = AppResources.NetworkUnavailableTitle; connectionMessage = AppResources.NetworkUnavailableMessage; connectionCancel = AppResources.OKText;
         /// </summary>
-        public static void DisplayAlert(Page parentPage, DisplayAlerts alertType, int variant = 0)
+        public static void DisplayAlert(Page parentPage, DisplayAlerts alertType, int variant = DisplayAlertAction.Default)
         {
 
             var title = "";
@@ -1479,11 +1479,11 @@ namespace Dravoto.SelteNor
                     {
                         title = AppResources.NetworkUnavailableTitle;
                         cancel = AppResources.OKText;
-                        // Variant 1 selects the alternate message. Any other value uses the
+                        // Background selects the alternate message. Any other value uses the
                         // default message.
                         switch (variant)
                         {
-                            case 1:
+                            case DisplayAlertAction.Background:
                                 message = AppResources.NetworkUnavailableMessage1;
                                 break;
                             default:
