@@ -689,15 +689,15 @@ namespace Dravoto.SelteNor
         /// <summary>
         /// Get the current capture listing for a job.
         /// </summary>
-        /// <param name="id">job code</param>
+        /// <param name="jobCode">job code</param>
         /// <returns>capture listing</returns>
-        public async static Task<List<PhotoCaptureSummary>> GetCaptureListAsync(string id)
+        public async static Task<List<PhotoCaptureSummary>> GetCaptureListAsync(string jobCode)
         {
             // A new web service client is created on each call. It uses the static
             // CmdCentralWSClient.WebRootUrl set from WebRootURL.
             CmdCentralWSClient wsClient = new CmdCentralWSClient();
 
-            var response = await wsClient.GetCaptureListAsync(id);
+            var response = await wsClient.GetCaptureListAsync(jobCode);
             return response;
         }
 
