@@ -697,8 +697,7 @@ namespace Dravoto.SelteNor
             // CmdCentralWSClient.WebRootUrl set from WebRootURL.
             CmdCentralWSClient wsClient = new CmdCentralWSClient();
 
-            var response = await wsClient.GetCaptureListAsync(jobCode);
-            return response;
+            return await wsClient.GetCaptureListAsync(jobCode);
         }
 
         #endregion
