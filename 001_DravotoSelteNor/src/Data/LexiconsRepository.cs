@@ -152,47 +152,47 @@ namespace Dravoto.SelteNor.Data
             Lexicon lexicon = null;
 
             // Subject Book data fetch
-                var task1 = App.Database.GetAsync<Lexicon>(id);
-                var task2 = App.Database.GetListAsync<SubjectBook>();
-                var task3 = App.Database.GetListAsync<Category>();
-                var task4 = App.Database.GetListAsync<Subject>();
-                var task5 = App.Database.GetListAsync<Detail>();
-                var task6 = App.Database.GetListAsync<TagSet>();
-                var task7 = App.Database.GetListAsync<Tag>();
-                Task.WaitAll(task1, task2, task3, task4, task5, task6, task7);
+                var task = App.Database.GetAsync<Lexicon>(id);
+                var subjectBooks = App.Database.GetListAsync<SubjectBook>();
+                var categories = App.Database.GetListAsync<Category>();
+                var subjects = App.Database.GetListAsync<Subject>();
+                var details = App.Database.GetListAsync<Detail>();
+                var tagSets = App.Database.GetListAsync<TagSet>();
+                var tags = App.Database.GetListAsync<Tag>();
+                Task.WaitAll(task, subjectBooks, categories, subjects, details, tagSets, tags);
 
             // Create hierarchy
-                lexicon = task1.Result;
+                lexicon = task.Result;
                 // A null or 0 SubjectBookId means there is no subject book, so only tag sets are
                 // attached.
                 if (lexicon.SubjectBookId.HasValue && lexicon.SubjectBookId.Value != 0)
                 {
-                    lexicon.AddChild(task2.Result.Where(e => e.Id == lexicon.SubjectBookId).FirstOrDefault());
+                    lexicon.AddChild(subjectBooks.Result.Where(e => e.Id == lexicon.SubjectBookId).FirstOrDefault());
 
                     // This assumes AddChild set SubjectBook; if no matching book is found, this
                     // line fails.
                     lexicon.SubjectBook.AddChildren(
-                        task3.Result.Where(e => e.SubjectBookId == lexicon.SubjectBookId)
+                        categories.Result.Where(e => e.SubjectBookId == lexicon.SubjectBookId)
                     );
                     foreach (var cat in lexicon.SubjectBook.Categories)
                     {
                         cat.AddChildren(
-                            task4.Result.Where(e => e.CategoryId == cat.Id)
+                            subjects.Result.Where(e => e.CategoryId == cat.Id)
                         );
                         foreach (var sub in cat.Subjects)
                         {
                             sub.AddChildren(
-                                task5.Result.Where(e => e.SubjectId == sub.Id)
+                                details.Result.Where(e => e.SubjectId == sub.Id)
                             );
                         }
                     }
                 }
-                var tempList = task6.Result.Where(e => e.LexiconId == lexicon.Id).ToList();
+                var tempList = tagSets.Result.Where(e => e.LexiconId == lexicon.Id).ToList();
                 lexicon.AddChildren(tempList);
                 foreach(var ts in lexicon.TagSets)
                 {
                     ts.AddChildren(
-                        task7.Result.Where(e => e.TagSetId == ts.Id)
+                        tags.Result.Where(e => e.TagSetId == ts.Id)
                     );
                 }
 
