@@ -187,8 +187,7 @@ namespace Dravoto.SelteNor.Data
                         }
                     }
                 }
-                var tempList = tagSets.Result.Where(e => e.LexiconId == lexicon.Id).ToList();
-                lexicon.AddChildren(tempList);
+                lexicon.AddChildren(tagSets.Result.Where(e => e.LexiconId == lexicon.Id).ToList());
                 foreach(var ts in lexicon.TagSets)
                 {
                     ts.AddChildren(
