@@ -53,15 +53,15 @@ namespace Dravoto.SelteNor.Data
 
             // Assumes every descendant's Code begins with the log's Code; any row whose code does
             // not start with that prefix is never attached.
-            var psect_qyery =  App.Database.GetListAsync<PhotoLogSection>(e => e.Code.StartsWith(folderCode));
-            var set_qyery =    App.Database.GetListAsync<PhotoSet>(e => e.Code.StartsWith(folderCode));
-            var photo_qyery =  App.Database.GetListAsync<Photo>(e => e.Code.StartsWith(folderCode));
-            var capture_qyery =App.Database.GetListAsync<PhotoCapture>(e => e.Code.StartsWith(folderCode));
-            Task.WaitAll(psect_qyery, set_qyery, photo_qyery, capture_qyery );
+            var sections = App.Database.GetListAsync<PhotoLogSection>(e => e.Code.StartsWith(folderCode));
+            var sets = App.Database.GetListAsync<PhotoSet>(e => e.Code.StartsWith(folderCode));
+            var photos = App.Database.GetListAsync<Photo>(e => e.Code.StartsWith(folderCode));
+            var captures = App.Database.GetListAsync<PhotoCapture>(e => e.Code.StartsWith(folderCode));
+            Task.WaitAll(sections, sets, photos, captures );
 
 
             photoLog.AddChildren(
-                psect_qyery.Result.Where(e => e.ParentId == photoLog.Id)
+                sections.Result.Where(e => e.ParentId == photoLog.Id)
             );
             foreach(var section in photoLog.Children)
             {
@@ -69,19 +69,19 @@ namespace Dravoto.SelteNor.Data
                 // implement it, or the cast gives null.
                 var sectionChildren = section as IParentEntity;
                 sectionChildren.AddChildren(
-                    set_qyery.Result.Where(e => e.ParentId == sectionChildren.Id)
+                    sets.Result.Where(e => e.ParentId == sectionChildren.Id)
                 );
                 foreach (var set in sectionChildren.Children)
                 {
                     var setChildren = set as IParentEntity;
                     setChildren.AddChildren(
-                        photo_qyery.Result.Where(e => e.ParentId == setChildren.Id)
+                        photos.Result.Where(e => e.ParentId == setChildren.Id)
                     );
                     foreach(var photo in setChildren.Children)
                     {
                         var photoChildren = photo as IParentEntity;
                         photoChildren.AddChildren(
-                            capture_qyery.Result.Where(e => e.ParentId == photoChildren.Id)
+                            captures.Result.Where(e => e.ParentId == photoChildren.Id)
                         );
                     }
                 }
