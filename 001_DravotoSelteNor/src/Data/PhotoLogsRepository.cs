@@ -67,21 +67,21 @@ namespace Dravoto.SelteNor.Data
             {
                 // The tree is walked through IParentEntity, so each level's children must
                 // implement it, or the cast gives null.
-                var sectionChildren = section as IParentEntity;
-                sectionChildren.AddChildren(
-                    sets.Result.Where(e => e.ParentId == sectionChildren.Id)
+                var sectionNode = section as IParentEntity;
+                sectionNode.AddChildren(
+                    sets.Result.Where(e => e.ParentId == sectionNode.Id)
                 );
-                foreach (var set in sectionChildren.Children)
+                foreach (var set in sectionNode.Children)
                 {
-                    var setChildren = set as IParentEntity;
-                    setChildren.AddChildren(
-                        photos.Result.Where(e => e.ParentId == setChildren.Id)
+                    var setNode = set as IParentEntity;
+                    setNode.AddChildren(
+                        photos.Result.Where(e => e.ParentId == setNode.Id)
                     );
-                    foreach(var photo in setChildren.Children)
+                    foreach(var photo in setNode.Children)
                     {
-                        var photoChildren = photo as IParentEntity;
-                        photoChildren.AddChildren(
-                            captures.Result.Where(e => e.ParentId == photoChildren.Id)
+                        var photoNode = photo as IParentEntity;
+                        photoNode.AddChildren(
+                            captures.Result.Where(e => e.ParentId == photoNode.Id)
                         );
                     }
                 }
