@@ -138,7 +138,7 @@ namespace Dravoto.SelteNor.Models
             }
             else if (value is Boolean)
             {
-                Boolean itemStatus = (Boolean)value;
+                Boolean isSelected = (Boolean)value;
 
                 switch (myParm)
                 {
@@ -146,26 +146,26 @@ namespace Dravoto.SelteNor.Models
                     case "FilterTextColor":
                         // True gives blue text on white, false gives white text on black, matching
                         // the back colours below.
-                        returnValue = itemStatus ? Color.Blue : Color.White;
+                        returnValue = isSelected ? Color.Blue : Color.White;
                         break;
 
                     case "PickerBackColor":
                     case "FilterBackColor":
-                        returnValue = itemStatus ? Color.White : Color.Black;
+                        returnValue = isSelected ? Color.White : Color.Black;
                         break;
 
                     case "FilterBigButtonTextColor":
                         // Text and back swap the brand and filter colours by state, so the big
                         // button inverts when selected.
-                        returnValue = (Color)(itemStatus ? resources[ResourceKeys.BrandMidColor] : resources[ResourceKeys.FilterBigButtonTextColor]);
+                        returnValue = (Color)(isSelected ? resources[ResourceKeys.BrandMidColor] : resources[ResourceKeys.FilterBigButtonTextColor]);
                         break;
 
                     case "FilterBigButtonBackColor":
-                        returnValue = (Color)(itemStatus ? resources[ResourceKeys.FilterBigButtonTextColor] : resources[ResourceKeys.BrandMidColor]);
+                        returnValue = (Color)(isSelected ? resources[ResourceKeys.FilterBigButtonTextColor] : resources[ResourceKeys.BrandMidColor]);
                         break;
 
                     default:
-                        returnValue = itemStatus ? Color.Blue : Color.White;
+                        returnValue = isSelected ? Color.Blue : Color.White;
                         break;
                 }
             }
