@@ -65,11 +65,11 @@ namespace Dravoto.SelteNor.Models
 
         public double GetAutosizeWidth(IEnumerable<IListViewItem> items)
         {
-            bool hasCount = false;
+            bool hasText = false;
             // Always true, so the icon width is always added.
             bool hasIcon = true;
             double width = 0;
-            double count = 0;
+            double autosizeWidth = 0;
             if (items != null)
             {
                 foreach (IListViewItem item in items)
@@ -79,15 +79,15 @@ namespace Dravoto.SelteNor.Models
                         // Text is measured at font size 20 and capped at 300 wide.
                         Size size = DrawingHelper.MeasureText(item.Text, textWidthMax, textFontSize, null);
                         width = Math.Max(width, size.Width);
-                        hasCount = true;
+                        hasText = true;
                     }
                 }
 
                 // Example: widest text 120 gives 120 + 35 + 25 + 32 = 212.
-                count = (int)Math.Round(width) + counterWidth + (hasIcon ? iconWidth : 0) + (horizonalPadding * 4);
+                autosizeWidth = (int)Math.Round(width) + counterWidth + (hasIcon ? iconWidth : 0) + (horizonalPadding * 4);
             }
             // A list whose items all have empty text gets zero width.
-            return !hasCount ? 0 : count;
+            return !hasText ? 0 : autosizeWidth;
         }
     }
 }
