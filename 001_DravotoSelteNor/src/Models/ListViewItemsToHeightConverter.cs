@@ -16,7 +16,7 @@ namespace Dravoto.SelteNor.Models
     {
         private const double counterWidth = 35;
         private const double iconWidth = 25;
-        private const double horizonalPadding = 8;
+        private const double horizontalPadding = 8;
         private const double textFontSize = 20;
         private const double textWidthMin = 50;
         private const double textWidthMax = 300;

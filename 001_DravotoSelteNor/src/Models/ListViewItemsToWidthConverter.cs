@@ -14,7 +14,7 @@ namespace Dravoto.SelteNor.Models
     {
         private const double counterWidth = 35;
         private const double iconWidth = 25;
-        private const double horizonalPadding = 8;
+        private const double horizontalPadding = 8;
         private const double textFontSize = 20;
         private const double textWidthMin = 50;
         private const double textWidthMax = 300;
@@ -84,7 +84,7 @@ namespace Dravoto.SelteNor.Models
                 }
 
                 // Example: widest text 120 gives 120 + 35 + 25 + 32 = 212.
-                autosizeWidth = (int)Math.Round(width) + counterWidth + (hasIcon ? iconWidth : 0) + (horizonalPadding * 4);
+                autosizeWidth = (int)Math.Round(width) + counterWidth + (hasIcon ? iconWidth : 0) + (horizontalPadding * 4);
             }
             // A list whose items all have empty text gets zero width.
             return !hasText ? 0 : autosizeWidth;
