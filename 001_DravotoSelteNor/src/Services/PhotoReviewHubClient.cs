@@ -24,7 +24,7 @@ namespace Dravoto.SelteNor.Services
 		public PhotoReviewHubClient(string url)
 		{
 			Connection = new HubConnection(url);
-			Connection.StateChanged += obj => OnPropertyChanged(nameof(ConnectionState));
+			Connection.StateChanged += change => OnPropertyChanged(nameof(ConnectionState));
 			PhotoReviewHubProxy = Connection.CreateHubProxy("PhotoReviewHub");
 
 
