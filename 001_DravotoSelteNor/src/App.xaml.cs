@@ -450,12 +450,12 @@ namespace Dravoto.SelteNor
                                     // open screens update without rebuilding the log.
                                     if (ViewPhotoLog != null)
                                     {
-                                        var vpc1 = ViewPhotoLog.AllPhotoCaptures.Find(e => e.Code == summary.Code);
-                                        if (vpc1 != null)
+                                        var viewCapture = ViewPhotoLog.AllPhotoCaptures.Find(e => e.Code == summary.Code);
+                                        if (viewCapture != null)
                                         {
                                             //copy over any current values....
-                                            vpc1.Notes = dbCapture.Notes;
-                                            vpc1.ReviewStatus = dbCapture.ReviewStatus;
+                                            viewCapture.Notes = dbCapture.Notes;
+                                            viewCapture.ReviewStatus = dbCapture.ReviewStatus;
                                         }
                                     }
                                 }
@@ -689,16 +689,15 @@ namespace Dravoto.SelteNor
         /// <summary>
         /// Get the current capture listing for a job.
         /// </summary>
-        /// <param name="id">job code</param>
+        /// <param name="jobCode">job code</param>
         /// <returns>capture listing</returns>
-        public async static Task<List<PhotoCaptureSummary>> GetCaptureListAsync(string id)
+        public async static Task<List<PhotoCaptureSummary>> GetCaptureListAsync(string jobCode)
         {
             // A new web service client is created on each call. It uses the static
             // CmdCentralWSClient.WebRootUrl set from WebRootURL.
             CmdCentralWSClient wsClient = new CmdCentralWSClient();
 
-            var response = await wsClient.GetCaptureListAsync(id);
-            return response;
+            return await wsClient.GetCaptureListAsync(jobCode);
         }
 
         #endregion
@@ -785,18 +784,18 @@ namespace Dravoto.SelteNor
             }
         }
 
-        static ViewPhotoCapture c_selectedCapture = null;
+        static ViewPhotoCapture _selectedCapture = null;
         public static ViewPhotoCapture SelectedCapture
         {
             get
             {
-                return c_selectedCapture;
+                return _selectedCapture;
             }
             set
             {
-                if (c_selectedCapture != value)
+                if (_selectedCapture != value)
                 {
-                    c_selectedCapture = value;
+                    _selectedCapture = value;
                 }
             }
         }
@@ -1251,13 +1250,13 @@ namespace Dravoto.SelteNor
                         // The view model copy is refreshed only after a successful save.
                         if (ViewPhotoLog != null)
                         {
-                            var vpc1 = ViewPhotoLog.AllPhotoCaptures.Find(e => e.Code == code);
-                            if (vpc1 != null)
+                            var viewCapture = ViewPhotoLog.AllPhotoCaptures.Find(e => e.Code == code);
+                            if (viewCapture != null)
                             {
                                 //copy over any current values....
-                                vpc1.Notes = dbCapture.Notes;
-                                vpc1.MarkupData = dbCapture.MarkupData;
-                                vpc1.ReviewStatus = dbCapture.ReviewStatus;
+                                viewCapture.Notes = dbCapture.Notes;
+                                viewCapture.MarkupData = dbCapture.MarkupData;
+                                viewCapture.ReviewStatus = dbCapture.ReviewStatus;
                             }
                         }
 
@@ -1269,10 +1268,10 @@ namespace Dravoto.SelteNor
 
                         if (ViewPhotoLog != null)
                         {
-                            var vp1 = ViewPhotoLog.AllPhotos.Find(e => e.Code == photoCode);
-                            if (vp1 != null)
+                            var viewPhoto = ViewPhotoLog.AllPhotos.Find(e => e.Code == photoCode);
+                            if (viewPhoto != null)
                             {
-                                vp1.IsComplete = dbPhoto.IsComplete;
+                                viewPhoto.IsComplete = dbPhoto.IsComplete;
                             }
                         }
                     }
@@ -1466,7 +1465,7 @@ namespace Dravoto.SelteNor
         /// Alert the user - call this method with one of the enum values for Display Alert.  Optionally pass a page.
         /// Alert:  connectionText = AppResources.NetworkUnavailableTitle; connectionMessage = AppResources.NetworkUnavailableMessage; connectionCancel = AppResources.OKText;
         /// </summary>
-        public static void DisplayAlert(Page parentPage, DisplayAlerts alertType, int variant = 0)
+        public static void DisplayAlert(Page parentPage, DisplayAlerts alertType, int variant = DisplayAlertAction.Default)
         {
 
             var title = "";
@@ -1479,11 +1478,11 @@ namespace Dravoto.SelteNor
                     {
                         title = AppResources.NetworkUnavailableTitle;
                         cancel = AppResources.OKText;
-                        // Variant 1 selects the alternate message. Any other value uses the
+                        // Background selects the alternate message. Any other value uses the
                         // default message.
                         switch (variant)
                         {
-                            case 1:
+                            case DisplayAlertAction.Background:
                                 message = AppResources.NetworkUnavailableMessage1;
                                 break;
                             default:

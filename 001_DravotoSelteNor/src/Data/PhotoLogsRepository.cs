@@ -53,35 +53,35 @@ namespace Dravoto.SelteNor.Data
 
             // Assumes every descendant's Code begins with the log's Code; any row whose code does
             // not start with that prefix is never attached.
-            var psect_qyery =  App.Database.GetListAsync<PhotoLogSection>(e => e.Code.StartsWith(folderCode));
-            var set_qyery =    App.Database.GetListAsync<PhotoSet>(e => e.Code.StartsWith(folderCode));
-            var photo_qyery =  App.Database.GetListAsync<Photo>(e => e.Code.StartsWith(folderCode));
-            var capture_qyery =App.Database.GetListAsync<PhotoCapture>(e => e.Code.StartsWith(folderCode));
-            Task.WaitAll(psect_qyery, set_qyery, photo_qyery, capture_qyery );
+            var sections = App.Database.GetListAsync<PhotoLogSection>(e => e.Code.StartsWith(folderCode));
+            var sets = App.Database.GetListAsync<PhotoSet>(e => e.Code.StartsWith(folderCode));
+            var photos = App.Database.GetListAsync<Photo>(e => e.Code.StartsWith(folderCode));
+            var captures = App.Database.GetListAsync<PhotoCapture>(e => e.Code.StartsWith(folderCode));
+            Task.WaitAll(sections, sets, photos, captures );
 
 
             photoLog.AddChildren(
-                psect_qyery.Result.Where(e => e.ParentId == photoLog.Id)
+                sections.Result.Where(e => e.ParentId == photoLog.Id)
             );
             foreach(var section in photoLog.Children)
             {
                 // The tree is walked through IParentEntity, so each level's children must
                 // implement it, or the cast gives null.
-                var sectionChildren = section as IParentEntity;
-                sectionChildren.AddChildren(
-                    set_qyery.Result.Where(e => e.ParentId == sectionChildren.Id)
+                var sectionNode = section as IParentEntity;
+                sectionNode.AddChildren(
+                    sets.Result.Where(e => e.ParentId == sectionNode.Id)
                 );
-                foreach (var set in sectionChildren.Children)
+                foreach (var set in sectionNode.Children)
                 {
-                    var setChildren = set as IParentEntity;
-                    setChildren.AddChildren(
-                        photo_qyery.Result.Where(e => e.ParentId == setChildren.Id)
+                    var setNode = set as IParentEntity;
+                    setNode.AddChildren(
+                        photos.Result.Where(e => e.ParentId == setNode.Id)
                     );
-                    foreach(var photo in setChildren.Children)
+                    foreach(var photo in setNode.Children)
                     {
-                        var photoChildren = photo as IParentEntity;
-                        photoChildren.AddChildren(
-                            capture_qyery.Result.Where(e => e.ParentId == photoChildren.Id)
+                        var photoNode = photo as IParentEntity;
+                        photoNode.AddChildren(
+                            captures.Result.Where(e => e.ParentId == photoNode.Id)
                         );
                     }
                 }
