@@ -18,15 +18,15 @@ namespace Dravoto.SelteNor.ViewModels
         /// Created once by the static constructor, so every screen binding to Instance shares the
         /// same object.
         /// </summary>
-        private static AboutViewModel s_instance;
+        private static AboutViewModel _instance;
 
         private ICommand _resetCommand;
         private ICommand _dumpDatabaseCommand;
 
         public static AboutViewModel Instance
         {
-            get { return s_instance; }
-            private set { s_instance = value; }
+            get { return _instance; }
+            private set { _instance = value; }
         }
 
         private AboutViewModel() { }

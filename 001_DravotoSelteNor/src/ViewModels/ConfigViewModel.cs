@@ -18,7 +18,7 @@ namespace Dravoto.SelteNor.ViewModels
         /// Single shared instance made by the static constructor; the private constructor stops
         /// other instances.
         /// </summary>
-        private static ConfigViewModel s_instance;
+        private static ConfigViewModel _instance;
 
         private ICommand _saveCommand;
         private ICommand _editCommand;
@@ -37,8 +37,8 @@ namespace Dravoto.SelteNor.ViewModels
 
         public static ConfigViewModel Instance
         {
-            get { return s_instance; }
-            private set { s_instance = value; }
+            get { return _instance; }
+            private set { _instance = value; }
         }
 
         private ConfigViewModel() { }

@@ -10,14 +10,14 @@ namespace Dravoto.SelteNor.ViewModels
     /// </summary>
     public class JobDetailsViewModel : BaseViewModel
     {
-        private static JobDetailsViewModel s_instance;
+        private static JobDetailsViewModel _instance;
 
         private ViewJob _viewJob;
 
         public static JobDetailsViewModel Instance
         {
-            get { return s_instance; }
-            private set { s_instance = value; }
+            get { return _instance; }
+            private set { _instance = value; }
         }
 
         private JobDetailsViewModel() { }

@@ -13,7 +13,7 @@ namespace Dravoto.SelteNor.ViewModels
     /// </summary>
     public class JobInfoViewModel : BaseViewModel
     {
-        private static JobInfoViewModel s_instance;
+        private static JobInfoViewModel _instance;
 
         private ViewJob _viewJob;
 
@@ -28,8 +28,8 @@ namespace Dravoto.SelteNor.ViewModels
 
         public static JobInfoViewModel Instance
         {
-            get { return s_instance; }
-            private set { s_instance = value; }
+            get { return _instance; }
+            private set { _instance = value; }
         }
 
         private JobInfoViewModel() { }

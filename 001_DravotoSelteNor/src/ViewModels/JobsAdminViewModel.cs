@@ -22,12 +22,12 @@ namespace Dravoto.SelteNor.ViewModels
             Downloading
         };
 
-        private static JobsAdminViewModel s_instance;
+        private static JobsAdminViewModel _instance;
 
         public static JobsAdminViewModel Instance
         {
-            get { return s_instance; }
-            private set { s_instance = value; }
+            get { return _instance; }
+            private set { _instance = value; }
         }
 
         private ICommand _openCommand;

@@ -20,11 +20,11 @@ namespace Dravoto.SelteNor.ViewModels
     {
         #region Singleton access
 
-        private static PhotoLogDashboardViewModel s_instance;
+        private static PhotoLogDashboardViewModel _instance;
         public static PhotoLogDashboardViewModel Instance
         {
-            get { return s_instance; }
-            private set { s_instance = value; }
+            get { return _instance; }
+            private set { _instance = value; }
         }
 
         /// <summary>

@@ -8,11 +8,11 @@ namespace Dravoto.SelteNor.ViewModels
     /// </summary>
     public class SettingsViewModel : BaseViewModel
     {
-        static SettingsViewModel s_instance = null;
+        static SettingsViewModel _instance = null;
         public static SettingsViewModel Instance
         {
-            get { return s_instance; }
-            private set { s_instance = value; }
+            get { return _instance; }
+            private set { _instance = value; }
         }
 
         System.Windows.Input.ICommand _saveCommand = null;

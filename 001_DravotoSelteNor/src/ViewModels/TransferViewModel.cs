@@ -8,11 +8,11 @@ namespace Dravoto.SelteNor.ViewModels
     /// </summary>
     public class TransferViewModel : BaseViewModel
     {
-        static TransferViewModel s_instance = null;
+        static TransferViewModel _instance = null;
         public static TransferViewModel Instance
         {
-            get { return s_instance; }
-            private set { s_instance = value; }
+            get { return _instance; }
+            private set { _instance = value; }
         }
 
         System.Windows.Input.ICommand _uploadCommand = null;
