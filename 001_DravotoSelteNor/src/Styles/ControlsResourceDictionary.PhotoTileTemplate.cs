@@ -6,7 +6,7 @@ namespace Dravoto.SelteNor.Styles
 
 	public partial class ControlsResourceDictionary : global::Xamarin.Forms.ResourceDictionary {
 
-		private sealed partial class bg {
+		private sealed partial class PhotoTileTemplate {
 			internal object[] parentValues;
 
 

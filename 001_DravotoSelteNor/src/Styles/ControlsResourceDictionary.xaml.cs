@@ -34,13 +34,13 @@ namespace Dravoto.SelteNor.Styles {
             // InitializeComponent must run first, because it creates the four style fields that
             // the setters below are added to.
             InitializeComponent();
-            Add("PhotoTileTemplate", new DataTemplate(() => new bg { parentValues = new object[] { this } }.LoadDataTemplate()));
+            Add("PhotoTileTemplate", new DataTemplate(() => new PhotoTileTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
             Add("CaptureTileTemplate", new DataTemplate(LoadPhotoTileTemplate));
             Add("FilterButtonTemplate", new DataTemplate(LoadFilterButtonTemplate));
             Add("CaptureCarouselItemTemplate", new DataTemplate(CreateCaptureCarouselItem));
-            Add("PickerItemTemplate", new DataTemplate(() => new bj { parentValues = new object[] { this } }.LoadDataTemplate()));
-            Add("InversePickerItemTemplate", new DataTemplate(() => new bk { parentValues = new object[] { this } }.LoadDataTemplate()));
-            Add("PickerTileTemplate", new DataTemplate(() => new bp { parentValues = new object[] { this } }.LoadDataTemplate()));
+            Add("PickerItemTemplate", new DataTemplate(() => new PickerItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
+            Add("InversePickerItemTemplate", new DataTemplate(() => new InversePickerItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
+            Add("PickerTileTemplate", new DataTemplate(() => new PickerTileTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
 
             // Application.Current.Resources must already hold OpenSansRegular, FontSizeSmall and
             // FontSizeMicro, so this dictionary has to be built after those are loaded. A missing
@@ -306,7 +306,7 @@ namespace Dravoto.SelteNor.Styles {
             return tileFrame;
         }
 
-        private sealed partial class bh
+        private sealed partial class StaticResourceListPickerItemCell
         {
             internal object[] parentValues;
 
@@ -356,7 +356,7 @@ namespace Dravoto.SelteNor.Styles {
                     serviceProvider.Add(typeof(IReferenceProvider), valueTarget);
                     // The type resolver maps the prefixes declared in CreateNamespaceResolver onto
                     // this assembly's types. A new resolver is built for each lookup.
-                    serviceProvider.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(CreateNamespaceResolver(), typeof(bh).GetTypeInfo().Assembly));
+                    serviceProvider.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(CreateNamespaceResolver(), typeof(StaticResourceListPickerItemCell).GetTypeInfo().Assembly));
                     serviceProvider.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(line, column)));
                     return ((IMarkupExtension)new StaticResourceExtension { Key = key }).ProvideValue(serviceProvider);
                 }
@@ -443,7 +443,7 @@ namespace Dravoto.SelteNor.Styles {
             }
         }
 
-		private sealed partial class bi
+		private sealed partial class SelectedListPickerItemCell
 		{
 			internal object[] parentValues;
 
@@ -544,7 +544,7 @@ namespace Dravoto.SelteNor.Styles {
 			}
 		}
 
-        private sealed partial class bj
+        private sealed partial class PickerItemTemplate
         {
             internal object[] parentValues;
 
@@ -639,7 +639,7 @@ namespace Dravoto.SelteNor.Styles {
             }
         }
 
-        private sealed partial class bk
+        private sealed partial class InversePickerItemTemplate
         {
             internal object[] parentValues;
 
@@ -865,7 +865,7 @@ namespace Dravoto.SelteNor.Styles {
             throw new KeyNotFoundException($"StaticResource not found for key {key}");
         }
 
-        private sealed partial class bn
+        private sealed partial class ListPickerItemCell
         {
             internal object[] parentValues;
 
@@ -1066,7 +1066,7 @@ namespace Dravoto.SelteNor.Styles {
             return new ViewCell { View = grid };
         }
 
-		private sealed partial class bp {
+		private sealed partial class PickerTileTemplate {
 			internal object[] parentValues;
 
 			internal object LoadDataTemplate () {
@@ -1321,7 +1321,7 @@ namespace Dravoto.SelteNor.Styles {
 			return Application.Current?.Resources[key];
 		}
 
-		private sealed partial class br
+		private sealed partial class SwipeRecordRowTemplate
 		{
 			internal object[] parentValues;
 
