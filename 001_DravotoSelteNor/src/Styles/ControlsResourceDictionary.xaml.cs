@@ -35,7 +35,7 @@ namespace Dravoto.SelteNor.Styles {
             // the setters below are added to.
             InitializeComponent();
             Add("PhotoTileTemplate", new DataTemplate(() => new PhotoTileTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
-            Add("CaptureTileTemplate", new DataTemplate(LoadPhotoTileTemplate));
+            Add("CaptureTileTemplate", new DataTemplate(LoadCaptureTileTemplate));
             Add("FilterButtonTemplate", new DataTemplate(LoadFilterButtonTemplate));
             Add("CaptureCarouselItemTemplate", new DataTemplate(CreateCaptureCarouselItem));
             Add("PickerItemTemplate", new DataTemplate(() => new PickerItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
@@ -170,7 +170,7 @@ namespace Dravoto.SelteNor.Styles {
         /// Builds a new tile element tree on each call. Every binding without an explicit source
         /// resolves against the photo item set as the tile's BindingContext.
         /// </summary>
-        internal object LoadPhotoTileTemplate()
+        internal object LoadCaptureTileTemplate()
         {
             var tileFrame = new Frame
             {
