@@ -975,20 +975,6 @@ namespace Dravoto.SelteNor.Styles {
             }
         }
 
-        
-        /// <summary>
-        /// Every resource used by the cell must resolve through this lookup, either here or in the
-        /// application resources, before the cell is built.
-        /// </summary>
-        private object FindStaticResource(string key) {
-            if (this.TryGetValue(key, out var value))
-                return value;
-            // Falls back to the application-wide resources when this dictionary lacks the key;
-            // returns null only when there is no current Application, and the indexer throws if
-            // the application dictionary also lacks the key.
-            return Application.Current?.Resources[key];
-        }
-
         /// <summary>
         /// Builds one list-picker row of three columns: a framed count, the item text, and a framed
         /// photo-status icon.
@@ -1009,7 +995,7 @@ namespace Dravoto.SelteNor.Styles {
 
             var countFrame = new Frame {
                 CornerRadius = 0f,
-                Style = (Style)FindStaticResource("ListPickerCountFrame")
+                Style = (Style)FindResource("ListPickerCountFrame")
             };
 
             var countLabel = new Label();
@@ -1018,16 +1004,16 @@ namespace Dravoto.SelteNor.Styles {
             // both converter parameters must stay in step with the converter.
             countLabel.SetBinding(VisualElement.BackgroundColorProperty,
                 new Binding("Status",
-                    converter: (IValueConverter)FindStaticResource("itemStatusToColor"),
+                    converter: (IValueConverter)FindResource("itemStatusToColor"),
                     converterParameter: "CountBackColor"));
             countLabel.HorizontalTextAlignment = TextAlignment.Center;
-            countLabel.Style = (Style)FindStaticResource("ListPickerCount");
+            countLabel.Style = (Style)FindResource("ListPickerCount");
             // The format prints at least one digit, so a count of 0 shows as "0" rather than
             // blank, and 5 shows as "5".
             countLabel.SetBinding(Label.TextProperty, new Binding("Count", stringFormat: "{0:##0}"));
             countLabel.SetBinding(Label.TextColorProperty,
                 new Binding("Status",
-                    converter: (IValueConverter)FindStaticResource("itemStatusToColor"),
+                    converter: (IValueConverter)FindResource("itemStatusToColor"),
                     converterParameter: "CountForeColor"));
             countLabel.VerticalTextAlignment = TextAlignment.Center;
             countFrame.Content = countLabel;
@@ -1036,7 +1022,7 @@ namespace Dravoto.SelteNor.Styles {
             var textLabel = new Label();
             Grid.SetColumn(textLabel, 1);
             textLabel.HorizontalTextAlignment = TextAlignment.Start;
-            textLabel.Style = (Style)FindStaticResource("SelectedPickerText");
+            textLabel.Style = (Style)FindResource("SelectedPickerText");
             textLabel.SetBinding(Label.TextProperty, new Binding("Text"));
             textLabel.VerticalTextAlignment = TextAlignment.Center;
             grid.Children.Add(textLabel);
@@ -1048,18 +1034,18 @@ namespace Dravoto.SelteNor.Styles {
             // their own.
             statusFrame.SetBinding(VisualElement.IsVisibleProperty,
                 new Binding("PhotoStatus",
-                    converter: (IValueConverter)FindStaticResource("photoStatusToVisible")));
-            statusFrame.Style = (Style)FindStaticResource("ListPickerStatusFrame");
+                    converter: (IValueConverter)FindResource("photoStatusToVisible")));
+            statusFrame.Style = (Style)FindResource("ListPickerStatusFrame");
 
             var statusIcon = new Image();
             statusIcon.SetBinding(VisualElement.BackgroundColorProperty,
                 new Binding("PhotoStatus",
-                    converter: (IValueConverter)FindStaticResource("photoStatusToColor"),
+                    converter: (IValueConverter)FindResource("photoStatusToColor"),
                     converterParameter: "PickerIconBackColor"));
             statusIcon.SetBinding(Image.SourceProperty,
                 new Binding("PhotoStatus",
-                    converter: (IValueConverter)FindStaticResource("photoStatusToIcon")));
-            statusIcon.Style = (Style)FindStaticResource("ListPickerIcon");
+                    converter: (IValueConverter)FindResource("photoStatusToIcon")));
+            statusIcon.Style = (Style)FindResource("ListPickerIcon");
             statusFrame.Content = statusIcon;
             grid.Children.Add(statusFrame);
 
