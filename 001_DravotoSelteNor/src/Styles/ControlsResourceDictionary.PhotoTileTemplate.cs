@@ -18,7 +18,7 @@ namespace Dravoto.SelteNor.Styles
 			internal object LoadDataTemplate () {
 				var frame = new global::Xamarin.Forms.Frame();
 				// A fresh name scope per tile keeps each template instance's names apart.
-				global::Xamarin.Forms.Internals.NameScope.SetNameScope((global::Xamarin.Forms.BindableObject)frame, new global::Xamarin.Forms.Internals.NameScope());
+				global::Xamarin.Forms.Internals.NameScope.SetNameScope(frame, new global::Xamarin.Forms.Internals.NameScope());
 				frame.Style = (global::Xamarin.Forms.Style)FindStaticResource ("TileInnerFrame");
 				// Width and height come from the nearest SectionBrowserView ancestor, not from the
 				// tile's own item, so every tile takes the size set on the browser.
@@ -109,9 +109,9 @@ namespace Dravoto.SelteNor.Styles
 					image.SetBinding (global::Xamarin.Forms.VisualElement.IsVisibleProperty, new global::Xamarin.Forms.Binding ("HasMultipleCaptures"));
 					// The markup extension is called with a null service provider, so it has to
 					// build the image from Source alone.
-					image.Source = (global::Xamarin.Forms.ImageSource)((global::Xamarin.Forms.Xaml.IMarkupExtension)new global::Dravoto.SelteNor.Lib.MarkupExtensions.ImageResourceExtension() {
+					image.Source = (global::Xamarin.Forms.ImageSource)new global::Dravoto.SelteNor.Lib.MarkupExtensions.ImageResourceExtension() {
 						Source = "Dravoto.SelteNor.Images.seriesindicator.png",
-					}).ProvideValue (null);
+					}.ProvideValue (null);
 					grid.Children.Add (image);
 				}
 				{

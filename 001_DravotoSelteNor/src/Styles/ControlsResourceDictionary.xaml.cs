@@ -358,7 +358,7 @@ namespace Dravoto.SelteNor.Styles {
                     // this assembly's types. A new resolver is built for each lookup.
                     serviceProvider.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(CreateNamespaceResolver(), typeof(StaticResourceListPickerItemCell).GetTypeInfo().Assembly));
                     serviceProvider.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(line, column)));
-                    return ((IMarkupExtension)new StaticResourceExtension { Key = key }).ProvideValue(serviceProvider);
+                    return new StaticResourceExtension { Key = key }.ProvideValue(serviceProvider);
                 }
 
                 var grid = new Grid();
@@ -1195,7 +1195,7 @@ namespace Dravoto.SelteNor.Styles {
 			var placeholderSource = new ImageResourceExtension {
 				Source = "Dravoto.SelteNor.Images.Blank_1440x1080.jpg"
 			};
-			placeholderImage.Source = (ImageSource)((IMarkupExtension)placeholderSource).ProvideValue (null);
+			placeholderImage.Source = (ImageSource)placeholderSource.ProvideValue (null);
 			layoutGrid.Children.Add (placeholderImage);
 
 			// The spinner is centred by Star rows and columns around an Auto cell. Because the
@@ -1357,7 +1357,7 @@ namespace Dravoto.SelteNor.Styles {
 				// Unlike the colours, the style stays dynamic and follows runtime replacement of
 				// the resource.
 				openButton.SetDynamicResource(VisualElement.StyleProperty, "PrimaryTextButton");
-				openButton.Text = (string)((IMarkupExtension)new StringResourceExtension { Resource = "OpenText" }).ProvideValue(null);
+				openButton.Text = (string)new StringResourceExtension { Resource = "OpenText" }.ProvideValue(null);
 				openButton.VerticalOptions = LayoutOptions.Center;
 				grid.Children.Add(openButton);
 
