@@ -804,7 +804,7 @@ namespace Dravoto.SelteNor.Styles {
             // resources are looked up again each time.
             return new DataTemplate(() =>
             {
-                Frame testFrame = new Frame
+                Frame buttonFrame = new Frame
                 {
                     Style = (Style)FindPhotoFilterButtonResource("PhotoFilterButtonFrame"),
                 };
@@ -835,8 +835,8 @@ namespace Dravoto.SelteNor.Styles {
                     new Binding("DisplayFilter", converter: (IValueConverter)FindPhotoFilterButtonResource("DisplayFilterToText"), mode: BindingMode.OneWay));
                 photoLogElementButton.SetDynamicResource(PhotoLogElementTileView.TextColorProperty, "WhiteColor");
 
-                testFrame.Content = photoLogElementButton;
-                return testFrame;
+                buttonFrame.Content = photoLogElementButton;
+                return buttonFrame;
             });
         }
 
