@@ -3,7 +3,7 @@ using Dravoto.SelteNor.ViewModels.Constants;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
-using Job = Dravoto.SelteNor.ViewModels.JobViewModels;
+using Dravoto.SelteNor.ViewModels.JobViewModels;
 
 namespace Dravoto.SelteNor.Controls
 {
@@ -67,7 +67,7 @@ namespace Dravoto.SelteNor.Controls
         {
             base.OnBindingContextChanged();
             
-            Job.ViewJob viewJob = this.BindingContext as Job.ViewJob;
+            ViewJob viewJob = this.BindingContext as ViewJob;
 
             // A map is placed only when the bound job has a site and both coordinates are
             // non-zero; a zero latitude or longitude counts as unknown, so no map appears.
