@@ -142,7 +142,7 @@ namespace Dravoto.SelteNor.Controls {
             // filter passed as converterParameter, so the count refreshes only when AllPhotos
             // itself is reassigned or raises a change.
             filterCompleteButton.SetBinding(PhotoLogElementTileView.CountProperty,
-               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: (IValueConverter)PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.IsComplete));
+               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.IsComplete));
             // Children.Add takes column then row: this tile sits at column 0, row 0.
             filterButtonsGrid.Children.Add(filterCompleteButton, 0, 0);
 
@@ -161,7 +161,7 @@ namespace Dravoto.SelteNor.Controls {
 
             notEnteredButton.SetBinding(PhotoLogElementTileView.CommandProperty, new Binding("FilterTapCommand", BindingMode.OneWay));
             notEnteredButton.SetBinding(PhotoLogElementTileView.CountProperty,
-               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: (IValueConverter)PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.NotComplete));
+               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.NotComplete));
             filterButtonsGrid.Children.Add(notEnteredButton, 1, 0);
 
             PhotoLogElementTileView filterAttentionButton = new PhotoLogElementTileView {
@@ -177,7 +177,7 @@ namespace Dravoto.SelteNor.Controls {
 
             filterAttentionButton.SetBinding(PhotoLogElementTileView.CommandProperty, new Binding("FilterTapCommand", BindingMode.OneWay));
             filterAttentionButton.SetBinding(PhotoLogElementTileView.CountProperty,
-               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: (IValueConverter)PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.Attention));
+               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.Attention));
             filterButtonsGrid.Children.Add(filterAttentionButton, 2, 0);
 
             PhotoLogElementTileView filterAcceptedButton = new PhotoLogElementTileView {
@@ -193,7 +193,7 @@ namespace Dravoto.SelteNor.Controls {
 
             filterAcceptedButton.SetBinding(PhotoLogElementTileView.CommandProperty, new Binding("FilterTapCommand", BindingMode.OneWay));
             filterAcceptedButton.SetBinding(PhotoLogElementTileView.CountProperty,
-               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: (IValueConverter)PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.Accepted));
+               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.Accepted));
             // Second row begins here; accepted, flagged and rejected occupy columns 0 to 2 of row
             // 1.
             filterButtonsGrid.Children.Add(filterAcceptedButton, 0, 1);
@@ -211,7 +211,7 @@ namespace Dravoto.SelteNor.Controls {
 
             filterFlaggedButton.SetBinding(PhotoLogElementTileView.CommandProperty, new Binding("FilterTapCommand", BindingMode.OneWay));
             filterFlaggedButton.SetBinding(PhotoLogElementTileView.CountProperty,
-               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: (IValueConverter)PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.Flagged));
+               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.Flagged));
             filterButtonsGrid.Children.Add(filterFlaggedButton, 1, 1);
 
             PhotoLogElementTileView filterRejectedButton = new PhotoLogElementTileView {
@@ -227,7 +227,7 @@ namespace Dravoto.SelteNor.Controls {
 
             filterRejectedButton.SetBinding(PhotoLogElementTileView.CommandProperty, new Binding("FilterTapCommand", BindingMode.OneWay));
             filterRejectedButton.SetBinding(PhotoLogElementTileView.CountProperty,
-               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: (IValueConverter)PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.Rejected));
+               new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.Rejected));
             filterButtonsGrid.Children.Add(filterRejectedButton, 2, 1);
 
             // Assigning Content swaps in the new grid in one step; the placeholder in XAML stays
