@@ -146,9 +146,8 @@ namespace Dravoto.SelteNor.Controls {
             // Children.Add takes column then row: this tile sits at column 0, row 0.
             filterButtonsGrid.Children.Add(filterCompleteButton, 0, 0);
 
-            // The not-entered tile pairs the waiting icon with the NotComplete filter; the
-            // variable name and the filter name differ, so go by CommandParameter.
-            PhotoLogElementTileView notEnteredButton = new PhotoLogElementTileView {
+            // The not-complete tile pairs the waiting icon with the NotComplete filter.
+            PhotoLogElementTileView filterNotCompleteButton = new PhotoLogElementTileView {
                Text = DisplayFilterToTextConverter.Instance.Convert(PhotoFilter.NotComplete, null, null, null) as string,
                CommandParameter = PhotoFilter.NotComplete,
                IconSource = ImageSource.FromResource(ResourceId.WaitingIcon),
@@ -159,10 +158,10 @@ namespace Dravoto.SelteNor.Controls {
                BackgroundColor = (Color)Resources[ResourceKeys.BrandDarkColor]
             };
 
-            notEnteredButton.SetBinding(PhotoLogElementTileView.CommandProperty, new Binding("FilterTapCommand", BindingMode.OneWay));
-            notEnteredButton.SetBinding(PhotoLogElementTileView.CountProperty,
+            filterNotCompleteButton.SetBinding(PhotoLogElementTileView.CommandProperty, new Binding("FilterTapCommand", BindingMode.OneWay));
+            filterNotCompleteButton.SetBinding(PhotoLogElementTileView.CountProperty,
                new Binding("PhotoLog.AllPhotos", mode: BindingMode.OneWay, converter: PhotoListToCountConverter.Instance, converterParameter: PhotoFilter.NotComplete));
-            filterButtonsGrid.Children.Add(notEnteredButton, 1, 0);
+            filterButtonsGrid.Children.Add(filterNotCompleteButton, 1, 0);
 
             PhotoLogElementTileView filterAttentionButton = new PhotoLogElementTileView {
                Text = DisplayFilterToTextConverter.Instance.Convert(PhotoFilter.Attention, null, null, null) as string,
