@@ -173,7 +173,7 @@ namespace Dravoto.SelteNor.Controls
       {
         // Calculate the scale factor to be applied.
         _currentScale += (e.Scale - 1) * _startScale;
-        _currentScale = Math.Max(1, _currentScale);
+        _currentScale = Math.Max(MIN_SCALE, _currentScale);
 
         // Return pinch center to an origin of 0,0 in the top left corner of Image
         // Where this.Width = width of ScrollView content (<<== note this! not the physical image)
