@@ -36,10 +36,10 @@ namespace Dravoto.SelteNor.Controls {
 		public static readonly BindableProperty IconIsVisibleProperty = BindableProperty.Create("IconIsVisible", typeof(bool), typeof(CaptureImageView), false, BindingMode.OneWay, null, null);
 		public static BindableProperty ImageSourceProperty = BindableProperty.Create("ImageSource", typeof(ImageSource), typeof(CaptureImageView), default(ImageSource), BindingMode.OneWay, null, null);
 		public static BindableProperty ImageRotationProperty = BindableProperty.Create("ImageRotation", typeof(double), typeof(CaptureImageView), (double)0, BindingMode.OneWay, null, null);
-		public static BindableProperty ImageHeightProperty = BindableProperty.Create("ImageHeight", typeof(double), typeof(CaptureImageView), (double)1.0, BindingMode.OneWay, null, null);
-		public static BindableProperty ImageWidthProperty = BindableProperty.Create("ImageWidth", typeof(double), typeof(CaptureImageView), (double)1.0, BindingMode.OneWay, null, null);
-		public static BindableProperty ImageScaleXProperty = BindableProperty.Create("ImageScaleX", typeof(double), typeof(CaptureImageView), (double)1.0, BindingMode.OneWay, null, null);
-		public static BindableProperty ImageScaleYProperty = BindableProperty.Create("ImageScaleY", typeof(double), typeof(CaptureImageView), (double)1.0, BindingMode.OneWay, null, null);
+		public static BindableProperty ImageHeightProperty = BindableProperty.Create("ImageHeight", typeof(double), typeof(CaptureImageView), 1.0, BindingMode.OneWay, null, null);
+		public static BindableProperty ImageWidthProperty = BindableProperty.Create("ImageWidth", typeof(double), typeof(CaptureImageView), 1.0, BindingMode.OneWay, null, null);
+		public static BindableProperty ImageScaleXProperty = BindableProperty.Create("ImageScaleX", typeof(double), typeof(CaptureImageView), 1.0, BindingMode.OneWay, null, null);
+		public static BindableProperty ImageScaleYProperty = BindableProperty.Create("ImageScaleY", typeof(double), typeof(CaptureImageView), 1.0, BindingMode.OneWay, null, null);
 
 		/// <summary>
 		/// The double-tap properties are stored but not bound in the XAML. Only TapCommand reaches
@@ -51,7 +51,7 @@ namespace Dravoto.SelteNor.Controls {
 		public static BindableProperty DoubleTapCommandParameterProperty = BindableProperty.Create("DoubleTapCommandParameter", typeof(object), typeof(CaptureImageView), null, BindingMode.OneWay, null, null, null, null);
 
 		public static BindableProperty BorderColorProperty = BindableProperty.Create("BorderColor", typeof(Color), typeof(CaptureImageView), Color.Magenta, BindingMode.OneWay, null, null);
-		public static BindableProperty BorderWidthProperty = BindableProperty.Create("BorderWidth", typeof(double), typeof(CaptureImageView), (double)5.0, BindingMode.OneWay, null, null);
+		public static BindableProperty BorderWidthProperty = BindableProperty.Create("BorderWidth", typeof(double), typeof(CaptureImageView), 5.0, BindingMode.OneWay, null, null);
 
 		public CaptureImageView() {
 			InitializeComponent();
@@ -308,7 +308,7 @@ namespace Dravoto.SelteNor.Controls {
 		}
 
 		public object TapCommandParameter {
-			get { return (object)GetValue(TapCommandParameterProperty); }
+			get { return GetValue(TapCommandParameterProperty); }
 			set {
 				if (TapCommandParameter != value) {
 					SetValue(TapCommandParameterProperty, value);
@@ -326,7 +326,7 @@ namespace Dravoto.SelteNor.Controls {
 		}
 
 		public object DoubleTapCommandParameter {
-			get { return (object)GetValue(DoubleTapCommandParameterProperty); }
+			get { return GetValue(DoubleTapCommandParameterProperty); }
 			set {
 				if (DoubleTapCommandParameter != value) {
 					SetValue(DoubleTapCommandParameterProperty, value);
