@@ -83,18 +83,18 @@ namespace Dravoto.SelteNor.Controls
         {
           _span = value;
           lock (Instances)
-          foreach (var w in Instances)
+          foreach (var reference in Instances)
           {
-            if (w.TryGetTarget(out var s) && s.ItemsLayout is GridItemsLayout)
+            if (reference.TryGetTarget(out var collectionView) && collectionView.ItemsLayout is GridItemsLayout)
             {
-              (s.ItemsLayout as GridItemsLayout).Span = _span;
+              (collectionView.ItemsLayout as GridItemsLayout).Span = _span;
 
               // Update the current tiles
-              if (s.ItemsSource != null)
+              if (collectionView.ItemsSource != null)
               {
                 // Only sources that are sequences of ViewPhoto are refreshed; any other source or
                 // an empty one is skipped.
-                var vms = s.ItemsSource as IEnumerable<ViewPhoto>;
+                var vms = collectionView.ItemsSource as IEnumerable<ViewPhoto>;
                 var vm = vms?.FirstOrDefault();
                 vm?.PhotoLogSection.Invalidate();
               }
@@ -117,12 +117,12 @@ namespace Dravoto.SelteNor.Controls
         {
           _spacing = value;
           lock (Instances)
-          foreach (var w in Instances)
+          foreach (var reference in Instances)
           {
-            if (w.TryGetTarget(out var s) && s.ItemsLayout is GridItemsLayout)
+            if (reference.TryGetTarget(out var collectionView) && collectionView.ItemsLayout is GridItemsLayout)
             {
-              (s.ItemsLayout as GridItemsLayout).VerticalItemSpacing = _spacing;
-              (s.ItemsLayout as GridItemsLayout).HorizontalItemSpacing = _spacing;
+              (collectionView.ItemsLayout as GridItemsLayout).VerticalItemSpacing = _spacing;
+              (collectionView.ItemsLayout as GridItemsLayout).HorizontalItemSpacing = _spacing;
             }
           }
         }
