@@ -226,11 +226,11 @@ namespace Dravoto.SelteNor.Controls
         case GestureStatus.Running:
           // How far the scaled content overhangs its frame: at scale 3 and height 200 that is 400,
           // so Y stays within -400 to 0.
-          double newX = Content.Scale * Content.Width - Content.Width;
-          Content.TranslationX = Math.Min(0, Math.Max(-newX, _xOffset + e.TotalX - _startX));  // clamps the User's Pan within 0 to min desired
+          double overhangX = Content.Scale * Content.Width - Content.Width;
+          Content.TranslationX = Math.Min(0, Math.Max(-overhangX, _xOffset + e.TotalX - _startX));  // clamps the User's Pan within 0 to min desired
 
-          double newY = Content.Scale * Content.Height - Content.Height;
-          Content.TranslationY = Math.Min(0, Math.Max(-newY, _yOffset + e.TotalY - _startY));  // clamps the User's Pan within 0 to min desired
+          double overhangY = Content.Scale * Content.Height - Content.Height;
+          Content.TranslationY = Math.Min(0, Math.Max(-overhangY, _yOffset + e.TotalY - _startY));  // clamps the User's Pan within 0 to min desired
           break;
 
         case GestureStatus.Completed:
