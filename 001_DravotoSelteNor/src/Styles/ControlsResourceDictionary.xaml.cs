@@ -34,13 +34,13 @@ namespace Dravoto.SelteNor.Styles {
             // InitializeComponent must run first, because it creates the four style fields that
             // the setters below are added to.
             InitializeComponent();
-            Add("PhotoTileTemplate", new DataTemplate(() => new bg { parentValues = new object[] { this } }.LoadDataTemplate()));
-            Add("CaptureTileTemplate", new DataTemplate(LoadPhotoTileTemplate));
+            Add("PhotoTileTemplate", new DataTemplate(() => new PhotoTileTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
+            Add("CaptureTileTemplate", new DataTemplate(LoadCaptureTileTemplate));
             Add("FilterButtonTemplate", new DataTemplate(LoadFilterButtonTemplate));
             Add("CaptureCarouselItemTemplate", new DataTemplate(CreateCaptureCarouselItem));
-            Add("PickerItemTemplate", new DataTemplate(() => new bj { parentValues = new object[] { this } }.LoadDataTemplate()));
-            Add("InversePickerItemTemplate", new DataTemplate(() => new bk { parentValues = new object[] { this } }.LoadDataTemplate()));
-            Add("PickerTileTemplate", new DataTemplate(() => new bp { parentValues = new object[] { this } }.LoadDataTemplate()));
+            Add("PickerItemTemplate", new DataTemplate(() => new PickerItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
+            Add("InversePickerItemTemplate", new DataTemplate(() => new InversePickerItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
+            Add("PickerTileTemplate", new DataTemplate(() => new PickerTileTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
 
             // Application.Current.Resources must already hold OpenSansRegular, FontSizeSmall and
             // FontSizeMicro, so this dictionary has to be built after those are loaded. A missing
@@ -170,7 +170,7 @@ namespace Dravoto.SelteNor.Styles {
         /// Builds a new tile element tree on each call. Every binding without an explicit source
         /// resolves against the photo item set as the tile's BindingContext.
         /// </summary>
-        internal object LoadPhotoTileTemplate()
+        internal object LoadCaptureTileTemplate()
         {
             var tileFrame = new Frame
             {
@@ -306,7 +306,7 @@ namespace Dravoto.SelteNor.Styles {
             return tileFrame;
         }
 
-        private sealed partial class bh
+        private sealed partial class StaticResourceListPickerItemCell
         {
             internal object[] parentValues;
 
@@ -356,9 +356,9 @@ namespace Dravoto.SelteNor.Styles {
                     serviceProvider.Add(typeof(IReferenceProvider), valueTarget);
                     // The type resolver maps the prefixes declared in CreateNamespaceResolver onto
                     // this assembly's types. A new resolver is built for each lookup.
-                    serviceProvider.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(CreateNamespaceResolver(), typeof(bh).GetTypeInfo().Assembly));
+                    serviceProvider.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(CreateNamespaceResolver(), typeof(StaticResourceListPickerItemCell).GetTypeInfo().Assembly));
                     serviceProvider.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(line, column)));
-                    return ((IMarkupExtension)new StaticResourceExtension { Key = key }).ProvideValue(serviceProvider);
+                    return new StaticResourceExtension { Key = key }.ProvideValue(serviceProvider);
                 }
 
                 var grid = new Grid();
@@ -443,7 +443,7 @@ namespace Dravoto.SelteNor.Styles {
             }
         }
 
-		private sealed partial class bi
+		private sealed partial class SelectedListPickerItemCell
 		{
 			internal object[] parentValues;
 
@@ -544,7 +544,7 @@ namespace Dravoto.SelteNor.Styles {
 			}
 		}
 
-        private sealed partial class bj
+        private sealed partial class PickerItemTemplate
         {
             internal object[] parentValues;
 
@@ -639,7 +639,7 @@ namespace Dravoto.SelteNor.Styles {
             }
         }
 
-        private sealed partial class bk
+        private sealed partial class InversePickerItemTemplate
         {
             internal object[] parentValues;
 
@@ -749,59 +749,53 @@ namespace Dravoto.SelteNor.Styles {
 		/// Builds the filter button: the count in row 0, the icon in row 1.
 		/// </summary>
 		internal object LoadFilterButtonTemplate () {
-            Frame FilterButtonFrame;
-            FilterButtonFrame = new Frame { Style = (Style)this["FilterButtonFrame"] };
+            var filterButtonFrame = new Frame { Style = (Style)this["FilterButtonFrame"] };
 
-            Grid FilterButtonLayoutGrid;
-            FilterButtonLayoutGrid = new Grid { Style = (Style)this["FilterButtonLayoutGrid"] };
-            FilterButtonLayoutGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            FilterButtonLayoutGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            FilterButtonLayoutGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
+            var filterButtonLayoutGrid = new Grid { Style = (Style)this["FilterButtonLayoutGrid"] };
+            filterButtonLayoutGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+            filterButtonLayoutGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+            filterButtonLayoutGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
 
             // Spans both rows behind the label and icon, so the whole button face shows the
             // selected colour.
-            BoxView IsSelectedMarkerBoxView;
-            IsSelectedMarkerBoxView = new BoxView();
-            Grid.SetRowSpan(IsSelectedMarkerBoxView, 2);
+            var selectedMarkerBoxView = new BoxView();
+            Grid.SetRowSpan(selectedMarkerBoxView, 2);
             // The converter's parameter picks which colour pair to use: "FilterBackColor" for
             // backgrounds, "FilterTextColor" for text.
-            IsSelectedMarkerBoxView.SetBinding(BoxView.ColorProperty, new Binding("IsSelected", BindingMode.Default, (IValueConverter)this["ItemStatusToColor"], "FilterBackColor"));
-            FilterButtonLayoutGrid.Children.Add(IsSelectedMarkerBoxView);
+            selectedMarkerBoxView.SetBinding(BoxView.ColorProperty, new Binding("IsSelected", BindingMode.Default, (IValueConverter)this["ItemStatusToColor"], "FilterBackColor"));
+            filterButtonLayoutGrid.Children.Add(selectedMarkerBoxView);
 
-            // County lable
-            Label FilterButtonCountLable;
-            FilterButtonCountLable = new Label { Style = (Style)this["FilterButtonCountLabel"] };
+            // Count label
+            var filterButtonCountLabel = new Label { Style = (Style)this["FilterButtonCountLabel"] };
             // Given the same background as the marker, so the label's own fill does not break the
             // selected colour.
-            FilterButtonCountLable.SetBinding(VisualElement.BackgroundColorProperty, new Binding("IsSelected", BindingMode.Default, (IValueConverter)this["ItemStatusToColor"], "FilterBackColor"));
-            FilterButtonCountLable.SetBinding(Label.TextProperty, new Binding("Count", BindingMode.OneWay));
-            FilterButtonCountLable.SetBinding(Label.TextColorProperty, new Binding("IsSelected", BindingMode.Default, (IValueConverter)this["ItemStatusToColor"], "FilterTextColor"));
-            FilterButtonLayoutGrid.Children.Add(FilterButtonCountLable);
+            filterButtonCountLabel.SetBinding(VisualElement.BackgroundColorProperty, new Binding("IsSelected", BindingMode.Default, (IValueConverter)this["ItemStatusToColor"], "FilterBackColor"));
+            filterButtonCountLabel.SetBinding(Label.TextProperty, new Binding("Count", BindingMode.OneWay));
+            filterButtonCountLabel.SetBinding(Label.TextColorProperty, new Binding("IsSelected", BindingMode.Default, (IValueConverter)this["ItemStatusToColor"], "FilterTextColor"));
+            filterButtonLayoutGrid.Children.Add(filterButtonCountLabel);
 
-            Image FilterIconImage;
-            FilterIconImage = new Image {  Style = (Style)this["FilterButtonIcon"] };
-            FilterIconImage.SetBinding(VisualElement.BackgroundColorProperty, new Binding("IsSelected", BindingMode.Default, (IValueConverter)this["ItemStatusToColor"], "FilterBackColor"));
-            FilterIconImage.SetBinding(Image.SourceProperty, new Binding("DisplayFilter", BindingMode.OneWay, (IValueConverter)this["DisplayFilterToIcon"]));
-            Grid.SetRow(FilterIconImage, 1);
-            FilterButtonLayoutGrid.Children.Add(FilterIconImage);
+            var filterIconImage = new Image {  Style = (Style)this["FilterButtonIcon"] };
+            filterIconImage.SetBinding(VisualElement.BackgroundColorProperty, new Binding("IsSelected", BindingMode.Default, (IValueConverter)this["ItemStatusToColor"], "FilterBackColor"));
+            filterIconImage.SetBinding(Image.SourceProperty, new Binding("DisplayFilter", BindingMode.OneWay, (IValueConverter)this["DisplayFilterToIcon"]));
+            Grid.SetRow(filterIconImage, 1);
+            filterButtonLayoutGrid.Children.Add(filterIconImage);
 
             // Added last, so in the grid it sits on top across both rows and takes the taps for
             // the whole button; the transparent background leaves the count and icon showing
             // through.
-            Button FilterSelectButton;
-            FilterSelectButton = new Button
+            var filterSelectButton = new Button
             {
                 BackgroundColor = Color.Transparent
             };
-            Grid.SetRowSpan(FilterSelectButton, 2);
+            Grid.SetRowSpan(filterSelectButton, 2);
             // Bound to the item's Command, with its Code as the parameter, so a tap hands the
             // command this filter's code.
-            FilterSelectButton.SetBinding(Button.CommandProperty, new Binding("Command"));
-            FilterSelectButton.SetBinding(Button.CommandParameterProperty, new Binding("Code"));
-            FilterButtonLayoutGrid.Children.Add(FilterSelectButton);
+            filterSelectButton.SetBinding(Button.CommandProperty, new Binding("Command"));
+            filterSelectButton.SetBinding(Button.CommandParameterProperty, new Binding("Code"));
+            filterButtonLayoutGrid.Children.Add(filterSelectButton);
 
-            FilterButtonFrame.Content = FilterButtonLayoutGrid;
-            return FilterButtonFrame;
+            filterButtonFrame.Content = filterButtonLayoutGrid;
+            return filterButtonFrame;
         }
 
         private DataTemplate CreatePhotoFilterButtonTemplate()
@@ -810,7 +804,7 @@ namespace Dravoto.SelteNor.Styles {
             // resources are looked up again each time.
             return new DataTemplate(() =>
             {
-                Frame testFrame = new Frame
+                Frame buttonFrame = new Frame
                 {
                     Style = (Style)FindPhotoFilterButtonResource("PhotoFilterButtonFrame"),
                 };
@@ -841,8 +835,8 @@ namespace Dravoto.SelteNor.Styles {
                     new Binding("DisplayFilter", converter: (IValueConverter)FindPhotoFilterButtonResource("DisplayFilterToText"), mode: BindingMode.OneWay));
                 photoLogElementButton.SetDynamicResource(PhotoLogElementTileView.TextColorProperty, "WhiteColor");
 
-                testFrame.Content = photoLogElementButton;
-                return testFrame;
+                buttonFrame.Content = photoLogElementButton;
+                return buttonFrame;
             });
         }
 
@@ -865,7 +859,7 @@ namespace Dravoto.SelteNor.Styles {
             throw new KeyNotFoundException($"StaticResource not found for key {key}");
         }
 
-        private sealed partial class bn
+        private sealed partial class ListPickerItemCell
         {
             internal object[] parentValues;
 
@@ -975,20 +969,6 @@ namespace Dravoto.SelteNor.Styles {
             }
         }
 
-        
-        /// <summary>
-        /// Every resource used by the cell must resolve through this lookup, either here or in the
-        /// application resources, before the cell is built.
-        /// </summary>
-        private object FindStaticResource(string key) {
-            if (this.TryGetValue(key, out var value))
-                return value;
-            // Falls back to the application-wide resources when this dictionary lacks the key;
-            // returns null only when there is no current Application, and the indexer throws if
-            // the application dictionary also lacks the key.
-            return Application.Current?.Resources[key];
-        }
-
         /// <summary>
         /// Builds one list-picker row of three columns: a framed count, the item text, and a framed
         /// photo-status icon.
@@ -1009,7 +989,7 @@ namespace Dravoto.SelteNor.Styles {
 
             var countFrame = new Frame {
                 CornerRadius = 0f,
-                Style = (Style)FindStaticResource("ListPickerCountFrame")
+                Style = (Style)FindResource("ListPickerCountFrame")
             };
 
             var countLabel = new Label();
@@ -1018,16 +998,16 @@ namespace Dravoto.SelteNor.Styles {
             // both converter parameters must stay in step with the converter.
             countLabel.SetBinding(VisualElement.BackgroundColorProperty,
                 new Binding("Status",
-                    converter: (IValueConverter)FindStaticResource("itemStatusToColor"),
+                    converter: (IValueConverter)FindResource("itemStatusToColor"),
                     converterParameter: "CountBackColor"));
             countLabel.HorizontalTextAlignment = TextAlignment.Center;
-            countLabel.Style = (Style)FindStaticResource("ListPickerCount");
+            countLabel.Style = (Style)FindResource("ListPickerCount");
             // The format prints at least one digit, so a count of 0 shows as "0" rather than
             // blank, and 5 shows as "5".
             countLabel.SetBinding(Label.TextProperty, new Binding("Count", stringFormat: "{0:##0}"));
             countLabel.SetBinding(Label.TextColorProperty,
                 new Binding("Status",
-                    converter: (IValueConverter)FindStaticResource("itemStatusToColor"),
+                    converter: (IValueConverter)FindResource("itemStatusToColor"),
                     converterParameter: "CountForeColor"));
             countLabel.VerticalTextAlignment = TextAlignment.Center;
             countFrame.Content = countLabel;
@@ -1036,7 +1016,7 @@ namespace Dravoto.SelteNor.Styles {
             var textLabel = new Label();
             Grid.SetColumn(textLabel, 1);
             textLabel.HorizontalTextAlignment = TextAlignment.Start;
-            textLabel.Style = (Style)FindStaticResource("SelectedPickerText");
+            textLabel.Style = (Style)FindResource("SelectedPickerText");
             textLabel.SetBinding(Label.TextProperty, new Binding("Text"));
             textLabel.VerticalTextAlignment = TextAlignment.Center;
             grid.Children.Add(textLabel);
@@ -1048,25 +1028,25 @@ namespace Dravoto.SelteNor.Styles {
             // their own.
             statusFrame.SetBinding(VisualElement.IsVisibleProperty,
                 new Binding("PhotoStatus",
-                    converter: (IValueConverter)FindStaticResource("photoStatusToVisible")));
-            statusFrame.Style = (Style)FindStaticResource("ListPickerStatusFrame");
+                    converter: (IValueConverter)FindResource("photoStatusToVisible")));
+            statusFrame.Style = (Style)FindResource("ListPickerStatusFrame");
 
             var statusIcon = new Image();
             statusIcon.SetBinding(VisualElement.BackgroundColorProperty,
                 new Binding("PhotoStatus",
-                    converter: (IValueConverter)FindStaticResource("photoStatusToColor"),
+                    converter: (IValueConverter)FindResource("photoStatusToColor"),
                     converterParameter: "PickerIconBackColor"));
             statusIcon.SetBinding(Image.SourceProperty,
                 new Binding("PhotoStatus",
-                    converter: (IValueConverter)FindStaticResource("photoStatusToIcon")));
-            statusIcon.Style = (Style)FindStaticResource("ListPickerIcon");
+                    converter: (IValueConverter)FindResource("photoStatusToIcon")));
+            statusIcon.Style = (Style)FindResource("ListPickerIcon");
             statusFrame.Content = statusIcon;
             grid.Children.Add(statusFrame);
 
             return new ViewCell { View = grid };
         }
 
-		private sealed partial class bp {
+		private sealed partial class PickerTileTemplate {
 			internal object[] parentValues;
 
 			internal object LoadDataTemplate () {
@@ -1215,7 +1195,7 @@ namespace Dravoto.SelteNor.Styles {
 			var placeholderSource = new ImageResourceExtension {
 				Source = "Dravoto.SelteNor.Images.Blank_1440x1080.jpg"
 			};
-			placeholderImage.Source = (ImageSource)((IMarkupExtension)placeholderSource).ProvideValue (null);
+			placeholderImage.Source = (ImageSource)placeholderSource.ProvideValue (null);
 			layoutGrid.Children.Add (placeholderImage);
 
 			// The spinner is centred by Star rows and columns around an Auto cell. Because the
@@ -1321,7 +1301,7 @@ namespace Dravoto.SelteNor.Styles {
 			return Application.Current?.Resources[key];
 		}
 
-		private sealed partial class br
+		private sealed partial class SwipeRecordRowTemplate
 		{
 			internal object[] parentValues;
 
@@ -1377,7 +1357,7 @@ namespace Dravoto.SelteNor.Styles {
 				// Unlike the colours, the style stays dynamic and follows runtime replacement of
 				// the resource.
 				openButton.SetDynamicResource(VisualElement.StyleProperty, "PrimaryTextButton");
-				openButton.Text = (string)((IMarkupExtension)new StringResourceExtension { Resource = "OpenText" }).ProvideValue(null);
+				openButton.Text = (string)new StringResourceExtension { Resource = "OpenText" }.ProvideValue(null);
 				openButton.VerticalOptions = LayoutOptions.Center;
 				grid.Children.Add(openButton);
 
