@@ -50,7 +50,7 @@ namespace Dravoto.SelteNor.Controls
     PinchGestureRecognizer _pinchGesture;
     PanGestureRecognizer _panGesture;
     TapGestureRecognizer _tapGesture;
-    TapGestureRecognizer _tap2Gesture;
+    TapGestureRecognizer _doubleTapGesture;
 
     public PinchToZoomContainer()
     {
@@ -66,9 +66,9 @@ namespace Dravoto.SelteNor.Controls
       _tapGesture.Tapped += OnTapped;
       GestureRecognizers.Add(_tapGesture);
 
-      _tap2Gesture = new TapGestureRecognizer { NumberOfTapsRequired = 2 };
-      _tap2Gesture.Tapped += OnDoubleTapped;
-      GestureRecognizers.Add(_tap2Gesture);
+      _doubleTapGesture = new TapGestureRecognizer { NumberOfTapsRequired = 2 };
+      _doubleTapGesture.Tapped += OnDoubleTapped;
+      GestureRecognizers.Add(_doubleTapGesture);
 
       // Scale and translation are set on the container itself, while every gesture later
       // transforms Content.

@@ -48,7 +48,7 @@ namespace Dravoto.SelteNor.Pages
         private List<FlashState> desiredFlashStateOrder = new List<FlashState> { FlashState.Auto, FlashState.Off, FlashState.On };
 
         TapGestureRecognizer _tapGesture;
-        TapGestureRecognizer _tap2Gesture;
+        TapGestureRecognizer _doubleTapGesture;
         TapGestureRecognizer _imageTapGesture;
         TapGestureRecognizer _pickerTapGesture;
         PinchGestureRecognizer _previewPinchGesture;
@@ -354,9 +354,9 @@ namespace Dravoto.SelteNor.Pages
                 };
             }
 
-            if (_tap2Gesture == null)
+            if (_doubleTapGesture == null)
             {
-                _tap2Gesture = new TapGestureRecognizer
+                _doubleTapGesture = new TapGestureRecognizer
                 {
                     NumberOfTapsRequired = 2
                 };
