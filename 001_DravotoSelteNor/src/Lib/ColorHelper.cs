@@ -223,20 +223,19 @@ namespace Dravoto.SelteNor.Lib
 
         /// <summary>
         /// Formats as "#aarrggbb" in lower case, alpha first, so ToColor can read the result back.
-        /// Despite their names, the four locals hold A, R, G and B in that order.
         /// </summary>
         public static string ToArgb(this Color obj)
         {
             // Floor truncates rather than rounds. A component of 0.5 gives 127 ("7f"), not 128, so
             // a round trip through this method can lose one step.
-            int red = (int)System.Math.Floor(255 * obj.A);
-            int green = (int)System.Math.Floor(255 * obj.R);
-            int blue = (int)System.Math.Floor(255 * obj.G);
-            int white = (int)System.Math.Floor(255 * obj.B);
+            int alpha = (int)System.Math.Floor(255 * obj.A);
+            int red = (int)System.Math.Floor(255 * obj.R);
+            int green = (int)System.Math.Floor(255 * obj.G);
+            int blue = (int)System.Math.Floor(255 * obj.B);
 
             // x2 pads each byte to two digits, so the result is always nine characters for
             // components in 0..1.
-            return string.Format("#{0:x2}{1:x2}{2:x2}{3:x2}", red, green, blue, white);
+            return string.Format("#{0:x2}{1:x2}{2:x2}{3:x2}", alpha, red, green, blue);
         }
 
         /// <summary>
