@@ -176,32 +176,32 @@ namespace Dravoto.SelteNor.Lib
         /// Parses "#AARRGGBB" (nine characters) or "#RRGGBB". Any other text is treated as a colour
         /// name. A null string throws at StartsWith.
         /// </summary>
-        public static Color ToColor(this string obj)
+        public static Color ToColor(this string text)
         {
             var color = new Color();
 
             // Only a leading '#' selects hex parsing; "ff0000" without it goes down the name path
             // and yields the default Color.
-            if (obj.StartsWith("#"))
+            if (text.StartsWith("#"))
             {
                 // Nine characters means '#' plus four hex pairs, alpha first. For example
                 // "#80FF0000" gives alpha 128 and pure red.
-                if (obj.Length == 9)
+                if (text.Length == 9)
                 {
                     // int.Parse with AllowHexSpecifier throws FormatException on non-hex digits
                     // such as "#GG0000".
-                    int alpha = int.Parse(obj.Substring(1, 2), NumberStyles.AllowHexSpecifier);
-                    int red = int.Parse(obj.Substring(3, 2), NumberStyles.AllowHexSpecifier);
-                    int green = int.Parse(obj.Substring(5, 2), NumberStyles.AllowHexSpecifier);
-                    int blue = int.Parse(obj.Substring(7, 2), NumberStyles.AllowHexSpecifier);
+                    int alpha = int.Parse(text.Substring(1, 2), NumberStyles.AllowHexSpecifier);
+                    int red = int.Parse(text.Substring(3, 2), NumberStyles.AllowHexSpecifier);
+                    int green = int.Parse(text.Substring(5, 2), NumberStyles.AllowHexSpecifier);
+                    int blue = int.Parse(text.Substring(7, 2), NumberStyles.AllowHexSpecifier);
 
                     color = Color.FromRgba(red, green, blue, alpha);
                 }
                 else
                 {
-                    int red = int.Parse(obj.Substring(1, 2), NumberStyles.AllowHexSpecifier);
-                    int green = int.Parse(obj.Substring(3, 2), NumberStyles.AllowHexSpecifier);
-                    int blue = int.Parse(obj.Substring(5, 2), NumberStyles.AllowHexSpecifier);
+                    int red = int.Parse(text.Substring(1, 2), NumberStyles.AllowHexSpecifier);
+                    int green = int.Parse(text.Substring(3, 2), NumberStyles.AllowHexSpecifier);
+                    int blue = int.Parse(text.Substring(5, 2), NumberStyles.AllowHexSpecifier);
 
                     color = Color.FromRgb(red, green, blue);
                 }
@@ -210,9 +210,9 @@ namespace Dravoto.SelteNor.Lib
             {
                 // The name lookup itself is done by FromName, so any unknown name still ends in
                 // the default Color.
-                if (typeof(Color).GetMember(obj) != null)
+                if (typeof(Color).GetMember(text) != null)
                 {
-                    color = FromName(obj);
+                    color = FromName(text);
                 }
 
                 return color;
@@ -224,14 +224,14 @@ namespace Dravoto.SelteNor.Lib
         /// <summary>
         /// Formats as "#aarrggbb" in lower case, alpha first, so ToColor can read the result back.
         /// </summary>
-        public static string ToArgb(this Color obj)
+        public static string ToArgb(this Color color)
         {
             // Floor truncates rather than rounds. A component of 0.5 gives 127 ("7f"), not 128, so
             // a round trip through this method can lose one step.
-            int alpha = (int)System.Math.Floor(255 * obj.A);
-            int red = (int)System.Math.Floor(255 * obj.R);
-            int green = (int)System.Math.Floor(255 * obj.G);
-            int blue = (int)System.Math.Floor(255 * obj.B);
+            int alpha = (int)System.Math.Floor(255 * color.A);
+            int red = (int)System.Math.Floor(255 * color.R);
+            int green = (int)System.Math.Floor(255 * color.G);
+            int blue = (int)System.Math.Floor(255 * color.B);
 
             // x2 pads each byte to two digits, so the result is always nine characters for
             // components in 0..1.
@@ -241,12 +241,12 @@ namespace Dravoto.SelteNor.Lib
         /// <summary>
         /// Drops alpha entirely. A half-transparent red and an opaque red both format as "#ff0000".
         /// </summary>
-        public static string ToRgb(this Color obj)
+        public static string ToRgb(this Color color)
         {
             // Same truncation as ToArgb: 255 * 0.5 = 127.5 becomes 127.
-            int red = (int)System.Math.Floor(255 * obj.R);
-            int green = (int)System.Math.Floor(255 * obj.G);
-            int blue = (int)System.Math.Floor(255 * obj.B);
+            int red = (int)System.Math.Floor(255 * color.R);
+            int green = (int)System.Math.Floor(255 * color.G);
+            int blue = (int)System.Math.Floor(255 * color.B);
 
             return string.Format("#{0:x2}{1:x2}{2:x2}", red, green, blue);
         }
