@@ -41,7 +41,7 @@ namespace Dravoto.SelteNor.Lib
         /// unequal. Elements are compared with Equals on the first sequence's item, so a null
         /// element there throws.
         /// </summary>
-        private bool IsEqual<T>(IEnumerable<T> items1, IEnumerable<T> items2)
+        private bool IsEqual(IEnumerable<T> items1, IEnumerable<T> items2)
         {
             bool compareResult = false;
             bool done = false;
