@@ -118,9 +118,7 @@ namespace Dravoto.SelteNor.Lib
         /// </summary>
         public FileStream CreateImageFile(string path)
         {
-            var imagePath = path;
-            var fileStream = File.Open(imagePath, FileMode.CreateNew, FileAccess.Write);
-            return fileStream;
+            return File.Open(path, FileMode.CreateNew, FileAccess.Write);
         }
     }
 }

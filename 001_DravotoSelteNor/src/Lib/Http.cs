@@ -107,9 +107,7 @@ namespace Dravoto.SelteNor.Lib
         public static async Task<string> GetStringAsync(string url)
         {
             var httpClient = new HttpClient();
-            var sTask = httpClient.GetStringAsync(url);
-            var content = await sTask;
-            return content;
+            return await httpClient.GetStringAsync(url);
         }
 
         public static string GetString(string url)

@@ -153,7 +153,7 @@ namespace Dravoto.SelteNor.Lib
         /// </summary>
         public static ImageSource Fetch(string filename, Resolution res)
         {
-            var retVal = Task.Run<ImageSource>(async () =>
+            return Task.Run<ImageSource>(async () =>
             {
                 ImageSource returnValue = null;
 
@@ -178,7 +178,6 @@ namespace Dravoto.SelteNor.Lib
 
                 return returnValue;
             }).Result;
-            return retVal;
         }
 
         public static bool HasLocalCopy(string filename, Resolution res)
