@@ -234,23 +234,23 @@ namespace Dravoto.SelteNor.Lib
 
             // Every UploadFileAsync call starts when ToList runs, so all files upload at the same
             // time.
-            IEnumerable<Task<HttpResponseMessage>> uploadFilesUQ = from file in filePaths select UploadFileAsync(targetUrl, file);
+            IEnumerable<Task<HttpResponseMessage>> uploadTasksQuery = from file in filePaths select UploadFileAsync(targetUrl, file);
 
-            List<Task<HttpResponseMessage>> uploadTasks = uploadFilesUQ.ToList();
+            List<Task<HttpResponseMessage>> uploadTasks = uploadTasksQuery.ToList();
             int tasksTotal = uploadTasks.Count;
             // Waits for each upload in completion order; a failed, missing or faulted response
             // replaces "OK" with a failure, and the loop goes on until every upload has ended.
             while (uploadTasks.Count > 0)
             {
-                Task<HttpResponseMessage> retVal;
+                Task<HttpResponseMessage> finishedTask;
                 try
                 {
-                    retVal = await Task.WhenAny(uploadTasks);
-                    uploadTasks.Remove(retVal);
-                    HttpResponseMessage filesAdded = await retVal;
-                    if (filesAdded == null || !filesAdded.IsSuccessStatusCode)
+                    finishedTask = await Task.WhenAny(uploadTasks);
+                    uploadTasks.Remove(finishedTask);
+                    HttpResponseMessage response = await finishedTask;
+                    if (response == null || !response.IsSuccessStatusCode)
                     {
-                        returnValue = $"file upload failed. Reponse({filesAdded?.StatusCode}) {filesAdded?.ReasonPhrase}";
+                        returnValue = $"file upload failed. Reponse({response?.StatusCode}) {response?.ReasonPhrase}";
                     }
                 }
                 catch (Exception ex)
