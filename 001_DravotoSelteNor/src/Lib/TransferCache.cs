@@ -231,7 +231,7 @@ namespace Dravoto.SelteNor.Lib
         private static string GetFormattedProgressSummary(long uploadedBytes, long totalBytes, TimeSpan elapsed, int format)
         {
             // The value is in kB per second: 2,048,000 bytes over 10 s gives 200.
-            var mb_xfer_n_sec = (uploadedBytes / elapsed.TotalSeconds) / 1024; // 1024 bytes = 1kilobyte
+            var kilobytesPerSecond = (uploadedBytes / elapsed.TotalSeconds) / 1024; // 1024 bytes = 1kilobyte
             var pct = ((double)uploadedBytes) / ((double)totalBytes);
 
             var s = "";
@@ -243,11 +243,11 @@ namespace Dravoto.SelteNor.Lib
                     // "5:00".
                     s = $"{uploadedBytes:#,##0} of {totalBytes:#,##0} bytes" +
                         $"\n{elapsed.Minutes:0}:{elapsed.Seconds:00}" +
-                        $" ({mb_xfer_n_sec:#,##0}kB/sec)";
+                        $" ({kilobytesPerSecond:#,##0}kB/sec)";
                     break;
                 case 1:
                     s = $"{uploadedBytes:#,##0} bytes" +
-                        $"\n{elapsed.Minutes:0}:{elapsed.Seconds:00} ({mb_xfer_n_sec:#,##0}kB/sec)";
+                        $"\n{elapsed.Minutes:0}:{elapsed.Seconds:00} ({kilobytesPerSecond:#,##0}kB/sec)";
                     break;
             }
 
