@@ -33,7 +33,7 @@ namespace Dravoto.SelteNor.Lib
         {
             // Styles are looked up in the current page's resources, not in the static Resources
             // property, so each key must be defined on that page.
-            ResourceDictionary  r = ((VisualElement)App.CurrentPage).Resources;
+            ResourceDictionary  r = App.CurrentPage.Resources;
 
             Style   style = (Style)r[ResourceKeys.NormalButtonStyle];
             char    c = '☁';
