@@ -91,9 +91,9 @@ namespace Dravoto.SelteNor.Lib
             this IEnumerable<ViewPhotoLogSection> self, PhotoFilter filter)
         {
             var result = new List<ViewPhoto>();
-            foreach (var log in self)
+            foreach (var section in self)
             {
-                result.AddRange(log.ViewPhotoSets.FilteredInPhotos(filter));
+                result.AddRange(section.ViewPhotoSets.FilteredInPhotos(filter));
             }
             return result;
         }
