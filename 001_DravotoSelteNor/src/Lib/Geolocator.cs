@@ -135,12 +135,12 @@ namespace Dravoto.SelteNor.Lib
                     Device.BeginInvokeOnMainThread(async () =>
                     {
                         bool hasChanged = false;
-                        Location NewLocation;
+                        Location newLocation;
                         // A denied permission or a device without location gives no fix, as
                         // below, rather than an exception on the main thread.
                         try
                         {
-                            NewLocation = await Geolocation.GetLocationAsync();
+                            newLocation = await Geolocation.GetLocationAsync();
                         }
                         catch (Exception)
                         {
@@ -151,16 +151,16 @@ namespace Dravoto.SelteNor.Lib
                         // non-null location is always reported.
                         if (LastKnownLocation.Latitude == 0)
                         {
-                            if (NewLocation != null)
+                            if (newLocation != null)
                             {
                                 hasChanged = true;
                             }
                         }
-                        else if (NewLocation != null)
+                        else if (newLocation != null)
                         {
                             // Straight-line distance in degrees, not metres; latitude and
                             // longitude are weighted equally.
-                            double distance = Math.Sqrt(Math.Pow(NewLocation.Latitude - LastKnownLocation.Latitude, 2) + Math.Pow(NewLocation.Longitude - LastKnownLocation.Longitude, 2));
+                            double distance = Math.Sqrt(Math.Pow(newLocation.Latitude - LastKnownLocation.Latitude, 2) + Math.Pow(newLocation.Longitude - LastKnownLocation.Longitude, 2));
                             if (distance > MovementThreshold)
                             {
                                 hasChanged = true;
@@ -169,8 +169,8 @@ namespace Dravoto.SelteNor.Lib
 
                         if (hasChanged)
                         {
-                            LastKnownLocation = NewLocation;
-                            NotifyLocationChanged(NewLocation);
+                            LastKnownLocation = newLocation;
+                            NotifyLocationChanged(newLocation);
                         }
                     });
                 }
