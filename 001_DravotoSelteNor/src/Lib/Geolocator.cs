@@ -82,7 +82,7 @@ namespace Dravoto.SelteNor.Lib
             {
                 Task.Run(async () =>
                 {
-                    await Refresh();;
+                    await Refresh();
                 });
 
                 return IsRunning;
