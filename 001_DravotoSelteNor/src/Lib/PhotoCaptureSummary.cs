@@ -33,8 +33,7 @@ namespace Dravoto.SelteNor.Lib
         {
             get
             {
-                DateTime? res;
-                res = new DateTime?();
+                DateTime? res = null;
 
                 try
                 {
