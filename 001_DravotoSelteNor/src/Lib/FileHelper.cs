@@ -60,8 +60,8 @@ namespace Dravoto.SelteNor.Lib
         public IEnumerable<string> GetFiles()
         {
             var files = new List<string>();
-            var oldFiles = fileHelper.GetFiles();
-            foreach (var file in oldFiles)
+            var filePaths = fileHelper.GetFiles();
+            foreach (var file in filePaths)
             {
                 files.Add(Path.GetFileName(file)); // only return file name, not complete path
             }
