@@ -60,8 +60,8 @@ namespace Dravoto.SelteNor.Lib
         public IEnumerable<string> GetFiles()
         {
             var files = new List<string>();
-            var oldFiles = fileHelper.GetFiles();
-            foreach (var file in oldFiles)
+            var filePaths = fileHelper.GetFiles();
+            foreach (var file in filePaths)
             {
                 files.Add(Path.GetFileName(file)); // only return file name, not complete path
             }
@@ -118,9 +118,7 @@ namespace Dravoto.SelteNor.Lib
         /// </summary>
         public FileStream CreateImageFile(string path)
         {
-            var imagePath = path;
-            var fileStream = File.Open(imagePath, FileMode.CreateNew, FileAccess.Write);
-            return fileStream;
+            return File.Open(path, FileMode.CreateNew, FileAccess.Write);
         }
     }
 }
